@@ -1,0 +1,6 @@
+namespace CrsWeb.Models.Api
+{
+    public class ApiCreateReportRequest : ApiReportData
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace CrsWeb.Models.Api
+{
+    /// <summary>
+    /// Тіло для відбору звіту у бд
+    /// </summary>
+    public class ApiUpdateReportRequest : ApiReportData
+    {
+        public long? DocId { get; set; }
+    }
+}

@@ -1,0 +1,4 @@
+namespace CrsWeb.Models {
+    public class CrsResource {
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace CrsWeb.Models
+{
+    public static class VariableExtensionMethods
+    {
+        public static DateTime? ResetTimeToStartOfDay(this DateTime? dateTime)
+        {
+            return new(dateTime.Value.Year, dateTime.Value.Month, dateTime.Value.Day, 0, 0, 0, 0);
+        }
+
+        public static DateTime? ResetTimeToEndOfDay(this DateTime? dateTime)
+        {
+            return new(dateTime.Value.Year, dateTime.Value.Month, dateTime.Value.Day, 23, 59, 59, 999);
+        }
+    }
+}

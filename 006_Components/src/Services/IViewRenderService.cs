@@ -1,0 +1,9 @@
+namespace Components.Services;
+
+public interface IViewRenderService
+{
+    /// <summary>
+    /// Returns the rendered view as text; viewName is resolved by the implementation.
+    /// </summary>
+    Task<string> RenderToStringAsync(string viewName, object model);
+}
