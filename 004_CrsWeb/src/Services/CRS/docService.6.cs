@@ -377,13 +377,13 @@ namespace CrsWeb.Services.CRS
 
             if(_db.DbKind == RDBMS.PostgreSql)
             {
-                await connect.ExecuteAsync($"DELETE CRS_ACCOUNT_COUNTRIES WHERE CTRL_PERSON_ID = {_db.Param("id")}", param, trn);
+                await connect.ExecuteAsync($"DELETE FROM CRS_ACCOUNT_COUNTRIES WHERE CTRL_PERSON_ID = {_db.Param("id")}", param, trn);
 
-                await connect.ExecuteAsync($"DELETE CRS_ACCOUNT_TINS WHERE CTRL_PERSON_ID = {_db.Param("id")}", param, trn);
+                await connect.ExecuteAsync($"DELETE FROM CRS_ACCOUNT_TINS WHERE CTRL_PERSON_ID = {_db.Param("id")}", param, trn);
 
-                await connect.ExecuteAsync($"DELETE CRS_ACCOUNT_NAMES WHERE CTRL_PERSON_ID = {_db.Param("id")}", param, trn);
+                await connect.ExecuteAsync($"DELETE FROM CRS_ACCOUNT_NAMES WHERE CTRL_PERSON_ID = {_db.Param("id")}", param, trn);
 
-                await connect.ExecuteAsync($"DELETE CRS_ACCOUNT_ADDRESSES  WHERE CTRL_PERSON_ID = {_db.Param("id")}", param, trn);
+                await connect.ExecuteAsync($"DELETE FROM CRS_ACCOUNT_ADDRESSES  WHERE CTRL_PERSON_ID = {_db.Param("id")}", param, trn);
             }
 
             // This delete runs for every database kind, after any child deletes above.
