@@ -16,14 +16,12 @@ using CrsWeb.Services.CRS;
 using CrsWeb.Utility;
 using CryptoPackedXml;
 using CryptoServices;
-using CryptoServices.Service;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
-using Sylvan.Data.Excel;
 
 namespace CrsWeb.Controllers;
 
@@ -231,7 +229,7 @@ public partial class StatementController : Controller
 
         // The statement is Ready only if no protocol entry of any attachment is an Error; warnings
         // and other types do not block it. An empty protocol list gives Ready.
-        var updateStatementStatusResult = await _statementService.UpdateStatementStatusAsync(statementId, checkProtocols.All(er => er.Type != CheckErrorType.Error) ? ReportStatus.Ready : ReportStatus.Edit);
+        var updateStatementStatusResult = await _statementService.UpdateStatementStatusAsync(statementId, checkProtocols.All(er => er.Type != ProtocolErrorType.Error) ? ReportStatus.Ready : ReportStatus.Edit);
         if (!updateStatementStatusResult.IsSuccess) return new JsonResponse(updateStatementStatusResult);
 
         var attachmentsResult = await _statementService.GetAttachmentsAsync(statementId, false);
@@ -241,7 +239,7 @@ public partial class StatementController : Controller
             // Each attachment is judged only by its own entries, so an attachment with no entries
             // becomes Ready even when the statement stays Edit. A failure here returns early,
             // leaving earlier attachments already updated.
-            var updateAttachmentStatusResult = await _statementService.UpdateAttachmentStatusAsync(attachment.Id, checkProtocols.Where(er => er.AttachmentId == attachment.Id).All(er => er.Type != CheckErrorType.Error) ? ReportStatus.Ready : ReportStatus.Edit);
+            var updateAttachmentStatusResult = await _statementService.UpdateAttachmentStatusAsync(attachment.Id, checkProtocols.Where(er => er.AttachmentId == attachment.Id).All(er => er.Type != ProtocolErrorType.Error) ? ReportStatus.Ready : ReportStatus.Edit);
             if (!updateAttachmentStatusResult.IsSuccess) return new JsonResponse(updateAttachmentStatusResult);
         }
 

@@ -3,23 +3,10 @@ using Ardalis.Result;
 using Components.Utility;
 
 using ComponentsCommon.Models;
-using ComponentsCommon.DocumentStatus;
 
 using CrsWeb.Models;
-using CrsWeb.Models.Attachment;
-using CrsWeb.Models.AttachmentSporadic;
-using CrsWeb.Models.Catalogs;
 using CrsWeb.Models.Doc;
-using CrsWeb.Models.Documents.Attachment;
-using CrsWeb.Models.DragoManBaseModels;
-using CrsWeb.Models.EdrReport;
-using CrsWeb.Models.Person;
-using CrsWeb.Models.Points;
-using CrsWeb.Models.SmLegalModel;
 using CrsWeb.Models.Statement;
-using CrsWeb.Models.Statement.Reference;
-using CrsWeb.Services.Admin;
-using CrsWeb.Services.Attachment;
 using CrsWeb.Services.CRS;
 using CrsWeb.Services.CRS.SOAP;
 using CrsWeb.Utility;
@@ -37,7 +24,6 @@ using System.Text;
 using System.Threading.Tasks;
 
 using static System.Net.Mime.MediaTypeNames;
-using static CrsWeb.Controllers.StatusesController;
 
 namespace CrsWeb.Controllers {
     public partial class StatementController : Controller
@@ -122,8 +108,7 @@ namespace CrsWeb.Controllers {
                 return new JsonResponse(-2, "Доступ до документу заборонено!");
             }
 
-            var statementSignInfo = await _statementService.GetStatementSignInfoAsync(statementId);
-            return PartialView("ShowSignInfo", statementSignInfo ?? new SignInfo());
+            return await GetSignInfo(statementId);
         }
 
         [HttpPost]
@@ -139,8 +124,7 @@ namespace CrsWeb.Controllers {
                 return new JsonResponse(-2, "Доступ до документу заборонено!");
             }
 
-            var statementSendInfo = await _statementService.GetStatementSendInfoAsync(statementId);
-            return PartialView("ShowSendInfo", statementSendInfo ?? new SendInfo());
+            return await GetSendInfo(statementId);
         }
 
         [HttpPost]
@@ -191,7 +175,7 @@ namespace CrsWeb.Controllers {
             }
             
             
-            var res = await GetStatementReceiptInfoViewModel(statementId, ReceiptType.Receipt1);
+            var res = await ReadStatementReceipt(statementId, ReceiptType.Receipt1);
             return PartialView("ShowReceiptInfo", res);
         }
 
@@ -210,7 +194,7 @@ namespace CrsWeb.Controllers {
             
             
             
-            var res = await GetStatementReceiptInfoViewModel(statementId, ReceiptType.Receipt2);
+            var res = await ReadStatementReceipt(statementId, ReceiptType.Receipt2);
             return PartialView("ShowReceiptInfo",res);
         }
 
@@ -227,8 +211,7 @@ namespace CrsWeb.Controllers {
                 return new JsonResponse(-2, "Доступ до документу заборонено!");
             }
 
-            var attachmentSignInfo = await _statementService.GetAttachmentSignInfoAsync(attachmentId);
-            return PartialView("ShowSignInfo", attachmentSignInfo ?? new SignInfo());
+            return await GetSignDateAndFileName(attachmentId);
         }
 
         [HttpPost]
@@ -244,8 +227,7 @@ namespace CrsWeb.Controllers {
                 return new JsonResponse(-2, "Доступ до документу заборонено!");
             }
 
-            var attachmentSendInfo = await _statementService.GetAttachmentSendInfoAsync(attachmentId);
-            return PartialView("ShowSendInfo", attachmentSendInfo ?? new SendInfo());
+            return await GetSendDateAndFileName(attachmentId);
         }
 
         [HttpPost]
@@ -296,7 +278,7 @@ namespace CrsWeb.Controllers {
             }
             
             
-            var res = await GetAttachmentReceiptInfoViewModel(attachmentId, ReceiptType.Receipt1);
+            var res = await ReadReceipt(attachmentId, ReceiptType.Receipt1);
 
             return PartialView("ShowReceiptInfo", res);
         }
@@ -315,7 +297,7 @@ namespace CrsWeb.Controllers {
             }
             
             
-            var res=await GetStatementReceiptInfoViewModel(statementId, ReceiptType.Receipt2);
+            var res=await ReadStatementReceipt(statementId, ReceiptType.Receipt2);
 
             return PartialView("ShowReceiptInfo", res);
         }

@@ -163,7 +163,7 @@ public partial class StatementController : Controller
 
 		// Only entries of type Error make the statement fail. Warnings are ignored, and an empty
 		// list yields true.
-		return new JsonResponse(getErrorsResult.Value.All(e => e.Type != XsdCheckErrorType.Error));
+		return new JsonResponse(getErrorsResult.Value.All(e => e.Type != ProtocolErrorType.Error));
 	}
 
 	private async Task<string?> GetStatementReceiptHtml(string charCode, long statementId) {
@@ -245,9 +245,9 @@ public partial class StatementController : Controller
 		// Отримуємо відомості про додаток, щоб дізнатися, якій організації він належить.
 		var infoResult = await _statementService.GetAttachmentsStatementInfo(attachmentId);
 
-		// An attachmentId of zero in the lookup result means the attachment was not found. That
+		// A statementId of zero in the lookup result means the attachment was not found. That
 		// case is reported as an error, not as a denial, so no warning is logged.
-		if (infoResult.attachmentId == 0) {
+		if (infoResult.statementId == 0) {
 			return Result.Error("Не вдалося завантажити відомості про документ.");
 
 		}

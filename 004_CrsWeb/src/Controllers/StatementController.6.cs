@@ -30,7 +30,7 @@ namespace CrsWeb.Controllers
             UAOCSPCertInfo ocspInfo = null;
 
             var receipt = await _statementService.GetAttachmentReceiptAsync(attachmentId, receiptType);
-            _crypto.DfsCheckSign(receipt, ref signerCertificate, ref signTimeStamp, ref dataTimeStamp, ref ocspInfo, ref receiptData);
+            _crypto.DfsCheckSign(receipt, out signerCertificate, out signTimeStamp, out dataTimeStamp, out ocspInfo, out receiptData);
             var certInfo = _crypto.GetCertificateInfo(signerCertificate, false);
             var receiptXml = Encoding.GetEncoding("windows-1251").GetString(receiptData);
 
@@ -82,7 +82,7 @@ namespace CrsWeb.Controllers
             UAOCSPCertInfo ocspInfo = null;
 
             var receipt = await _statementService.GetStatementReceiptAsync(statementId, receiptType);
-            _crypto.DfsCheckSign(receipt, ref signerCertificate, ref signTimeStamp, ref dataTimeStamp, ref ocspInfo, ref receiptData);
+            _crypto.DfsCheckSign(receipt, out signerCertificate, out signTimeStamp, out dataTimeStamp, out ocspInfo, out receiptData);
             var certInfo = _crypto.GetCertificateInfo(signerCertificate, false);
             var receiptXml = Encoding.GetEncoding("windows-1251").GetString(receiptData);
 
@@ -149,7 +149,7 @@ namespace CrsWeb.Controllers
             byte[] signerCertificate = null, data = null;
             UATSInfo signTimeStamp = null, dataTimeStamp = null;
             UAOCSPCertInfo ocspInfo = null;
-            _crypto.DfsCheckSign(signedData, ref signerCertificate, ref signTimeStamp, ref dataTimeStamp, ref ocspInfo, ref data);
+            _crypto.DfsCheckSign(signedData, out signerCertificate, out signTimeStamp, out dataTimeStamp, out ocspInfo, out data);
             var certInfo = _crypto.GetCertificateInfo(signerCertificate, false);
 
             var model = new SendInfoViewModel
@@ -188,7 +188,7 @@ namespace CrsWeb.Controllers
             byte[] signerCertificate = null, data = null;
             UATSInfo signTimeStamp = null, dataTimeStamp = null;
             UAOCSPCertInfo ocspInfo = null;
-            _crypto.DfsCheckSign(signedData, ref signerCertificate, ref signTimeStamp, ref dataTimeStamp, ref ocspInfo, ref data);
+            _crypto.DfsCheckSign(signedData, out signerCertificate, out signTimeStamp, out dataTimeStamp, out ocspInfo, out data);
             var certInfo = _crypto.GetCertificateInfo(signerCertificate, false);
 
             var model = new SignInfoViewModel

@@ -9,7 +9,6 @@ using CrsWeb.Models.Statement;
 using CrsWeb.Services;
 using CrsWeb.Services.CRS;
 using CrsWeb.Services.CRS.Licence;
-using CrsWeb.Services.CRS.Paging;
 using CrsWeb.Services.CRS.SOAP;
 using CrsWeb.Utility;
 using CryptoServices;

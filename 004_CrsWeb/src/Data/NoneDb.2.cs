@@ -15,12 +15,12 @@ namespace CrsWeb.Data
         /// Throws synchronously instead of returning a faulted task, so the exception surfaces at
         /// the call itself.
         /// </summary>
-        public Task<IDbConnection> ConnectAsync(Enum name = null)
+        public Task<IDbConnection> ConnectAsync(Enum? name = null)
         {
             throw new NotSupportedException();
         }
 
-        public Task<IDbConnection> ConnectAsync(CancellationToken cancellationToken, Enum name = null)
+        public Task<IDbConnection> ConnectAsync(CancellationToken cancellationToken, Enum? name = null)
         {
             throw new NotSupportedException();
         }
@@ -31,6 +31,18 @@ namespace CrsWeb.Data
         }
 
         public Task<IDbConnection> ConnectAsync(CancellationToken cancellationToken, string name)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool ContainsName(string name) => false;
+
+        public Task WriteAsync<T>(IDbConnection connection, string targetTableName, IList<T> data, IList<ColumnToPropertyMapping>? mappings = null)
+        {
+            throw new NotSupportedException();
+        }
+
+        public Task WriteTableAsync(IDbConnection connection, DataTable table, string? targetTableName = null, IList<ColumnToPropertyMapping>? mappings = null)
         {
             throw new NotSupportedException();
         }

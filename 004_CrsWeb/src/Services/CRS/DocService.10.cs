@@ -1,13 +1,5 @@
 using ComponentsCommon.Interfaces;
-using CrsLicence.Crs.Models;
-using CrsLicence.Mapper;
 using CrsWeb.Models.Doc;
-using CrsWeb.Models.Enums;
-using CrsWeb.Models.Reports;
-using CrsWeb.Repositories.Interfaces.Xml;
-using CrsWeb.Services.FileServices;
-using CrsWeb.Services.Files;
-using CrsWeb.Services.ZIP;
 using Dapper;
 using Microsoft.Extensions.Logging;
 using System;

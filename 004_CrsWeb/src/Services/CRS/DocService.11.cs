@@ -1,6 +1,5 @@
 using System.Data;
 using System.Xml.Serialization;
-using Components.Extensions;
 using ComponentsCommon.Interfaces;
 using CrsWeb.Models.Doc;
 using Dapper;

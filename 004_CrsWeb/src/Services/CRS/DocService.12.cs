@@ -5,9 +5,8 @@ using System.Data.Common;
 using System.Xml.Serialization;
 namespace CrsWeb.Services.CRS
 {
-    public class DocService : IDocService
+    public partial class DocService : IDocService
     {
-        private readonly ComponentsCommon.Interfaces.IDb _db;
 
         /// <summary>
         /// Returns one Person per report Id found. Names are loaded with a second query on the same

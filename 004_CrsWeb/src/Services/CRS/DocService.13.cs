@@ -8,8 +8,7 @@ using System.Text;
 using System.Threading.Tasks;
 
 namespace CrsWeb.Services.CRS {
-    public class DocService : IDocService {
-        private readonly IDb _db;
+    public partial class DocService : IDocService {
 
         private async Task<List<Models.Doc.Name>> GetNamesRepDataAsync(long? accRepId, long? ctrlPerson, IDbConnection connect) {
             // The four LEFT JOINs multiply rows: a name with 2 titles, 3 middle names, 1

@@ -6,7 +6,6 @@ namespace CrsWeb.Services.CRS
 {
     public partial class DocService : IDocService
     {
-        private readonly IDb _db;
         private async Task<Dictionary<long, List<CrsWeb.Models.Doc.Name>>> GetIndividualNamesRepDataAsync(long repFiId, System.Data.IDbConnection connect)
         {
             string sql = $@"SELECT

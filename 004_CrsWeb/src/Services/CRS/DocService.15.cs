@@ -1,10 +1,5 @@
-using ComponentsCommon.Classes;
 using ComponentsCommon.Interfaces;
 using CrsWeb.Models.Doc;
-using CsLicence.Classes;
-using CSPLibNET6.Classes;
-using CSPLibNET6.Data.Imp.Pgsql;
-using CSPLibNET6.Extentions;
 using Dapper;
 using Npgsql;
 using Quartz;

@@ -1,11 +1,9 @@
 using CrsWeb.Models.Doc;
-using CSPLibNET6;
 using Dapper;
+using ComponentsCommon.Interfaces;
 using CrsWeb.Models;
 using System.Linq;
-using ComponentsCommon.DateTimeCustom;
 using Components;
-using ComponentsCommon.ObjectMappers;
 
 namespace CrsWeb.Services.CRS
 {

@@ -1,7 +1,5 @@
 using Ardalis.Result;
 using ComponentsCommon.Interfaces;
-using CrsWeb.Models.Acc;
-using CrsWeb.Models.Def;
 using CrsWeb.Models.Doc;
 using Dapper;
 using Microsoft.Extensions.Localization;
@@ -162,7 +160,7 @@ namespace CrsWeb.Services.CRS
 
                     // Names are loaded with a separate query for each person, after the merge, so
                     // they are not multiplied by the join rows.
-                    var controllingPersonIndividualNames = await GetNamesRepDataAsync(ctrlgPersonIndividualId: accMsg.Id, connect: connect);
+                    var controllingPersonIndividualNames = await GetNamesRepDataAsync(accRepId: null, ctrlPerson: accMsg.Id, connect: connect);
                     controllingPersonIndividual.Name = controllingPersonIndividualNames;
                 }
             }

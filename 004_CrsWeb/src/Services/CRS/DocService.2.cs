@@ -2,6 +2,7 @@ using Ardalis.Result;
 using ComponentsCommon.Extensions;
 using ComponentsCommon.Interfaces;
 using CrsWeb.Models.Doc;
+using CrsWeb.Models.Docs;
 using CrsWeb.Models.Org;
 using CrsWeb.Utility;
 using Dapper;
@@ -118,7 +119,7 @@ namespace CrsWeb.Services.CRS
 				Contact = org.Contacts,
 				Timestamp = DateTime.Now,
 				ReportInfos = listReportInfo,
-				Status = CrsReportStatus.New,
+				Status = (int)ReportStatus.New,
 				DocStan = type == CrsMessageTypeIndic.CRS702 ? DocStan.Z : DocStan.HZ
 			};
 
@@ -450,8 +451,8 @@ namespace CrsWeb.Services.CRS
 						// оновлення статусу звіту
 						var parameters = new DynamicParameters();
 
-						// The status becomes Loaded only after all the data steps have run.
-						parameters.Add("Status", (int)CrsReportStatus.Loaded);
+						// The status becomes Imported only after all the data steps have run.
+						parameters.Add("Status", (int)ReportStatus.Imported);
 						parameters.Add("Timestamp", DateTime.Now);
 						parameters.Add("Id", crsReport.Id);
 						await connect.ExecuteAsync($"UPDATE CRS_REPORTS SET STATUS = {_db.Param("Status")}, TIME_STAMP = {_db.Param("Timestamp")} WHERE ID = {_db.Param("Id")}", parameters, trn);

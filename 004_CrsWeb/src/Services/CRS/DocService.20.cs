@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using CrsWeb.Models.Doc;
-using CrsWeb.Models.Entity;
-using CrsWeb.Options;
-using CrsWeb.Services.MapProfile;
 using ComponentsCommon.Interfaces;
 using Dapper;
-using Global.Interfaces;
 using System.Data;
 using static ComponentsCommon.Interfaces.DbExtension;
 
@@ -82,7 +78,7 @@ public partial class DocService : IDocService
 		foreach (long accountId in accountIds)
 		{
 			repParam.Add("item" + i, accountId);
-			sqlQueryPersons += (i > 0 ? "," : String.Empty) + Param(_db, "item" + i);
+			sqlQueryPersons += (i > 0 ? "," : String.Empty) + _db.Param("item" + i);
 			i++;
 		}
 		sqlQueryPersons += ")";
@@ -263,11 +259,11 @@ public partial class DocService : IDocService
 	{
 		// SQL-запрос для обновления данных о финансовой организации-отчетчике
 		var sqlQuery = @$"UPDATE CRS_REPORTING_FI SET
-									DOC_TYPE_INDIC = {Param(_db, "DOC_TYPE_INDIC")},
-									DOC_REF_ID = {Param(_db, "DOC_REF_ID")},
-									CORR_DOC_REF_ID = {Param(_db, "CORR_DOC_REF_ID")},
-									NAME = {Param(_db, "NAME")}
-								WHERE REPORT_ID = {Param(_db, "REPORT_ID")}";
+									DOC_TYPE_INDIC = {_db.Param("DOC_TYPE_INDIC")},
+									DOC_REF_ID = {_db.Param("DOC_REF_ID")},
+									CORR_DOC_REF_ID = {_db.Param("CORR_DOC_REF_ID")},
+									NAME = {_db.Param("NAME")}
+								WHERE REPORT_ID = {_db.Param("REPORT_ID")}";
 
 		// Параметры для SQL-запроса
 		var repParam = new DynamicParameters();
@@ -298,7 +294,7 @@ public partial class DocService : IDocService
 		// the further details update is skipped.
 		long? repFiId = await connect.QueryFirstOrDefaultAsync<long?>(
 			"SELECT ID FROM CRS_REPORTING_FI " +
-				$"WHERE REPORT_ID = {Param(_db, "REPORT_ID")}", 
+				$"WHERE REPORT_ID = {_db.Param("REPORT_ID")}", 
 					new { REPORT_ID = repId }, trn);
 
 		// Обновляем данные об отчетчике

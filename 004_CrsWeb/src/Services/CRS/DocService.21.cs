@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using ComponentsCommon.Interfaces;
 using Ardalis.Result;
-using CrsWeb.Models.CRS;
 using Microsoft.Extensions.Logging;
 using CrsWeb.Models.Doc;
 using CrsWeb.Models.Docs;
@@ -31,7 +30,7 @@ public partial class DocService : IDocService
                 switch (id.Action)
                 {
                     case RecordAction.Added:
-                        await AddTinRepDataAsync(id.Value, id.IssuedBy?.ToString(), id.INType, id.IsVerified, repFiId: repFiId, connect: connect, trn: trn);
+                        await AddTinRepDataAsync(id.Value, id.IssuedBy?.ToString(), id.INType, id.IsVerified, repFiId: repFiId, accRepId: null, ctrlPerson: null, connect: connect, trn: trn);
                         break;
 
                     case RecordAction.Edited:

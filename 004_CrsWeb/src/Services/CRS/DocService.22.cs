@@ -6,20 +6,14 @@ using System.Text.RegularExpressions;
 using Ardalis.Result;
 using ComponentsCommon.Extensions;
 using ComponentsCommon.Interfaces;
-using CrsWeb.Db;
 using CrsWeb.Extensions;
-using CrsWeb.Interfaces;
 using CrsWeb.Models;
-using CrsWeb.Models.Crs;
 using CrsWeb.Models.Doc;
-using CrsWeb.Models.PagingModels;
 using CrsWeb.Utility;
-using CrsWeb.ViewModels;
 using Dapper;
 using Microsoft.AspNetCore.Http.Extensions;
 using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Logging;
-using ServiceReference;
 using Quartz.Util;
 
 namespace CrsWeb.Services.CRS;
@@ -34,7 +28,7 @@ public partial class DocService : IDocService
 	/// </summary>
 	public async Task<Result<IEnumerable<ProtocolError>>> CheckAsync(long reportId)
 	{
-		Result<CrsReportDataModel> report2 = await GetReportDataAsync(reportId, getAccounts: true);
+		Result<CrsReportDataModel> report2 = await GetReportDataAsync(reportId, includeAccounts: true);
 		if (!report2.IsSuccess)
 		{
 			return report2.Map((Func<CrsReportDataModel, IEnumerable<ProtocolError>>)null);

@@ -1,5 +1,4 @@
 using System.Text.RegularExpressions;
-using Components.Config;
 using ComponentsCommon.Interfaces;
 using CrsWeb.Models.Doc;
 using Dapper;
@@ -196,7 +195,7 @@ namespace CrsWeb.Services.CRS
         /// When no report row matches, or on any error, both fields come back null, so a null date
         /// alone does not show that the report exists.
         /// </summary>
-        public async Task<(DateTime? Date, string? FileName)> GetSignDateAndFileName(long reportId)
+        public async Task<(DateTime? signDate, string? FileName)> GetSignDateAndFileName(long reportId)
         {
             try
             {
@@ -212,7 +211,7 @@ namespace CrsWeb.Services.CRS
             }
         }
 
-        public async Task<(DateTime? Date, string? FileName)> GetSendDateAndFileName(long reportId)
+        public async Task<(DateTime? sendDate, string? FileName)> GetSendDateAndFileName(long reportId)
         {
             try
             {
@@ -228,7 +227,7 @@ namespace CrsWeb.Services.CRS
             }
         }
 
-        public async Task<(DateTime? Date, string? FileName, string? EDRPOU)> GetNotificationDateFileNameEdrpou(long reportId)
+        public async Task<(DateTime? receiptDate, string? FileName, string? CompanyCode)> GetNotificationDateFileNameEdrpou(long reportId)
         {
             try
             {
@@ -244,7 +243,7 @@ namespace CrsWeb.Services.CRS
             }
         }
 
-        public async Task<(DateTime? Date, string? FileName, string? EDRPOU)> GetReceiptDateFileNameEdrpou(long reportId, SOAP.ReceiptType receiptType)
+        public async Task<(DateTime? receiptDate, string? FileName, string? CompanyCode)> GetReceiptDateFileNameEdrpou(long reportId, SOAP.ReceiptType receiptType)
         {
             try
             {

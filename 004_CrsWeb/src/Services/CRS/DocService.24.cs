@@ -1,6 +1,4 @@
 using Components;
-using CrsWeb.Models.Doc.v200;
-using CrsWeb.Models.ENUMs;
 using Microsoft.Extensions.Caching.Distributed;
 using Microsoft.Extensions.Options;
 using Serilog;

@@ -2,7 +2,6 @@ using ComponentsCommon.Extensions;
 using CrsWeb.Models.Doc;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
-using Sylvan.Data.Excel;
 using System.Xml.Serialization;
 namespace CrsWeb.Services.CRS;
 public partial class DocService : IDocService

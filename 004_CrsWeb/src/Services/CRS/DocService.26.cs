@@ -1,6 +1,4 @@
 using ComponentsCommon.Interfaces;
-using CrsWeb.Helpers;
-using CrsWeb.Models.CRS;
 using CrsWeb.Models.Doc;
 using Dapper;
 using System.Text.RegularExpressions;
@@ -134,6 +132,22 @@ namespace CrsWeb.Services.CRS
                 return matches;
             }
             return true;
+        }
+
+        /// <summary>
+        /// Structure patterns of identification numbers by issuing country: TINs of individuals and
+        /// INs of organisations. Countries without an entry are not checked.
+        /// </summary>
+        private static Dictionary<CrsCountryCode, (List<string> TinPatterns, List<string> InPatterns)> GenerateTinInPatterns()
+        {
+            return new Dictionary<CrsCountryCode, (List<string> TinPatterns, List<string> InPatterns)>
+            {
+                // TIN: RNOKPP (10 digits), passport series and number, or ID-card number (9 digits).
+                // IN: EDRPOU code (8 digits) or the RNOKPP of a sole proprietor.
+                [CrsCountryCode.UA] = (
+                    [@"^[0-9]{10}$", @"^[АБВГДЕЄЖЗИІКЛМНОПРСТУФХЦЧШЩЮЯ]{2}[0-9]{6}$", @"^[0-9]{9}$"],
+                    [@"^[0-9]{8}$", @"^[0-9]{10}$"])
+            };
         }
     }
 }

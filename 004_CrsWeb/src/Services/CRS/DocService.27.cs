@@ -1,8 +1,6 @@
 using ComponentsCommon.Interfaces;
 
 using CrsWeb.Models.Doc;
-using CrsWeb.Models.Doc.Xml;
-using CrsWeb.Services.Reports;
 using CryptoServices;
 using Dapper;
 
@@ -10,8 +8,6 @@ using System.Data;
 using System.Security.Claims;
 using System.Xml.Serialization;
 
-using static ComponentsCommon.Utils.Utils;
-using static CrsWeb.Models.Doc.Xsd.CrsKaznXsd;
 
 namespace CrsWeb.Services.CRS
 {

@@ -1,6 +1,4 @@
 using ComponentsCommon.Interfaces;
-using CrsLicence;
-using CrsWeb.DataEntities;
 using CrsWeb.Models.Doc;
 using Dapper;
 using Microsoft.Extensions.Options;
@@ -153,38 +151,6 @@ namespace CrsWeb.Services.CRS
                     await AddPaymentRepDataAsync(payment, id, connect, trn);
                 }
             }
-        }
-
-        protected async Task AddCtrlgPersonRepDataAsync(ControllingPerson person, long? accRepId, IDbConnection connect, IDbTransaction trn)
-        {
-            // Saves one controlling person linked to an account report, then its organisation or
-            // individual record keyed by the new person ID.
-            var sql = @$"INSERT INTO CRS_CONTROLLING_PERSONS
-                (CRSACCOUNTREPORT_ID, ISJUR, ACTION, OLD_DOCREF_ID, CTRL_PERS_TYPE)
-                VALUES({_db.Param("CRSACCOUNTREPORT_ID")}, {_db.Param("ISJUR")}, {_db.Param("ACTION")}, {_db.Param("OLD_DOCREF_ID")}, {_db.Param("CTRL_PERS_TYPE")})
-                {_db.Returning("ID")}";
-
-            var parameters = new DynamicParameters();
-            parameters.Add("ID", null, direction: ParameterDirection.Output, dbType: DbType.Int64);
-            parameters.Add("CRSACCOUNTREPORT_ID", accRepId);
-            parameters.Add("ISJUR", person.IsJur == true ? 1 : 0);
-            // The action is stored as a small integer, so RecordAction values must fit in Int16.
-            parameters.Add("ACTION", (int)person.Action, dbType: DbType.Int16);
-            parameters.Add("OLD_DOCREF_ID", person.OldDocRefIdValue);
-            // CtrlgPersonType must have a value; calling .Value on a null nullable throws and the
-            // caller's transaction is left to handle the failure.
-            parameters.Add("CTRL_PERS_TYPE", person.CtrlgPersonType.Value.ToString());
-
-            await connect.ExecuteAsync(sql, parameters, trn);
-            var id = parameters.Get<long>("ID");
-
-            // Here the report ID is passed as null and the person ID is given, the reverse of the
-            // account holder case, so the record attaches to the person and not to the report.
-            if (person.IsJur)
-                await AddOrganisationRepDataAsync(person.Organisation, null, id, connect, trn);
-            else
-                await AddIndividualRepDataAsync(person.Individual, null, id, connect, trn);
-
         }
     }
 }

@@ -1,8 +1,8 @@
 using System.Data;
+using ComponentsCommon.Interfaces;
 using System.Linq.Expressions;
 using CrsWeb.Models.Doc;
 using Dapper;
-using AccountRegistration = CrsWeb.Models.Doc.AccountRegistration;
 
 namespace CrsWeb.Services.CRS
 {
@@ -12,7 +12,7 @@ namespace CrsWeb.Services.CRS
 		/// The person row and its linked records are written on the caller's connection and
 		/// transaction, so the caller decides whether the whole set is committed or rolled back.
 		/// </summary>
-		private async Task AddControllingPerson(ControllingPerson person, long? accRepId, IDbConnection connect, IDbTransaction trn)
+		private async Task AddCtrlgPersonRepDataAsync(ControllingPerson person, long? accRepId, IDbConnection connect, IDbTransaction trn)
 		{
 			string SQL =
 					$@"INSERT INTO CRS_CTRL_PERSON 
@@ -90,30 +90,6 @@ namespace CrsWeb.Services.CRS
 				// the third argument, with null in the second.
 				await AddIndividualRepDataAsync(person.Individual, null, id, connect, trn);
 			}
-		}
-
-		private async Task Add701(Name name, long? repFiId, long? accRepId, long? ctrlPerson, IDbConnection connect, IDbTransaction trn)
-		{
-			string SQL =
-					$@"INSERT INTO CRS_INDIVIDUAL_REP_DATA 
-					   (REPORTING_FI_ID, ACCOUNT_REPORTS_ID, CRS_CTRL_PERSON_ID, CRS_ISSUED_BY_ID, CITY, COUNTRY_SUBENTITY)
-					   VALUES ({_db.Param("REPORTING_FI_ID")}, {_db.Param("ACCOUNT_REPORTS_ID")}, {_db.Param("CTRL_PERSON")}, null, null, null) 
-					   {_db.Returning("ID")} ";
-
-			DynamicParameters parametrs = new DynamicParameters();
-
-			// 704.1: Добавляем выходной параметр для получения сгенерированного ID
-			parametrs.Add("ID", dbType: DbType.Int64, direction: ParameterDirection.Output);
-			parametrs.Add("REPORTING_FI_ID", repFiId);
-			parametrs.Add("ACCOUNT_REPORTS_ID", accRepId);
-			parametrs.Add("CTRL_PERSON", ctrlPerson);
-			
-			// 704.1: Получаем ID через выходной параметр
-			await connect.ExecuteAsync(SQL, parametrs, trn);
-			long id = parametrs.Get<long>("ID");
-
-			// The name is linked through the ID just generated for the new row.
-			await AddName(name, null, id, connect, trn);
 		}
 	}
 }

@@ -3,11 +3,6 @@ using ComponentsCommon.Interfaces;
 using CrsWeb.Models.Doc;
 using Dapper;
 using Ardalis.Result;
-using CryptoServices.Interfaces;
-using CrsWeb.Helper;
-using CrsWeb.Utilities;
-using CrsWeb.Models.Helper.CRS;
-using CrsWeb.Models.Helper.Vali;
 
 namespace CrsWeb.Services.CRS
 {
@@ -18,7 +13,7 @@ namespace CrsWeb.Services.CRS
         /// Inserts one name with its child rows. Whichever of repFiId, accRepId and ctrlPerson is
         /// non-null links the name to its owner; the rest are stored as null.
         /// </summary>
-        private async Task AddNameInfoDataAsync(Name name, long? repFiId, long? accRepId, long? ctrlPerson, System.Data.IDbConnection connect, System.Data.IDbTransaction trn)
+        private async Task AddNamesRepDataAsync(Name name, long? repFiId, long? accRepId, long? ctrlPerson, System.Data.IDbConnection connect, System.Data.IDbTransaction trn)
         {
             // Placeholder and RETURNING syntax come from _db, so the same text runs on PostgreSQL
             // or SQL Server; parameter names here must match the para.Add keys exactly.

@@ -1,11 +1,8 @@
 using ComponentsCommon.Interfaces;
-using ComponentsCommon.UserLink;
-using ComponentsCommon.Utils;
 using Dapper;
 using Ardalis.Result;
 using CrsWeb.Models.Doc;
 using CrsWeb.Services.CRS.SOAP;
-using CrsWeb.Settings;
 using CryptoServices;
 using Components;
 using System.Text;
@@ -21,7 +18,7 @@ namespace CrsWeb.Services.CRS
 		/// keys are ignored, as are empty values. Any failure is logged and returned as an error
 		/// result.
 		/// </summary>
-		public async Task<Result<Tuple<int, List<AccountViewModel>>>> GetAccountsAsync(long reportingFiId, int start, int length, List<Tuple<string, Components.HtmlHelpers.DataTablesSearch>> searches, List<Components.HtmlHelpers.DataTablesOrder> order)
+		public async Task<Result<Tuple<int, List<AccountViewModel>>>> GetAccountsViewModelAsync(long reportingFiId, int start, int length, List<Tuple<string, Components.HtmlHelpers.DataTablesSearch>> searches, List<Components.HtmlHelpers.DataTablesOrder> order)
 		{
 			try
 			{
@@ -258,7 +255,7 @@ GROUP BY a.ID, a.ACCOUNT_NUMBER, a.ISJUR,
 		/// Returns null when fetching, signature checking or parsing fails; the error is only
 		/// logged.
 		/// </summary>
-		public async Task<ReceiptFirstViewModel?> GetFirstReceiptAsync(long reportId)
+		public async Task<ReceiptFirstViewModel?> ViewProtocolKvt1Async(long reportId)
 		{
 			ReceiptFirstViewModel? kvt1 = null;
 
@@ -277,7 +274,7 @@ GROUP BY a.ID, a.ACCOUNT_NUMBER, a.ISJUR,
 			return kvt1;
 		}
 
-		public async Task<ReceiptSecondViewModel?> GetSecondReceiptAsync(long reportId)
+		public async Task<ReceiptSecondViewModel?> ViewProtocolKvt2Async(long reportId)
 		{
 			ReceiptSecondViewModel? kvt2 = null;
 

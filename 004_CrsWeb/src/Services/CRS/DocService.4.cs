@@ -418,38 +418,6 @@ WHERE EXISTS (
 
         #region Reporting FI calc data insert
         /// <summary>
-        /// Додавання таблиці Reporting_Fi Rep
-        /// </summary>
-        /// <param name="repInfo"></param>
-        /// <param name="repId"></param>
-        /// <param name="connect"></param>
-        /// <param name="trn"></param>
-        /// <returns></returns>
-        private async Task AddReportingFIDataAsync(CrsReportInfoDataModel repInfo, long repId, IDbConnection connect, IDbTransaction trn)
-        {
-            string commandName = $@"INSERT INTO CRS_REPORTING_FI
-                (DOC_TYPE_INDIC, DOC_REF_ID, CORR_MESSAGE_REF_ID, CORR_DOC_REF_ID, DOC_RES_COUNTRY_CODE, TIN, ISSUED_BY, REPORT_ID)
-                VALUES({_db.Param("DocTypeIndic")}, {_db.Param("DocRefId")}, {_db.Param("CorrMessageRefId")}, 
-                        {_db.Param("CorrDocRefId")}, {_db.Param("ResCountryCode")}, {_db.Param("Tin")}, {_db.Param("IssuedBy")}, {_db.Param("RepId")}); {_db.SelectIdWithInsert}";
-
-            // The insert and the id select run as one command, so the new CRS_REPORTING_FI id
-            // comes back in the same round trip and is used as the parent key for the child rows.
-            long repFiId = await connect.QuerySingleAsync<long>(commandName, new
-            {
-                DocTypeIndic = repInfo.DocInfo.DocSpec.DocTypeIndic.ToString(),
-                DocRefId = repInfo.DocInfo.DocSpec.DocRefId,
-                CorrMessageRefId = repInfo.DocInfo.DocSpec.CorrMessageRefId,
-                CorrDocRefId = repInfo.DocInfo.DocSpec.CorrDocRefId,
-                ResCountryCode = repInfo.FIInfo.ResCountryCode != null && repInfo.FIInfo.ResCountryCode.Count > 0 ? repInfo.FIInfo.ResCountryCode[0].ToString() : null,
-                Tin = repInfo.FIInfo.In != null && repInfo.FIInfo.In.Count > 0 ? repInfo.FIInfo.In[0].Value : null,
-                IssuedBy = repInfo.FIInfo.In != null && repInfo.FIInfo.In.Count > 0 && repInfo.FIInfo.In[0].IssuedBy.HasValue ? repInfo.FIInfo.In[0].IssuedBy.Value.ToString() : null,
-                RepId = repId
-            }, trn);
-
-            await AddReportingFIInfoDataAsync(repInfo.FIInfo, repFiId, connect, trn);
-        }
-
-        /// <summary>
         /// Додавання даних про фінансову організацію
         /// </summary>
         /// <param name="org"></param>

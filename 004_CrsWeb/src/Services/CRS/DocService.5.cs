@@ -2,7 +2,6 @@ using ComponentsCommon.Interfaces;
 using Dapper;
 using System.Data;
 using CrsWeb.Models.Doc;
-using CrsWeb.Models.Rep;
 
 namespace CrsWeb.Services.CRS
 {

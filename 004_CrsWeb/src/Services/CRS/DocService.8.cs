@@ -1,7 +1,6 @@
 using Ardalis.Result;
 using ComponentsCommon.Interfaces;
 using CrsWeb.Models.Doc;
-using CrsWeb.ServiceModels.CRS;
 using Dapper;
 using System.Diagnostics;
 using System.Xml.Serialization;

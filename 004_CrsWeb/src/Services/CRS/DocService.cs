@@ -9,7 +9,7 @@ namespace CrsWeb.Services.CRS
 {
     public partial class DocService : IDocService
     {
-        private readonly Dictionary<CrsCountryCode, (List<string>, List<string>)> _tinInPatterns;
+        private readonly Dictionary<CrsCountryCode, (List<string> TinPatterns, List<string> InPatterns)> _tinInPatterns;
         private readonly IDb _db;
         private readonly ILogger<DocService> _logger;
         private readonly ICrypto _crypto;
@@ -62,7 +62,7 @@ namespace CrsWeb.Services.CRS
                         // Each institution and its accounts are written on the same connection and
                         // transaction, so a failure in any of them rolls back the whole report.
                         foreach (CrsReportInfoDataModel info in model.ReportInfos)
-                            await AddReportingFIDataAsync(info, repId, connect, trn);
+                            await AddReportingFIDataAsync(repId, info, connect, trn);
                     }
 
                     // Commit comes before setting model.Id, so the model gets an ID only when the

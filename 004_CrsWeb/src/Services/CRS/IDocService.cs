@@ -295,14 +295,14 @@ namespace CrsWeb.Services.CRS
         /// </summary>
         /// <param name="reportId">Id заявления</param>
         /// <returns>ReceiptFirstViewModel</returns>
-        Task<ReceiptFirstViewModel> ViewProtocolKvt1Async(long reportId);
+        Task<ReceiptFirstViewModel?> ViewProtocolKvt1Async(long reportId);
 
         /// <summary>
         /// Получение данных квитанции протокола загрузки
         /// </summary>
         /// <param name="reportId">Id заявления</param>
         /// <returns>ReceiptSecondViewModel</returns>
-        Task<ReceiptSecondViewModel> ViewProtocolKvt2Async(long reportId);
+        Task<ReceiptSecondViewModel?> ViewProtocolKvt2Async(long reportId);
 
         /// <summary>
         /// Функция определяет можно ли изменить статус заявления после проверки

@@ -349,14 +349,14 @@ namespace CrsWeb.Services.CRS
         /// </summary>
         /// <param name="statementId">Id заявления</param>
         /// <returns>ReceiptFirstViewModel</returns>
-        Task<ReceiptFirstViewModel> ViewStatementProtocolKvt1Async(long statementId);
+        Task<ReceiptFirstViewModel?> ViewStatementProtocolKvt1Async(long statementId);
 
         /// <summary>
         /// Получение данных квитанции протокола загрузки
         /// </summary>
         /// <param name="statementId">Id заявления</param>
         /// <returns>ReceiptSecondViewModel</returns>
-        Task<ReceiptSecondViewModel> ViewStatementProtocolKvt2Async(long statementId);
+        Task<ReceiptSecondViewModel?> ViewStatementProtocolKvt2Async(long statementId);
 
         /// <summary>
         /// Получить информацию из базы о квитанции
@@ -371,7 +371,7 @@ namespace CrsWeb.Services.CRS
         /// </summary>
         /// <param name="attachmentId">Id приложения</param>
         /// <returns>ReceiptFirstViewModel</returns>
-        Task<ReceiptFirstViewModel> ViewAttachmentProtocolKvt1Async(long attachmentId);
+        Task<ReceiptFirstViewModel?> ViewAttachmentProtocolKvt1Async(long attachmentId);
 
         /// <summary>
         /// Получить информацию из базы о квитанции

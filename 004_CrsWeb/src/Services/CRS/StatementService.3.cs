@@ -16,7 +16,7 @@ public partial class StatementService: IStatementService
     /// </summary>
     /// <param name="attachmentId">Id документа довільного формату</param>
     /// <returns>(OriginalFileName, FileBytes)</returns>
-    public async Task<Ardalis.Result.Result<(string OriginalFileName, byte[] FileBytes)>> GetAttachmentFileAsync(long attachmentId)
+    public async Task<Ardalis.Result.Result<(string, byte[])>> GetAttachmentFileAsync(long attachmentId)
     {
         // Each method opens its own connection and disposes it on exit, so no connection is shared
         // between calls.
@@ -203,7 +203,7 @@ public partial class StatementService: IStatementService
     }
     
     // разом з інформацією про декларацію отримати інформацію про документ довільного формату
-    public async Task<(long Id, long orgMainCode, string edrpouSender)> GetAttachmentsStatementInfo(long attachmentId)
+    public async Task<(long statementId, long orgCode, string edrpou)> GetAttachmentsStatementInfo(long attachmentId)
     {
         // The lookup joins the attachment to its parent statement through PARENT_CODE and returns
         // the parent's fields.

@@ -1,6 +1,4 @@
 using ComponentsCommon.Interfaces;
-using ComponentsCommon.Services.SOAP.PESC;
-using CrsWeb.Common.Services;
 using CrsWeb.Models.Doc;
 using CrsWeb.Models.Docs;
 using CrsWeb.Models.Statement;
@@ -406,89 +404,6 @@ namespace CrsWeb.Services.CRS
 		}
 
 		/// <summary>
-		/// This method returns an empty model instead of an error result when the statement cannot
-		/// be loaded. Receipt and decision lookups are not wrapped in try, so a missing receipt row
-		/// throws out of this method.
-		/// </summary>
-		public async Task<ReceiptFirstViewModel> ViewStatementProtocolKvt1Async(long statementId)
-		{
-			var model = new ReceiptFirstViewModel();
-
-			var statementResult = await GetStatementData(statementId);
-			if (!statementResult.IsSuccess)
-			{
-				return model;
-			}
-			var statement = statementResult.Value;
-			
-			using IDbConnection connect = await _db.ConnectAsync();
-		
-			var sql = $"{DocStatementModel.SqlForView(_db)} WHERE m.STATEMENTID = {_db.Param(nameof(statementId))}";
-			var viewModel = await connect.QueryFirstOrDefaultAsync<DocStatementViewModel>(sql, new { statementId });
-			var data = await GetStatementReceiptAsync(statementId, SOAP.ReceiptType.Fisrt);
-			// receiptModel may be null, so Errors falls back to an empty sequence.
-			var receiptModel = BarcodeService.ReadKvt1(data);
-			var decision = await GetDecisionByStmtId(statementId);
-
-			model.Statement = statement;
-			model.Receipt = receiptModel;
-			model.Decision = decision.Value;
-			model.Errors = receiptModel?.Errors ?? Enumerable.Empty<IErrorModel>();
-
-			return model;
-		}
-
-		/// <summary>
-		/// This works the same way as the statement version, but it loads no decision.
-		/// </summary>
-		public async Task<ReceiptFirstViewModel> ViewAttachmentProtocolKvt1Async(long attachmentId)
-		{
-			var model = new ReceiptFirstViewModel();
-			var attachmentResult = await GetAttachmentData(attachmentId);
-			if (!attachmentResult.IsSuccess)
-			{
-				return model;
-			}
-			var attachment = attachmentResult.Value;
-			var data = await GetAttachmentReceiptAsync(attachmentId, SOAP.ReceiptType.Fisrt);
-			var receiptModel = BarcodeService.ReadKvt1(data);
-
-			model.Attachment = attachment;
-			model.Receipt = receiptModel;
-			model.Errors = receiptModel?.Errors ?? Enumerable.Empty<IErrorModel>();
-
-			return model;
-		}
-
-		public async Task<ReceiptSecondViewModel> ViewStatementProtocolKvt2Async(long statementId)
-		{
-			var model = new ReceiptSecondViewModel();
-
-			var statementResult = await GetStatementData(statementId);
-			if (!statementResult.IsSuccess)
-			{
-				return model;
-			}
-			var statement = statementResult.Value;
-
-			using IDbConnection connect = await _db.ConnectAsync();
-		
-			var sql = $"{DocStatementModel.SqlForView(_db)} WHERE m.STATEMENTID = {_db.Param(nameof(statementId))}";
-			var viewModel = await connect.QueryFirstOrDefaultAsync<DocStatementViewModel>(sql, new { statementId });
-			var data = await GetStatementReceiptAsync(statementId, SOAP.ReceiptType.Second);
-			var receiptModel = BarcodeService.ReadKvt2(data);
-			var decision = await GetDecisionByStmtId(statementId);
-
-			model.Statement = statement;
-			model.Receipt = receiptModel;
-			model.Decision = decision.Value;
-			model.Errors = receiptModel?.Errors ?? Enumerable.Empty<IErrorModel>();
-
-			return model;
-		}
-
-
-		/// <summary>
 		/// This method throws when no receipt of the given type exists, because QueryFirstAsync
 		/// needs at least one row. It has no try block, so callers get the exception itself.
 		/// </summary>
@@ -520,7 +435,7 @@ namespace CrsWeb.Services.CRS
 			return data;
 		}
 
-		public async Task<(DateTime? SignDate, string FileName)> GetStatementSignDateAndFileName(long statementId)
+		public async Task<(DateTime? signDate, string FileName)> GetStatementSignDateAndFileName(long statementId)
 		{
 			try
 			{

@@ -1,9 +1,7 @@
 using ComponentsCommon.Interfaces;
-using CrsWeb.Models.Types;
 using CrsWeb.Models.Doc;
 using CrsWeb.Services.CRS.SOAP;
 using Dapper;
-using CrsWeb.Models.FindModels;
 using Ardalis.Result;
 using System.Data;
 using System.Text;
@@ -22,7 +20,7 @@ namespace CrsWeb.Services.CRS
         /// Отримання дати підписання документу довільного формату та імені файлу
         /// </summary>
         /// <param name="attachmentId">ідентифікатор документа довільного формату</param>
-        public async Task<(DateTime? SignDate, string? FileName)> GetAttachmentSignDateAndFileName(long attachmentId)
+        public async Task<(DateTime? signDate, string? FileName)> GetAttachmentSignDateAndFileName(long attachmentId)
         {
             try
             {
@@ -80,7 +78,7 @@ namespace CrsWeb.Services.CRS
         /// Отримання дати відправлення заяви та імені файлу
         /// </summary>
         /// <param name="statementId">ідентифікатор заяви</param>
-        public async Task<(DateTime? SendDate, string? FileName)> GetStatementSendDateAndFileName(long statementId)
+        public async Task<(DateTime? sendDate, string? FileName)> GetStatementSendDateAndFileName(long statementId)
         {
             try
             {
@@ -106,7 +104,7 @@ namespace CrsWeb.Services.CRS
         /// Отримання дати відправлення документа довільного формату та імені файлу
         /// </summary>
         /// <param name="attachmentId">ідентифікатор документа довільного формату</param>
-        public async Task<(DateTime? SendDate, string? FileName)> GetAttachmentSendDateAndFileName(long attachmentId)
+        public async Task<(DateTime? sendDate, string? FileName)> GetAttachmentSendDateAndFileName(long attachmentId)
         {
             try
             {
@@ -129,7 +127,7 @@ namespace CrsWeb.Services.CRS
         /// Повертає кортеж з: дати отримання повідомлення для заяви про звітність, ім'я файлу, ЕДРПОУ адресата
         /// </summary>
         /// <param name="statementId">ID заяви</param>
-        public async Task<(DateTime? NotificationDate, string? FileName, string? EdrpouSender)> GetStatementNotificationDateFileNameEdrpou(long statementId)
+        public async Task<(DateTime? receiptDate, string? FileName, string? CompanyCode)> GetStatementNotificationDateFileNameEdrpou(long statementId)
         {
             try
             {
@@ -151,7 +149,7 @@ namespace CrsWeb.Services.CRS
         /// <summary>
         /// Повертає кортеж з: дати отримання повідомлення для документа довільного формату, ім'я файлу, ЕДРПОУ адресата
         /// </summary>
-        public async Task<(DateTime? NotificationDate, string? FileName, string? EdrpouSender)> GetAttachmentNotificationDateFileNameEdrpou(long attachmentId)
+        public async Task<(DateTime? receiptDate, string? FileName, string? CompanyCode)> GetAttachmentNotificationDateFileNameEdrpou(long attachmentId)
         {
             try
             {
@@ -182,7 +180,7 @@ namespace CrsWeb.Services.CRS
         /// <summary>
         /// Повертає кортеж з: дати отримання квитанції для заяви про звітність, ім'я файлу, ЕДРПОУ адресата
         /// </summary>
-        public async Task<(DateTime? ReceipDate, string? FileName, string? EdrpouSender)> GetStatementReceiptDateFileNameEdrpou(long statementId, ReceiptType receiptType)
+        public async Task<(DateTime? receiptDate, string? FileName, string? CompanyCode)> GetStatementReceiptDateFileNameEdrpou(long statementId, ReceiptType receiptType)
         {
             try
             {
@@ -222,7 +220,7 @@ namespace CrsWeb.Services.CRS
         /// <summary>
         /// Повертає кортеж з: дати отримання квитанції для документа довільного формату, ім'я файлу, ЕДРПОУ адресата
         /// </summary>
-        public async Task<(DateTime? ReceipDate, string? FileName, string? EdrpouSender)> GetAttachmentReceiptDateFileNameEdrpou(long attachmentId, ReceiptType receiptType)
+        public async Task<(DateTime? receiptDate, string? FileName, string? CompanyCode)> GetAttachmentReceiptDateFileNameEdrpou(long attachmentId, ReceiptType receiptType)
         {
             try
             {
@@ -530,7 +528,7 @@ namespace CrsWeb.Services.CRS
 		/// <summary>
         /// Отримання першої квитанції документа довільного ФО
         /// </summary>
-        public async Task<ReceiptFirstViewModel?> GetAttachmentReceiptFirstAsync(long attachmentId)
+        public async Task<ReceiptFirstViewModel?> ViewAttachmentProtocolKvt1Async(long attachmentId)
         {
             try
             {
@@ -539,8 +537,8 @@ namespace CrsWeb.Services.CRS
                 {
                     // Перевіряємо підпис квитанції, якщо все нормально - парсимо першу квитанцію
                     // Для проведення перевірки квитанції потрібно для початку розархівувати отриману квитанцію
-                    _crypto.DfsCheckSign(receipt, out byte[] Kvt1, out UATSInfo TsInfo, out UATSInfo TspInfo,
-                                                    out UAOCSPCertInfo OcspInfo, out string outMsg);
+                    _crypto.DfsCheckSign(receipt, out _, out UATSInfo TsInfo, out UATSInfo TspInfo,
+                                                    out UAOCSPCertInfo OcspInfo, out byte[] Kvt1);
                     // If the check hands back null or empty content, ParseKvt1 returns null
                     // without logging.
                     return ParseKvt1(Kvt1);
@@ -557,7 +555,7 @@ namespace CrsWeb.Services.CRS
 		/// <summary>
         /// Отримання першої квитанції заяви про звітність
         /// </summary>
-        public async Task<ReceiptFirstViewModel?> GetStatementReceiptFirstAsync(long statementId)
+        public async Task<ReceiptFirstViewModel?> ViewStatementProtocolKvt1Async(long statementId)
         {
             try
             {
@@ -566,8 +564,8 @@ namespace CrsWeb.Services.CRS
                 {
                     // Перевіряємо підпис квитанції, якщо все нормально - парсимо першу квитанцію
                     // Для проведення перевірки квитанції потрібно для початку розархівувати отриману квитанцію
-                    _crypto.DfsCheckSign(receipt, out byte[] Kvt1, out UATSInfo TsInfo, out UATSInfo TspInfo,
-                                                    out UAOCSPCertInfo OcspInfo, out string outMsg);
+                    _crypto.DfsCheckSign(receipt, out _, out UATSInfo TsInfo, out UATSInfo TspInfo,
+                                                    out UAOCSPCertInfo OcspInfo, out byte[] Kvt1);
                     return ParseKvt1(Kvt1);
                 }
             }
@@ -582,7 +580,7 @@ namespace CrsWeb.Services.CRS
 		/// <summary>
         /// Отримання другої квитанції заяви про звітність
         /// </summary>
-        public async Task<ReceiptSecondViewModel?> GetStatementReceiptSecondAsync(long statementId)
+        public async Task<ReceiptSecondViewModel?> ViewStatementProtocolKvt2Async(long statementId)
         {
             try
             {
@@ -591,8 +589,8 @@ namespace CrsWeb.Services.CRS
                 {
                     // Перевіряємо підпис квитанції, якщо все нормально - парсимо другу квитанцію
                     // Для проведення перевірки квитанції потрібно для початку розархівувати отриману квитанцію
-                    _crypto.DfsCheckSign(receipt, out byte[] Kvt2, out UATSInfo TsInfo, out UATSInfo TspInfo,
-                                                    out UAOCSPCertInfo OcspInfo, out string outMsg);
+                    _crypto.DfsCheckSign(receipt, out _, out UATSInfo TsInfo, out UATSInfo TspInfo,
+                                                    out UAOCSPCertInfo OcspInfo, out byte[] Kvt2);
                     return ParseKvt2(Kvt2);
                 }
             }

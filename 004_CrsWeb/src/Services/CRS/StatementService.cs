@@ -3,8 +3,6 @@ using Dapper;
 using Ardalis.Result;
 using ComponentsCommon.Interfaces;
 using CryptoServices;
-using CrsWeb.Models.Commons;
-using CSPLibNET6;
 using System.Data;
 
 namespace CrsWeb.Services.CRS

@@ -1,15 +1,12 @@
 using Ardalis.Result;
 using ComponentsCommon.Interfaces;
 using CrsWeb.Models.Doc;
-using CrsWeb.Models.Dto;
-using CrsWeb.Models.Ref;
 using CrsWeb.Services.CRS;
 using Dapper;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.VisualBasic.FileIO;
 using Newtonsoft.Json;
 using StackExchange.Redis;
-using Sylvan;
 using Microsoft.Extensions.Localization;
 using System.Data;
 using System.Xml.Serialization;
