@@ -63,7 +63,7 @@ public class ServerSetupController : Controller
 			DBSetupModel model = new DBSetupModel();
 			if (!String.IsNullOrEmpty(dbConfig.ConnectionStrings.DefaultConnection))
 			{
-				switch (dbConfig.DbKind)
+				switch ((DbType)dbConfig.DbKind)
 				{
 					case DbType.MS:
 						SqlConnectionStringBuilder builderMs = new SqlConnectionStringBuilder(dbConfig.ConnectionStrings.DefaultConnection);
@@ -95,7 +95,7 @@ public class ServerSetupController : Controller
 						break;
 				}
 
-				model.Type = dbConfig.DbKind;
+				model.Type = (DbType)dbConfig.DbKind;
 				return View(model);
 			}
 		}
@@ -111,7 +111,7 @@ public class ServerSetupController : Controller
 			DbConfiguration dbConfig = new DbConfiguration
 			{
 				ConnectionStrings = new ConnectionStrings(),
-				DbKind = model.Type
+				DbKind = (ComponentsCommon.Interfaces.RDBMS)model.Type
 			};
 			dbConfig.ConnectionStrings.DefaultConnection = _serverSetupService.GetConnectionString(model);
 			var json = JsonConvert.SerializeObject(dbConfig, Newtonsoft.Json.Formatting.Indented, new JsonSerializerSettings() { NullValueHandling = NullValueHandling.Ignore });
