@@ -18,7 +18,7 @@ namespace CrsWeb.Models.Org
         [DisplayName("ЄДРПОУ/РНОКПП")]
         [RequiredLocalized()]
         [EdrpouRnokppLength()]
-        [EdrpouRnokppRegex("EttnRegex.EdrpouRnokpp")]
+        [EdrpouRnokppRegex(CommonRegex.EdrpouRnokpp)]
         [MaxLengthLocalized(10)]
         public string? Edrpou { get; set; }
 

@@ -22,7 +22,7 @@ namespace CrsWeb.Models.Org
         [DisplayName("РНОКПП")]
         [RequiredLocalized()]
         [EdrpouRnokppLength()]
-        [EdrpouRnokppRegex("EttnRegex.EdrpouRnokpp")]
+        [EdrpouRnokppRegex(CommonRegex.EdrpouRnokpp)]
         [MaxLengthLocalized(10)]
         public string? Num { get; set; }
 
