@@ -7,6 +7,9 @@ namespace CryptoServices
     public enum CPReturnCodes
     {
         USC_OK = 0,
+        OK = USC_OK,
+        NONE = USC_OK,
+        USCRV_E_OK = USC_OK,
         USC_BUFFER_EMPTY = 1,
         USC_DLL_NOT_LOADED = 2,
         USC_BAD_CERT = 3,
@@ -18,10 +21,12 @@ namespace CryptoServices
         USC_BAD_BUFFER = 9,
         USC_BUFFER_CORRUPT = 10,
         USC_BAD_SIGN = 11,
+        BAD_SIGNATURE = USC_BAD_SIGN,
         USC_INTERNAL_ERR = 12,
         USC_BAD_CRC = 13,
         USC_SGN_BLK_DIF = 14,
         USC_CHK_ROOT_CERT = 15,
+        PRIVKEY_CERT_CHAIN_VALIDATION_FAILED = USC_CHK_ROOT_CERT,
         USC_TOK_BAD_PASSWORD = 16,
         USC_TS_ALG_HASH = 21,     // заблокированный длоступ к ТСП-серверу при отсутствии алгоритма хеширования вне зависимости от алгоритма запроса
         USC_TS_ENC_REQ = 22,     // неверное кодирование запроса ТСП-службы
@@ -34,9 +39,12 @@ namespace CryptoServices
         USC_USER_BUSY = 51,
         USC_NO_FILE_CERT = 52,
         USC_NO_FILE_SK = 53,
+        NO_KEY = USC_NO_FILE_SK,
         USC_CA_UNDEFINED = 54,
         USC_INVALIDXML = 55,
         USC_INVALIDPRM = 56,
+        INVALID_ARGUMENT = USC_INVALIDPRM,
+        INVALID_PARAMETERS = USC_INVALIDPRM,
         USC_NOSIGNBEFCRYPT = 57,
         USC_NO_FILE_REQ = 58,
         INTERNET_ABSENT = 60,

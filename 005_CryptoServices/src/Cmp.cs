@@ -10,14 +10,6 @@ using System.Xml;
 
 namespace CryptoServices
 {
-	public interface ICryptoCmp
-	{
-		List<CryptoCmpServer> GetServers();
-		Dictionary<int, string> GetServersNames();
-
-		Task<List<byte[]>> DownloadCert(CryptoCmpServer server, string[] keyId);
-	}
-
 	public class CryptoCmp : ICryptoCmp
 	{
 		const string _configName = "cmp.config";
