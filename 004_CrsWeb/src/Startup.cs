@@ -9,6 +9,7 @@ using Microsoft.AspNetCore.Identity;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Caching.StackExchangeRedis;
 using Microsoft.Extensions.Localization;
+using Microsoft.Extensions.Options;
 using Newtonsoft.Json.Serialization;
 using StackExchange.Redis;
 using Swashbuckle.AspNetCore.SwaggerGen;
@@ -18,6 +19,7 @@ using CrsWeb.Data;
 using CrsWeb.Extensions;
 using CrsWeb.Filters;
 using CrsWeb.Jobs;
+using CrsWeb.Middleware;
 using CrsWeb.Models.Identity;
 using CrsWeb.Resources;
 using Components;
@@ -133,6 +135,10 @@ public class Startup(IConfiguration configuration, IWebHostEnvironment env)
                 options.InstanceName = "Session_";
             });
         }
+        else
+        {
+            services.AddDistributedMemoryCache();
+        }
         #endregion
 
         #region Session
@@ -238,5 +244,51 @@ public class Startup(IConfiguration configuration, IWebHostEnvironment env)
         #endregion
 
         services.AddHealthChecks();
+    }
+
+    /// <summary>
+    /// Request pipeline. On premises the setup wizard gate (ServerSetupMiddleware) runs after
+    /// authentication; in cloud mode the tenant cookie check (CloudMiddleware) takes its place.
+    /// </summary>
+    public void Configure(IApplicationBuilder app, IWebHostEnvironment env, IOptions<Models.AppConfig> appConfig, IOptions<CryptoServices.CryptoConfig> cryptoConfig)
+    {
+        app.UseForwardedHeaders();
+        app.UseExceptionHandler("/home/error");
+        if (!env.IsDevelopment())
+        {
+            app.UseHsts();
+        }
+
+        app.UseNWebSec(env, appConfig.Value, cryptoConfig.Value);
+
+        app.UseWebOptimizer();
+        app.UseStaticFiles();
+
+        app.UseRouting();
+
+        app.UseSession();
+        app.UseAuthentication();
+
+        if (appConfig.Value.IsCloud)
+        {
+            app.UseMiddleware<CloudMiddleware>();
+        }
+        else
+        {
+            app.UseMiddleware<ServerSetupMiddleware>();
+        }
+
+        app.UseAuthorization();
+
+        app.UseSwagger();
+        app.UseSwaggerUI();
+
+        app.UseEndpoints(endpoints =>
+        {
+            endpoints.MapControllerRoute("areas", "{area:exists}/{controller}/{action=Index}/{id?}");
+            endpoints.MapControllerRoute("default", "{controller=Docs}/{action=Index}/{id?}");
+            endpoints.MapRazorPages();
+            endpoints.MapHealthChecks("/health");
+        });
     }
 }

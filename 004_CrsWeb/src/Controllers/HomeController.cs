@@ -78,6 +78,7 @@ namespace CrsWeb.Controllers
         /// <summary>
         /// Error pages are never cached, so each response shows its own request id.
         /// </summary>
+        [Microsoft.AspNetCore.Authorization.AllowAnonymous]
         [ResponseCache(Duration = 0, Location = ResponseCacheLocation.None, NoStore = true)]
         public IActionResult Error()
         {
