@@ -1838,7 +1838,7 @@ namespace CrsWeb.Controllers
         var response = await gateClient.SendAsync(fileName, senderEmail, msgBlock);
 
         string result;
-        if (response.Body.SendResult == SoapResult.Values.Success1)
+        if (response.Body.SendResult == govgate.ProcessResult.GATE_OK)
         {
           var status = await _docService.GetStatusAsync(reportId);
           if (!status.IsSuccess)
@@ -1847,7 +1847,7 @@ namespace CrsWeb.Controllers
           }
           // A send made after the second receipt was already reached is logged as SendAgain
           // instead of Send.
-          if (status.Value >= ReportStatus.Receipt2)
+          if (status.Value >= ReportStatus.Waiting2)
           {
             await _docService.CreateDocumentAction(new DocumentActionModel()
             {
@@ -2081,7 +2081,7 @@ namespace CrsWeb.Controllers
 
       // Permanent deletion is allowed only for reports not yet submitted, and only once they are
       // already in the "Deleted" section.
-      var forbideStatuses = new List<int> { (int)ReportStatus.New, (int)ReportStatus.Ready, (int)ReportStatus.Checked, (int)ReportStatus.Error };
+      var forbideStatuses = new List<int> { (int)ReportStatus.New, (int)ReportStatus.Ready, (int)ReportStatus.True, (int)ReportStatus.Erroneous };
       if (forbideStatuses.Contains(getReportDataResult.Value.Status))
       {
         if (!getReportDataResult.Value.Deleted)
@@ -2382,7 +2382,7 @@ namespace CrsWeb.Controllers
       // are no Error-type entries, otherwise Error.
       if (canBeChangeStatus.Value)
       {
-        var updateStatusRes = await _docService.UpdateReportStatusAsync(reportId, checkProtocols.All(er => er.Type != ProtocolErrorType.Error) ? ReportStatus.Checked : ReportStatus.Error);
+        var updateStatusRes = await _docService.UpdateReportStatusAsync(reportId, checkProtocols.All(er => er.Type != ProtocolErrorType.Error) ? ReportStatus.True : ReportStatus.Erroneous);
         if (!updateStatusRes.IsSuccess)
         {
           return Result<IEnumerable<ProtocolError>>.Error(string.Join(';', updateStatusRes.Errors));

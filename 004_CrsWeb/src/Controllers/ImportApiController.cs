@@ -1244,7 +1244,7 @@ namespace CrsWeb.Controllers
                 FormId = await _docService.GetFormIdByCharCodeAsync("CRS00101"),
                 ReportInfos = reportInfos,
                 Status = 1,
-                DocStan = (oldDoc != null) ? (DocStan)oldDoc.DocStan : (importedModel.MessageSpec.MessageTypeIndic == CrsMessageTypeIndic.CRS702) ? DocStan.GRS : DocStan.PRS
+                DocStan = (oldDoc != null) ? (DocStan)oldDoc.DocStan : (importedModel.MessageSpec.MessageTypeIndic == CrsMessageTypeIndic.CRS702) ? DocStan.HZU : DocStan.HZ
             };
             CrsReportDataModel modelFinal = model;
             // The file name is regenerated for new reports or when the reporting year changes.

@@ -19,6 +19,7 @@ using Microsoft.Extensions.Options;
 using Npgsql;
 using Components.Utility;
 using Components.Filters;
+using CryptoServices;
 
 namespace CrsWeb.Controllers;
 
@@ -96,10 +97,10 @@ public class ServiceController : Controller
 			{
 				PgDb<DbConnectionName> pgDb = new(_configuration, (type, builder) =>
 				{
-					if (type == DbConnectionName.CRS)
+					if (type == DbConnectionName.DefaultConnection)
 						builder.Database = dbName;
 				});
-				CloudSetupService cloudSetupService = new (pgDb, cloudSetupServiceLogger);
+				CloudSetupService cloudSetupService = new (pgDb, cloudSetupServiceLogger, null);
 				var loggerConvert = this.HttpContext.RequestServices.GetService<ILogger<DBConvert>>();
 				_logger.LogInformation("Початок розгортання оновлення бази {dbName}", dbName);
 				DBConvert dBConvert = new DBConvert(loggerConvert, pgDb, _configuration);
@@ -120,16 +121,17 @@ public class ServiceController : Controller
 
 			var cloudSetupServiceLogger = this.HttpContext.RequestServices.GetService<ILogger<CloudSetupService>>();
 			var docServiceLogger = this.HttpContext.RequestServices.GetService<ILogger<DocService>>();
+			var crypto = this.HttpContext.RequestServices.GetService<ICrypto>();
 		
 			foreach (var dbName in dbNames.Value)
 			{
 
 				PgDb<DbConnectionName> pgDb = new(_configuration, (type, builder) =>
 				{
-					if (type == DbConnectionName.CRS)
+					if (type == DbConnectionName.DefaultConnection)
 						builder.Database = dbName;
 				});
-				DocService docService = new DocService(pgDb, docServiceLogger);
+				DocService docService = new DocService(pgDb, docServiceLogger, crypto);
 				CloudSetupService cloudSetupService = new(pgDb, cloudSetupServiceLogger, docService);
 				var resultSetXml = await cloudSetupService.SetXmlNames(dbName);
 				if (!resultSetXml.IsSuccess) return new JsonResponse(resultSetXml);
@@ -148,16 +150,17 @@ public class ServiceController : Controller
 
 			var cloudSetupServiceLogger = this.HttpContext.RequestServices.GetService<ILogger<CloudSetupService>>();
 			var docServiceLogger = this.HttpContext.RequestServices.GetService<ILogger<DocService>>();
+			var crypto = this.HttpContext.RequestServices.GetService<ICrypto>();
 
 			foreach (var dbName in dbNames.Value)
 			{
 
 				PgDb<DbConnectionName> pgDb = new(_configuration, (type, builder) =>
 				{
-					if (type == DbConnectionName.CRS)
+					if (type == DbConnectionName.DefaultConnection)
 						builder.Database = dbName;
 				});
-				DocService docService = new DocService(pgDb, docServiceLogger);
+				DocService docService = new DocService(pgDb, docServiceLogger, crypto);
 				CloudSetupService cloudSetupService = new(pgDb, cloudSetupServiceLogger, docService);
 				var resultSetStan = await cloudSetupService.SetDocStanFromXmlNames(dbName);
 				if (!resultSetStan.IsSuccess) return new JsonResponse(resultSetStan);

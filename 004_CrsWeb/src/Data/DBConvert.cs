@@ -137,9 +137,9 @@ namespace CrsWeb.Data
             switch (kind)
             {
                 case "pg":
-                    return _db.DbKind == RDBMS.PostgreSql;
+                    return _db.DbKind == RDBMS.PG;
                 case "ms":
-                    return _db.DbKind == RDBMS.Mssql;
+                    return _db.DbKind == RDBMS.MS;
                 case "ora":
                     return _db.IsDbOracle;
                 default:

@@ -13,7 +13,7 @@ public class DbConfiguration
     /// <summary>
     /// Db Kind
     /// </summary>
-    public ComponentsCommon.Interfaces.RDBMS DbKind { get; set; } = ComponentsCommon.Interfaces.RDBMS.Postgres;
+    public ComponentsCommon.Interfaces.RDBMS DbKind { get; set; } = ComponentsCommon.Interfaces.RDBMS.PG;
 }
 
 /// <summary>

@@ -18,7 +18,7 @@ namespace CrsWeb.Data
                 var dbkind = configuration.GetValue<RDBMS>("DbKind");
                 switch (dbkind)
                 {
-                    case RDBMS.PostgreSql:
+                    case RDBMS.PG:
                         // For cloud tenants, the encrypted "edrpou" cookie selects the
                         // organisation database "org_<value>".
                         if (configuration.GetValue<bool>("App:IsCloud", false) &&
@@ -35,7 +35,7 @@ namespace CrsWeb.Data
                                         return new PgDb<DbConnectionName>(configuration, (type, builder) =>
                                         {
                                             // переопреділяємо строку з'єднання з визначеною Базою даних
-                                            if (type == DbConnectionName.Default)
+                                            if (type == DbConnectionName.DefaultConnection)
                                                 builder.Database = "org_" + edrpou;
                                         });
                                 }
@@ -44,10 +44,10 @@ namespace CrsWeb.Data
                         }
                         return new PgDb<DbConnectionName>(configuration, null);
                     // Both Oracle variants share one implementation.
-                    case RDBMS.Oracle231:
-                    case RDBMS.Oracle:
+                    case RDBMS.ORA19:
+                    case RDBMS.ORA:
                         return new OraDbExt<DbConnectionName>(configuration);
-                    case RDBMS.Mssql:
+                    case RDBMS.MS:
                         return new MsDb<DbConnectionName>(configuration);
                     default:
                         return new NoneDb();

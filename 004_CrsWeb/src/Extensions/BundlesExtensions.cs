@@ -6,7 +6,7 @@ namespace CrsWeb.Extensions
 { 
     public static class BundlesExtensions
     {
-        public static void AddBundles(this IServiceCollection services, IWebHostEnvironment env)
+        public static IServiceCollection AddBundles(this IServiceCollection services, IWebHostEnvironment env)
         {
             // Files are concatenated in the listed order, so scripts that depend on others must
             // come after them. For example, xml.js follows codemirror.min.js.
@@ -76,6 +76,7 @@ namespace CrsWeb.Extensions
                     , "/lib/app/releasenotes.js"
                     );
             });
+            return services;
         }
     }
 }

@@ -19,6 +19,7 @@ using ComponentsCommon.Interfaces;
 using ComponentsCommon.Services.Email;
 using ComponentsCommon.Services.RefBook;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Localization;
 using NWebsec.Core.Common.HttpHeaders.Configuration;
 using NWebsec.Core.Common.Middleware.Options;
@@ -95,15 +96,16 @@ public static class DiExtensions
         services.AddSingleton<IContextService, ContextService>();
 
         // components
+        services.AddComponents();
         services.Configure<ComponentsConfig>(configuration.GetSection("Components"));
 
         // browser defiinitions
         services.AddSingleton<IUAParser>(Parser.GetDefault());
 
         // ref book store
-        services.AddScoped<IRefBookStore, RefBookStore>();
+        services.Replace(ServiceDescriptor.Scoped<IRefBookStore, RefBookStore>());
         // Page and reference-book stores are scoped, so one instance is shared per request.
-        services.AddScoped<IPageStore, PageStore>();
+        services.Replace(ServiceDescriptor.Scoped<IPageStore, PageStore>());
 
         // view render service
         ComponentsExtensions.AddViewRenderService(services);

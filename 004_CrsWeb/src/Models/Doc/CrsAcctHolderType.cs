@@ -23,5 +23,10 @@ public enum CrsAcctHolderType
     /// <summary>
     /// Невизначена особа
     /// </summary>
-    [XmlEnum("CRS103")] CRS103
+    [XmlEnum("CRS103")] CRS103,
+
+    /// <summary>
+    /// Null - вид не вказано
+    /// </summary>
+    Null
 }

@@ -20,7 +20,7 @@ public class DocExcelImport
     [DisplayName("Файл")]
     [RequiredLocalized]
     [ImportMaxFileSize]
-    [FileType(FileTypeKind.ExcelXLS, FileTypeKind.ExcelXLSX)]
+    [FileType(FileTypeKind.Xls, FileTypeKind.Xlsx)]
     public IFormFile File { get; set; }
 
     /// <summary>Код ПФУ організації для фільтрування при операціях імпорту</summary>

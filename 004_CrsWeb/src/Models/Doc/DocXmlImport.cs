@@ -15,6 +15,6 @@ public class DocXmlImport
     /// </summary>
     [DisplayName("Файл")]
     [RequiredLocalized]
-    [FileType(FileTypeKind.XML)]
+    [FileType(FileTypeKind.Xml)]
     public IFormFile File { get; set; }
 }

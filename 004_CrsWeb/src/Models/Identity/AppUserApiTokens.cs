@@ -69,7 +69,7 @@ public class AppUserApiTokens : IAppUserApiTokens
     public async Task<string?> GetDealerPhone(string edrpou, int quantity = 0)
     {
         string? phone = string.Empty;
-        string address = _config.MedocApiUrl;
+        string address = _config.MivenoApiUrl;
         string? json = null;
         try
         {

@@ -12,10 +12,10 @@ namespace CrsWeb.Models.Manage
     public class ChangeEmailModel
     {
         [RequiredLocalized()]
-        [EmailAddress(ErrorMessageResourceType = typeof(MessagesResource), ErrorMessageResourceName = "FieldMustBeEmail")]
+        [EmailAddress(ErrorMessageResourceType = typeof(Resources.Models.MessagesResource), ErrorMessageResourceName = "FieldMustBeEmail")]
         [DataType(DataType.EmailAddress)]
         [Display(Name = "Email")]
-        [NotEqualTo("OldEmail", ErrorMessageResourceName = "newEmailEqualCurrently", ErrorMessageResourceType = typeof(MessagesResource))]
+        [NotEqualTo("OldEmail", ErrorMessageResourceName = "newEmailEqualCurrently", ErrorMessageResourceType = typeof(Resources.Models.MessagesResource))]
         public string? NewEmail { get; set; }
 
         public string? OldEmail { get; set; }

@@ -28,7 +28,7 @@ namespace CrsWeb.Models.Manage
         /// </summary>
         [DataType(DataType.Password)]
         [Display(Name = "ConfirmPassword")]
-        [Compare("Password", ErrorMessageResourceName = "passConfirm", ErrorMessageResourceType = typeof(MessagesResource))]
+        [Compare("Password", ErrorMessageResourceName = "passConfirm", ErrorMessageResourceType = typeof(Resources.Models.MessagesResource))]
         public string? ConfirmPassword { get; set; }
     }
 }

@@ -13,7 +13,7 @@ namespace CrsWeb.Models.Manage
         [RequiredLocalized()]
         [DataType(DataType.PhoneNumber)]
         [Display(Name = "Phone")]
-        [NotEqualTo("OldPhone", ErrorMessageResourceName = "newPhoneEqualCurrently", ErrorMessageResourceType = typeof(MessagesResource))]
+        [NotEqualTo("OldPhone", ErrorMessageResourceName = "newPhoneEqualCurrently", ErrorMessageResourceType = typeof(Resources.Models.MessagesResource))]
 
         public string? NewPhone { get; set; }
 

@@ -10,12 +10,12 @@ namespace CrsWeb.Models.Manage
     public class PersonalDataModel
     {
         [RequiredLocalized()]
-        [StringLength(100, MinimumLength = 2, ErrorMessageResourceName = "FieldRangeLength", ErrorMessageResourceType = typeof(MessagesResource))]
+        [StringLength(100, MinimumLength = 2, ErrorMessageResourceName = "FieldRangeLength", ErrorMessageResourceType = typeof(Resources.Models.MessagesResource))]
         [Display(Name = "Name")]
         public string? Name { get; set; }
 
         [Display(Name = "Job")]
-        [StringLength(100, ErrorMessageResourceName = "FieldMaxLength", ErrorMessageResourceType = typeof(MessagesResource))]
+        [StringLength(100, ErrorMessageResourceName = "FieldMaxLength", ErrorMessageResourceType = typeof(Resources.Models.MessagesResource))]
         public string? Job { get; set; }
     }
 }

@@ -17,7 +17,7 @@ public class CloudOrgUserModel
 	public string Rnokpp { get; set; }
 
 	[RequiredLocalized]
-	[EmailAddress(ErrorMessageResourceType = typeof(MessagesResource), ErrorMessageResourceName = nameof(MessagesResource.FieldMustBeEmail))]
+	[EmailAddress(ErrorMessageResourceType = typeof(Resources.Models.MessagesResource), ErrorMessageResourceName = nameof(Resources.Models.MessagesResource.FieldMustBeEmail))]
 	[DataType(DataType.EmailAddress)]
 	[DisplayName("Email")]
 	[MaxLengthLocalized(200)]

@@ -19,7 +19,7 @@ public class OrgModel : IValidatableObject
 
 	//if null then filial
 	[RequiredIf("ParentId", Operator.EqualTo, null, "Поле \"ЄДРПОУ\" необхідно заповнити.")]
-	[Display(Name = nameof(GlobalResource.Edrpou), ResourceType = typeof(GlobalResource))]
+	[Display(Name = nameof(Resources.Models.GlobalResource.Edrpou), ResourceType = typeof(Resources.Models.GlobalResource))]
 	[MaxLengthLocalized(200)]
 	public string? Edrpou { get; set; }
 
@@ -127,7 +127,7 @@ public class OrgModel : IValidatableObject
 			Match edrpouMask = Regex.Match(Edrpou, @"^(\d{8,10}|[ЙЦУКЕНГШЩЗХЇФІВАПРОЛДЖЄЯЧСМИТЬБЮйцукенгшщзхїфівапролджєячсмитьбю]{2}\d{6})$");
 
 			if (!edrpouMask.Success)
-				l.Add(new ValidationResult(string.Format(GlobalResource.EdrpouRules, GlobalResource.Edrpou), new List<string>() { nameof(Edrpou) }));
+				l.Add(new ValidationResult(string.Format(Resources.Models.GlobalResource.EdrpouRules, Resources.Models.GlobalResource.Edrpou), new List<string>() { nameof(Edrpou) }));
 		}
 
 		// The uniqueness check runs for every organisation, including filials, and any non-empty

@@ -19,7 +19,7 @@ namespace CrsWeb.Models.Org
         public string? Name {get;set;}
 
         [RequiredLocalized()]
-        [EmailAddress(ErrorMessageResourceType = typeof(MessagesResource), ErrorMessageResourceName = "FieldMustBeEmail")]
+        [EmailAddress(ErrorMessageResourceType = typeof(Resources.Models.MessagesResource), ErrorMessageResourceName = "FieldMustBeEmail")]
         [DataType(DataType.EmailAddress)]
         [DisplayName("Email")]
         [MaxLengthLocalized(200)]
@@ -51,7 +51,7 @@ namespace CrsWeb.Models.Org
         public long OrgCode { get; set; }
 
         [RequiredLocalized]
-        [Display(Name = "Edrpou", ResourceType = typeof(GlobalResource))]
+        [Display(Name = "Edrpou", ResourceType = typeof(Resources.Models.GlobalResource))]
         public string? Edrpou { get; set; }
 
         /// <summary>
@@ -63,7 +63,7 @@ namespace CrsWeb.Models.Org
 
         public bool AddUserByPhone { get; set; }
 
-        [Display(Name = "phone", ResourceType = typeof(GlobalResource))]
+        [Display(Name = "phone", ResourceType = typeof(Resources.Models.GlobalResource))]
         public string? Phone { get; set; }
 
         /// <summary>
@@ -71,15 +71,15 @@ namespace CrsWeb.Models.Org
         /// matches the same text as OrgUtils.PatternEdrpou, so change both together. Null or empty
         /// passes this check.
         /// </summary>
-        [Display(Name = "Inn", ResourceType = typeof(GlobalResource))]
-        [RegularExpression("^(\\d{8,10}|[ЙЦУКЕНГШЩЗХЇФІВАПРОЛДЖЄЯЧСМИТЬБЮйцукенгшщзхїфівапролджєячсмитьбю]{2}\\d{6})$", ErrorMessageResourceType = typeof(MessagesResource), ErrorMessageResourceName = "innRules")]
+        [Display(Name = "Inn", ResourceType = typeof(Resources.Models.GlobalResource))]
+        [RegularExpression("^(\\d{8,10}|[ЙЦУКЕНГШЩЗХЇФІВАПРОЛДЖЄЯЧСМИТЬБЮйцукенгшщзхїфівапролджєячсмитьбю]{2}\\d{6})$", ErrorMessageResourceType = typeof(Resources.Models.MessagesResource), ErrorMessageResourceName = "innRules")]
         public string? Drfo { get; set; }
 
-        [Display(Name = "userFio", ResourceType = typeof(GlobalResource))]
+        [Display(Name = "userFio", ResourceType = typeof(Resources.Models.GlobalResource))]
         public string? Name { get; set; }
         public long GroupId {  get; set; }
 
-        [Display(Name = "post", ResourceType = typeof(GlobalResource))]
+        [Display(Name = "post", ResourceType = typeof(Resources.Models.GlobalResource))]
         public string? Job { get; set; }
 
         public Dictionary<long, string>? Roles { get; set; }

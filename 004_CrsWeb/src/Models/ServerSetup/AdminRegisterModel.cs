@@ -15,7 +15,7 @@ namespace CrsWeb.Models.ServerSetup
 		public string Name { get; set; }
 
 		[RequiredLocalized]
-		[EmailAddress(ErrorMessageResourceType = typeof(MessagesResource), ErrorMessageResourceName = nameof(MessagesResource.FieldMustBeEmail))]
+		[EmailAddress(ErrorMessageResourceType = typeof(Resources.Models.MessagesResource), ErrorMessageResourceName = nameof(Resources.Models.MessagesResource.FieldMustBeEmail))]
 		[DataType(DataType.EmailAddress)]
 		[Display(Name = "Email")]
 		[MaxLengthLocalized(100)]
@@ -37,7 +37,7 @@ namespace CrsWeb.Models.ServerSetup
 		/// </summary>
 		[DataType(DataType.Password)]
 		[Display(Name = "ConfirmPassword")]
-		[Compare(nameof(Password), ErrorMessageResourceName = "passConfirm", ErrorMessageResourceType = typeof(MessagesResource))]
+		[Compare(nameof(Password), ErrorMessageResourceName = "passConfirm", ErrorMessageResourceType = typeof(Resources.Models.MessagesResource))]
 		[MinLengthLocalized(7)]
 		[MaxLengthLocalized(100)]
 		public string ConfirmPassword { get; set; }

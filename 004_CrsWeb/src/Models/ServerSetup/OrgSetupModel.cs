@@ -15,14 +15,14 @@ public class OrgSetupModel
 	/// Accepts 8 to 10 digits, or two Cyrillic letters followed by 6 digits.
 	/// </summary>
 	[RequiredLocalized]
-	[Display(Name = nameof(GlobalResource.Edrpou), ResourceType = typeof(GlobalResource))]
+	[Display(Name = nameof(Resources.Models.GlobalResource.Edrpou), ResourceType = typeof(Resources.Models.GlobalResource))]
 	[RegularExpression(@"^(\d{8,10}|[ЙЦУКЕНГШЩЗХЇФІВАПРОЛДЖЄЯЧСМИТЬБЮйцукенгшщзхїфівапролджєячсмитьбю]{2}\d{6})$",
-		ErrorMessageResourceType = typeof(GlobalResource),
-		ErrorMessageResourceName = nameof(GlobalResource.EdrpouRules))]
+		ErrorMessageResourceType = typeof(Resources.Models.GlobalResource),
+		ErrorMessageResourceName = nameof(Resources.Models.GlobalResource.EdrpouRules))]
 	public string Edrpou { get; set; }
 
 	[RequiredLocalized]
-	[Display(Name = nameof(GlobalResource.name), ResourceType = typeof(GlobalResource))]
+	[Display(Name = nameof(Resources.Models.GlobalResource.name), ResourceType = typeof(Resources.Models.GlobalResource))]
 	public string Name { get; set; }
 
 	/// <summary>

@@ -17,7 +17,7 @@ namespace CrsWeb.Models.Statements
         /// </summary>
         [DisplayName("Файл")]
         [RequiredLocalized]
-        [FileType(FileTypeKind.XML)]
+        [FileType(FileTypeKind.Xml)]
         public IFormFile File { get; set; }
         /// <summary>
         /// ID заяви

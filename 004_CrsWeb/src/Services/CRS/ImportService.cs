@@ -2878,7 +2878,7 @@ namespace CrsWeb.Services.CRS
                 Timestamp = DateTime.Now,
                 Status = 1,
                 DocStan = importedModel.MessageSpec.MessageTypeIndic == CrsMessageTypeIndic.CRS702
-                                ? DocStan.Remake : DocStan.Normal,
+                                ? DocStan.HZU : DocStan.HZ,
             };
 
             modelFinal.XmlName = await _docService.GetXmlFileName(modelFinal) + ".XML";

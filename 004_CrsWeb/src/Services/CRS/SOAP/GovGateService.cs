@@ -1162,7 +1162,7 @@ namespace CrsWeb.Services.CRS.SOAP
 			}
 		}
 
-		public async Task<(long? statementId, long? attachmentId)> GetStatementAndAttachmentIdByXmlFileNameAsync(string xmlFileName)
+		public async Task<(long? StatementId, long? AttachmentId)> GetStatementAndAttachmentIdByXmlFileNameAsync(string xmlFileName)
 		{
 			using (IDbConnection connect = await _db.ConnectAsync())
 			{

@@ -129,7 +129,7 @@ namespace CrsWeb.Services.CRS.SOAP
         /// Either id may be null, because a file name can belong to a statement, to one of its
         /// attachments, or to neither.
         /// </summary>
-        Task<(long?, long?)> GetStatementAndAttachmentIdByXmlFileNameAsync(string xmlFileName);
+        Task<(long? StatementId, long? AttachmentId)> GetStatementAndAttachmentIdByXmlFileNameAsync(string xmlFileName);
 
         /// <summary>
         /// Снимает все подписи с файла в бинарном формате
