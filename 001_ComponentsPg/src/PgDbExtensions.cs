@@ -1,6 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
 using ComponentsCommon.Interfaces;
-using ComponentsCommon.Helpers;
 
 namespace ComponentsPg;
 

@@ -10,5 +10,10 @@ public enum RDBMS
     ORA,
     MS,
     PG,
-    ORA19
+    ORA19,
+    sqlite,
+    None = NONE, Auto = NONE,
+    ORA10 = ORA, Oracle = ORA, Oracle231 = ORA19, OracleManaged = ORA19,
+    Mssql = MS, SQLServer = MS, SqlServer = MS,
+    Postgres = PG, PostgreSql = PG, Postgre = PG, PgSql = PG, Pgsql = PG
 }

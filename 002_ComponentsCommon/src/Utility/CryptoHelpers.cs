@@ -17,7 +17,7 @@ namespace ComponentsCommon.Utility
             0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00
         });
 
-        public static string EncryptStringAES(string plainText, string sharedSecret)
+        public static string EncryptStringAES(this string plainText, string sharedSecret)
         {
             if (string.IsNullOrEmpty(plainText))
                 throw new ArgumentNullException("plainText");
@@ -61,7 +61,7 @@ namespace ComponentsCommon.Utility
             return outStr;
         }
 
-        public static string DecryptStringAES(string cipherText, string sharedSecret)
+        public static string DecryptStringAES(this string cipherText, string sharedSecret)
         {
             if (string.IsNullOrEmpty(cipherText))
                 throw new ArgumentNullException("cipherText");

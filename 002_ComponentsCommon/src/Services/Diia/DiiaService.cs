@@ -1,6 +1,7 @@
 using ComponentsCommon.Services.Diia.Models;
 using CryptoServices;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Http.Extensions;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.Extensions.Logging;

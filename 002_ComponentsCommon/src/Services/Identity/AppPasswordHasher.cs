@@ -2,9 +2,9 @@ using Microsoft.AspNetCore.Identity;
 using System;
 using System.Text;
 
-namespace ComponentsCommon.Services.Identity
+namespace ComponentsCommon.Services.Identity.Services
 {
-    public class AppPasswordHasher<TUser> : IPasswordHasher<TUser> where TUser : class
+    public class CustomPasswordHasher<TUser> : IPasswordHasher<TUser> where TUser : class
     {
         /// <summary>
         /// Хэшируем пароль перед записью в базу

@@ -3,11 +3,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Identity;
 
-namespace ComponentsCommon.Services.Identity
+namespace ComponentsCommon.Services.Identity.Services
 {
-    public class AppPasswordValidator<TUser> : IPasswordValidator<TUser> where TUser : class
+    public class CustomPasswordValidator<TUser> : IPasswordValidator<TUser> where TUser : class
     {
-        public AppPasswordValidator()
+        public CustomPasswordValidator()
         {
             Describer = new IdentityErrorDescriberLocalized();
         }

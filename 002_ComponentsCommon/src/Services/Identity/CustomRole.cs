@@ -1,6 +1,6 @@
 using Microsoft.AspNetCore.Identity;
 
-namespace ComponentsCommon.Services.Identity
+namespace ComponentsCommon.Services.Identity.Models
 {
     public class CustomRole : IdentityRole<int>
     {

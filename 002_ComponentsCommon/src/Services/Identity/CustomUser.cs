@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Microsoft.AspNetCore.Identity;
 
-namespace ComponentsCommon.Services.Identity
+namespace ComponentsCommon.Services.Identity.Models
 {
 
     public class CustomUser:IdentityUser<long>

@@ -1,6 +1,6 @@
 using System;
 
-namespace ComponentsCommon.Services.Identity
+namespace ComponentsCommon.Services.Identity.Models
 {
     public class CustomUserConfig
     {
@@ -15,5 +15,6 @@ namespace ComponentsCommon.Services.Identity
         //шлях до сторінки для підтвердження внесення даних
         public string AcceptPrivacyPolicyPath { get; set; }
         public string ChangePasswordPath { get; set; }
+        public int RefreshTokenExpiresDays { get; set; }
     }
 }

@@ -6,6 +6,7 @@ using System.ComponentModel.DataAnnotations;
 using ComponentsCommon.Utility;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
+using ComponentsCommon.Interfaces;
 
 namespace ComponentsCommon.Services.Sms
 {
@@ -24,7 +25,7 @@ namespace ComponentsCommon.Services.Sms
         [RequiredLocalized]
         public long IdOrg { get; set; }
 
-        [Display(Name = "serviceDefault", ResourceType = typeof(Sms))]
+        [Display(Name = "serviceDefault", ResourceType = typeof(Resources.Sms))]
         public bool IsDefault { get; set; }
 
         /// <summary>
@@ -32,7 +33,7 @@ namespace ComponentsCommon.Services.Sms
         /// </summary>
         [RequiredLocalized]
         [StringLength(200, MinimumLength = 6)]
-        [Display(Name = "loginOrToken", ResourceType = typeof(Sms))]
+        [Display(Name = "loginOrToken", ResourceType = typeof(Resources.Sms))]
         [RequiredIf("Id", 0, ErrorMessageResourceType = typeof(ValidationMessages), ErrorMessageResourceName = "RequiredAttribute")]
         public string? Login { get; set; }
 
@@ -40,14 +41,14 @@ namespace ComponentsCommon.Services.Sms
         /// Password is required only for Atompark; TurboSMS sends with the login as its token and
         /// no password.
         /// </summary>
-        [Display(Name = "passwordIfRequired", ResourceType = typeof(Sms))]
+        [Display(Name = "passwordIfRequired", ResourceType = typeof(Resources.Sms))]
         [DataType(DataType.Password)]
         [StringLength(200, MinimumLength = 6)]
         [RequiredIf("Provider", SmsProvider.Atompark, ErrorMessageResourceType = typeof(ValidationMessages), ErrorMessageResourceName = "RequiredAttribute")]
         public string? Password { get; set; }
 
         [MaxLengthLocalized(200)]
-        [Display(Name = "senderName", ResourceType = typeof(Sms))]
+        [Display(Name = "senderName", ResourceType = typeof(Resources.Sms))]
         [RequiredLocalized]
         public string? Sender { get; set; }
 

@@ -99,7 +99,7 @@ namespace ComponentsCommon.Services.Sms
 
             if (!ValidatePhoneNumber(phone))
             {
-                return new SendSmsResult(-1, Sms.incorrectTel);
+                return new SendSmsResult(-1, Resources.Sms.incorrectTel);
             }
 
             // An explicit providerId picks that account and ignores the default flag; without it,
@@ -108,7 +108,7 @@ namespace ComponentsCommon.Services.Sms
 
             if (orgProvider is null)
             {
-                return new SendSmsResult(-1, Sms.sendError);
+                return new SendSmsResult(-1, Resources.Sms.sendError);
             }
 
             return await SendSmsAsync(orgProvider.Provider, orgProvider.Sender!, phone, text, orgProvider.Login!, orgProvider.Password!);
@@ -145,7 +145,7 @@ namespace ComponentsCommon.Services.Sms
                 _logger.LogError(ex, "Помилка відправки СМС через {Provider}", provider);
             }
 
-            return new SendSmsResult(-1, Sms.sendError);
+            return new SendSmsResult(-1, Resources.Sms.sendError);
         }
 
         /// <summary>
@@ -189,7 +189,7 @@ namespace ComponentsCommon.Services.Sms
         {
             // Sender is not checked here; only phone, login and password are required.
             if (string.IsNullOrEmpty(phone) || string.IsNullOrEmpty(login) || string.IsNullOrEmpty(password))
-                return new SendSmsResult(-1, Sms.invalidInputParameters);
+                return new SendSmsResult(-1, Resources.Sms.invalidInputParameters);
 
             string xml = GetMessageToAtomPark(sender, phone, text, login, password);
 
@@ -215,7 +215,7 @@ namespace ComponentsCommon.Services.Sms
                 _logger.LogError("Помилка відправки СМС через {Provider}, адреса {ApiUrl} відповідь {StatusCode}",
                     provider.Provider.ToString(), provider.ApiUrl!, response.StatusCode);
 
-                return new SendSmsResult(-1, Sms.sendError);
+                return new SendSmsResult(-1, Resources.Sms.sendError);
             }
 
             string ret = await response.Content.ReadAsStringAsync();
@@ -226,7 +226,7 @@ namespace ComponentsCommon.Services.Sms
             // Atompark reports success as a positive status; zero and negative values are errors.
             if (statusCode > 0)
             {
-                return new SendSmsResult(0, Sms.isSuccessSend);
+                return new SendSmsResult(0, Resources.Sms.isSuccessSend);
             }
 
             string msg = GetStatusMesage(provider.Provider, statusCode);
@@ -289,7 +289,7 @@ namespace ComponentsCommon.Services.Sms
                 _logger.LogError("Помилка відправки СМС через {Provider}, адреса {ApiUrl} відповідь {StatusCode}",
                     provider.Provider.ToString(), provider.ApiUrl!, response.StatusCode);
 
-                return new SendSmsResult(-1, Sms.sendError);
+                return new SendSmsResult(-1, Resources.Sms.sendError);
             }
 
             string ret = await response.Content.ReadAsStringAsync();
@@ -301,7 +301,7 @@ namespace ComponentsCommon.Services.Sms
             // reported as failures.
             if (statusCode == 800 || statusCode == 801)
             {
-                return new SendSmsResult(0, Sms.isSuccessSend);
+                return new SendSmsResult(0, Resources.Sms.isSuccessSend);
             }
 
             string msg = GetStatusMesage(provider.Provider, statusCode);

@@ -93,7 +93,7 @@ public class RequiredCollectionAttribute : RequiredLocalizedAttribute
     /// Valid only when value is an enumerable with at least one element; null or a non-enumerable
     /// value gives a null enumerator and fails.
     /// </summary>
-    public override bool IsValid(object? value) => new List<object?>() { (value as System.Collections.IEnumerable)?.GetEnumerator() }.TrueForAll(x => x?.MoveNext() ?? false);
+    public override bool IsValid(object? value) => new List<System.Collections.IEnumerator?>() { (value as System.Collections.IEnumerable)?.GetEnumerator() }.TrueForAll(x => x?.MoveNext() ?? false);
 }
 
 /// <summary>

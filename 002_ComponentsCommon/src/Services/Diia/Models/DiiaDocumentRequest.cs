@@ -5,27 +5,6 @@ using System.Text.Json.Serialization;
 namespace ComponentsCommon.Services.Diia.Models;
 
 /// <summary>
-/// Represents a request to Diya for a set of signed documents, which a user must provide in order to continue.
-/// You can specify a set of document types with access rights enabled and metadata for each document type indicating which fields shall be returned with the document.
-/// This method supports any document including service document.
-/// </summary>
-public class DiiaDocumentRequest
-{
-
-    /// <summary>
-    /// Set of access rights to the documents.
-    /// </summary>
-    [JsonPropertyName("access")]
-    public DiiaDocumentRequestAccess? Access { get; set; }
-
-    /// <summary>
-    /// Callback URL to receive results of the request.
-    /// </summary>
-    [JsonPropertyName("callbackUrl")]
-    public string? CallbackUrl { get; set; }
-}
-
-/// <summary>
 /// Metadata for each document type, which shall be passed with each document.
 /// </summary>
 public class DiiaDocumentRequestAccess

@@ -51,19 +51,6 @@ public class DiiaSignResponse
 }
 
 /// <summary>
-/// Document that must be signed.
-/// </summary>
-public class DiiaDocument : DiiaDocumentBase
-{
-
-    /// <summary>
-    /// OID specifying hash algorithm.
-    /// </summary>
-    [JsonPropertyName("hashAlgo")]
-    public string? HashAlgo { get; set; }
-}
-
-/// <summary>
 /// Represents a CAdES signature format.
 /// </summary>
 public enum DiiaSignType

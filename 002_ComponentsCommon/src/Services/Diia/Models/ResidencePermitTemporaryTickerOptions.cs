@@ -7,10 +7,10 @@ namespace ComponentsCommon.Services.Diia.Models
         /// <summary>
         /// Both values must be present for the options to validate.
         /// </summary>
-        [Utility.RequiredLocalized]
+        [Validation.Attributes.RequiredLocalized]
         public string Type { get; set; }
 
-        [Utility.RequiredLocalized]
+        [Validation.Attributes.RequiredLocalized]
         public string Text { get; set; }
     }
 }

@@ -9,7 +9,7 @@ public interface IRefreshTokenStore
     /// <summary>
     /// Returns a user id and a token string. deviceCheck is passed with the device values.
     /// </summary>
-    Task<(long, string)> RefreshToken(string refreshToken, string? deviceId, string? device, bool deviceCheck);
+    Task<(long UserId, string? NewRefreshToken)> RefreshToken(string refreshToken, string? deviceId, string? device, bool deviceCheck);
 
     Task RevokeToken(string refreshToken);
 }

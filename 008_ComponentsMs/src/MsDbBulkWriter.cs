@@ -1,20 +1,45 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations.Schema;
 using System.Data;
+using System.Reflection;
 using System.Threading.Tasks;
 using ComponentsCommon.Interfaces;
 using Microsoft.Data.SqlClient;
 
-namespace CrsWeb.Data;
+namespace ComponentsMs;
 
 /// <summary>
 /// SQL Server implementation of IDbBulkWriter using SqlBulkCopy.
 /// </summary>
-public class MsDbBulkWriter : IDbBulkWriter
+public partial class MsDb<TConnectionName>
 {
+    /// <summary>
+    /// Copies the Column-attributed properties of each item (or the given mappings) through
+    /// WriteTableAsync.
+    /// </summary>
     public Task WriteAsync<T>(IDbConnection connection, string targetTableName, IList<T> data, IList<ColumnToPropertyMapping> mappings = null)
     {
-        throw new NotImplementedException();
+        if (string.IsNullOrEmpty(targetTableName))
+        {
+            throw new ArgumentNullException(nameof(targetTableName));
+        }
+        if (data == null)
+        {
+            throw new ArgumentNullException(nameof(data));
+        }
+        var properties = typeof(T).GetProperties().Where(p => p.GetCustomAttribute<ColumnAttribute>() is not null).ToList();
+        mappings ??= properties.Select(p => new ColumnToPropertyMapping(p.GetCustomAttribute<ColumnAttribute>()!.Name, p.Name)).ToList();
+        var table = new DataTable(targetTableName);
+        foreach (var property in properties)
+        {
+            table.Columns.Add(property.Name, Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType);
+        }
+        foreach (var item in data)
+        {
+            table.Rows.Add(properties.Select(p => p.GetValue(item) ?? DBNull.Value).ToArray());
+        }
+        return WriteTableAsync(connection, table, targetTableName, mappings.Where(m => table.Columns.Contains(m.Property)).ToList());
     }
 
     /// <summary>
