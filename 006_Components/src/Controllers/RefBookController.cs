@@ -3,7 +3,9 @@ using System.Data;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Ardalis.Result;
 using Components.HtmlHelpers;
+using Components.Models;
 using Components.Models.RefBook;
 using Components.Utility;
 using ComponentsCommon;
@@ -180,7 +182,7 @@ public partial class RefBookController : Controller
                     sorts = new List<ZSprSort>();
                     foreach (var item in state.order)
                     {
-                        sorts.Add(new ZSprSort() { Column = state.columns[item.column].name, Direction = item.dir == DataTablesOrdering.desc ? ZSprSortDirection.DESC : ZSprSortDirection.ASC });
+                        sorts.Add(new ZSprSort() { Column = state.columns[item.column].name, Direction = item.dir == DataTablesOrdering.desc ? ZSprSortDirection.Desc : ZSprSortDirection.Asc });
                     }
                 }
                 foreach (var col in state.columns.Where(col => col.searchable))
@@ -200,14 +202,14 @@ public partial class RefBookController : Controller
                             // The operator is fixed by whichever branch creates the group first;
                             // the request-wide search value keeps every pass of this loop in the
                             // same branch, so OR and AND items never mix.
-                            and ??= new RefBookFilterOperation() { Operator = ZSprFilterOperator.OR };
-                            and.Items.Add(new RefBookFilterItem(col.name, OperType.LIKE, RefBookDataType.String) { TypedValue = state.search.value });
+                            and ??= new RefBookFilterOperation() { Operator = ZSprFilterOperator.Or };
+                            and.Items.Add(new RefBookFilterItem(col.name, OperType.Like, RefBookDataType.String) { TypedValue = state.search.value });
                         }
                     }
                     else if (!string.IsNullOrEmpty(col.search.value))//користувач налаштував пошук по певному стовпчику в таблиці
                     {
-                        and ??= new RefBookFilterOperation() { Operator = ZSprFilterOperator.AND };
-                        and.Items.Add(new RefBookFilterItem(col.name, OperType.LIKE, RefBookDataType.String) { TypedValue = col.search.value });
+                        and ??= new RefBookFilterOperation() { Operator = ZSprFilterOperator.And };
+                        and.Items.Add(new RefBookFilterItem(col.name, OperType.Like, RefBookDataType.String) { TypedValue = col.search.value });
                     }
                 }
             }
@@ -512,7 +514,7 @@ public partial class RefBookController : Controller
                 switch (zf.DataType.Value)
                 {
                     case DbType.Boolean:
-                        fld.format = RefBookDataType.Boolean;
+                        fld.format = RefBookDataType.Bool;
                         break;
 
                     case DbType.Byte:
@@ -523,13 +525,13 @@ public partial class RefBookController : Controller
                     case DbType.UInt16:
                     case DbType.UInt32:
                     case DbType.UInt64:
-                        fld.format = RefBookDataType.Number;
+                        fld.format = RefBookDataType.Int;
                         break;
 
                     case DbType.Decimal:
                     case DbType.Double:
                     case DbType.Single:
-                        fld.format = RefBookDataType.Decimal;
+                        fld.format = RefBookDataType.Float;
                         break;
 
                     case DbType.Date:
@@ -552,7 +554,7 @@ public partial class RefBookController : Controller
                 switch (Type.GetTypeCode(colType))
                 {
                     case TypeCode.Boolean:
-                        fld.format = RefBookDataType.Boolean;
+                        fld.format = RefBookDataType.Bool;
                         break;
 
                     case TypeCode.SByte:
@@ -563,13 +565,13 @@ public partial class RefBookController : Controller
                     case TypeCode.UInt32:
                     case TypeCode.Int64:
                     case TypeCode.UInt64:
-                        fld.format = RefBookDataType.Number;
+                        fld.format = RefBookDataType.Int;
                         break;
 
                     case TypeCode.Single:
                     case TypeCode.Double:
                     case TypeCode.Decimal:
-                        fld.format = RefBookDataType.Decimal;
+                        fld.format = RefBookDataType.Float;
                         break;
 
                     // A DateTime column with no configured type is shown as a date only; DateTime
@@ -706,7 +708,7 @@ public partial class RefBookController : Controller
         if (uniqFields.Count > 0)
         {
             // A missing value becomes a null filter value.
-            var filterItems = uniqFields.Select(uf => new ZSprFilterItem { Column = uf.Name, Operation = OperType.EQUAL, Value = newRow.GetValueOrDefault(uf.Name) }).ToList();
+            var filterItems = uniqFields.Select(uf => new ZSprFilterItem { Column = uf.Name, Operation = OperType.Equals, Value = newRow.GetValueOrDefault(uf.Name) }).ToList();
             IList<IDictionary<string, object>> duplRecords =
                       await _store.GetSprAsync(desc.IdDictionary, filterItems, null, userCode, orgCode);
             if (duplRecords.Count > 0)

@@ -10,6 +10,10 @@ using UAParser.FormFactor.Models;
 namespace Components.Filters
 {
 	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Method, Inherited = true, AllowMultiple = false)]
+	public class SkipBrowserCheckAttribute : Attribute, IFilterMetadata
+	{ }
+
+	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Method, Inherited = true, AllowMultiple = false)]
 	public class BrowserCheckAttribute : ActionFilterAttribute
 	{
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]

@@ -28,7 +28,8 @@ public enum DataTablesButtons
 // Сортировка ASC | DESC
 public enum DataTablesOrdering
 {
-    asc, desc
+    asc, desc,
+    Asc = asc, Desc = desc
 }
 
 // Формирование подвала таблицы
@@ -46,7 +47,8 @@ public enum DataTablesFooterType
 // none, single, multi, os, checkbox
 public enum DataTablesSelect
 {
-    none, single, multi, os, checkbox
+    none, single, multi, os, checkbox,
+    Single = single, Multi = multi
 }
 
 // Элемент выделения в таблице

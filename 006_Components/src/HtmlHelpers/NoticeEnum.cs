@@ -7,7 +7,8 @@ public enum Notice
     mail,
     info,
     warning,
-    license /* Эпилог */
+    license, /* Эпилог */
+    ok = complete, Success = complete
 }
 
 // Где хранить данные

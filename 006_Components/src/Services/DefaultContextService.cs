@@ -1,7 +1,6 @@
 using Components.Interfaces;
 using Components.Models.RefBook;
 
-using ComponentsCommon.Controllers;
 using ComponentsCommon.Models;
 using ComponentsCommon.Services.RefBook;
 

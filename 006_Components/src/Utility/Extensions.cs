@@ -247,7 +247,7 @@ namespace Components.Utility
             List<UATSInfo>? uatsInfo = null;
             List<UAOCSPCertInfo>? ocspInfo = null;
             byte[]? content = null;
-            var cad = crypto.CadesCheckSign(signed, true, ref certs, ref signatureTime, ref uatsInfo, ref ocspInfo, ref content);
+            var cad = crypto.CadesCheckSign(signed, true, out certs, out signatureTime, out uatsInfo, out ocspInfo, out content);
             if (!cad.IsSuccess || certs is null || certs.Count == 0 || certs[0] == null || content is null || content.Length == 0)
             {
                 return new KeyLoginResult(CPReturnCodes.BAD_SIGNATURE, cad.Message ?? ValidationMessages.SignatureError);
@@ -314,7 +314,7 @@ namespace Components.Utility
                     var column = state.columns[order.column];
                     if (column.orderable && typeof(T).GetProperty(column.name) != null)
                     {
-                        sorts.Add(new ZSprSort { Column = column.name, Direction = order.dir == DataTablesOrdering.desc ? ZSprSortDirection.Descending : ZSprSortDirection.Ascending });
+                        sorts.Add(new ZSprSort { Column = column.name, Direction = order.dir == DataTablesOrdering.desc ? ZSprSortDirection.Desc : ZSprSortDirection.Asc });
                     }
                 }
             }
@@ -343,13 +343,13 @@ namespace Components.Utility
                             var underlyingType = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
                             var type = Type.GetTypeCode(underlyingType) switch
                             {
-                                TypeCode.Boolean => RefBookDataType.BoolType,
-                                TypeCode.Int32 or TypeCode.Int64 or TypeCode.Int16 => RefBookDataType.IntType,
-                                TypeCode.Double or TypeCode.Decimal => RefBookDataType.DecimalType,
-                                TypeCode.DateTime => RefBookDataType.DtDateTime,
-                                _ => RefBookDataType.StringType
+                                TypeCode.Boolean => RefBookDataType.Bool,
+                                TypeCode.Int32 or TypeCode.Int64 or TypeCode.Int16 => RefBookDataType.Int,
+                                TypeCode.Double or TypeCode.Decimal => RefBookDataType.Float,
+                                TypeCode.DateTime => RefBookDataType.DateTime,
+                                _ => RefBookDataType.String
                             };
-                            searches.Add(new RefBookFilterItem { Column = column.name, Type = type, Operation = type == RefBookDataType.StringType ? OperType.Like : OperType.Equal, Value = column.search.value });
+                            searches.Add(new RefBookFilterItem { Column = column.name, Type = type, Operation = type == RefBookDataType.String ? OperType.Like : OperType.Equals, Value = column.search.value });
                         }
                     }
                 }

@@ -128,7 +128,7 @@ namespace Components.Models.RefBook
                     searchable = field.searchable,
                     title = field.title,
                     visible = field.visible,
-                    type = field.format,
+                    type = (DataTablesType)field.format,
                     priority = field.displayPriority
                 };
                 if (field.visible)
