@@ -24,12 +24,10 @@ using CrsWeb.Models.Identity;
 using CrsWeb.Resources;
 using Components;
 using Components.Filters;
-using CryptoServices.JwsTokenOptions;
 using ComponentsCommon.Extensions;
 using ComponentsCommon.Services;
 using ComponentsCommon.Services.Identity;
 using ComponentsCommon.Services.Identity.Services;
-using ComponentsCommon.Services.Identity.Stores;
 using ComponentsCommon.Validation.Attributes;
 using Quartz;
 

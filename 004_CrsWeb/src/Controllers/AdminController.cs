@@ -58,7 +58,7 @@ namespace CrsWeb.Controllers
                 var model = new SMTPSetupModel();
                 model.Server = smtpConfig.SmtpServer;
                 model.Port = smtpConfig.SmtpPort;
-                model.SSL = smtpConfig.SmtpUseSsl;
+                model.SSL = smtpConfig.SmtpUseSsl == true;
                 model.UserName = smtpConfig.SmtpUsername;
                 // This assumes that stored settings always carry a From address.
                 model.Sender = smtpConfig.From.Address;

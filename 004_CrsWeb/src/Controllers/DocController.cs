@@ -9,7 +9,6 @@ using CrsWeb.Utility;
 using Microsoft.AspNetCore.Authorization;
 using ComponentsCommon.Services.RefBook;
 using Ardalis.Result;
-using Components.Contracts;
 using Components.Filters;
 using Components.HtmlHelpers;
 using Components.Utility;
@@ -37,7 +36,6 @@ using Microsoft.AspNetCore.Http.Extensions;
 using CrsWeb.Models.PrintTmpl;
 using CryptoPackedXml;
 using Serilog;
-using Sylvan.Data.Excel;
 using IResult = Ardalis.Result.IResult;
 
 namespace CrsWeb.Controllers
@@ -191,7 +189,7 @@ namespace CrsWeb.Controllers
 
           reportInfos.Add(reportingFI);
 
-          var model = new CrsReportDataModel
+          var newModel = new CrsReportDataModel
           {
             OrgPFUCode = orgCode.Value,
             OrgMainCode = org.ParentId == null ? orgCode.Value : org.ParentId.Value,
@@ -212,24 +210,24 @@ namespace CrsWeb.Controllers
 
           // The MessageRefId has the shape UA{year}-{DEPT}-{GUID}, for example
           // "UA2024-ABC-1B2C...". Save relies on this shape to swap the year in place.
-          model.MessageRefId = $"UA{model.ReportingPeriod.Value.Year}-{model.SendingCompanyIN.ToUpper()}-{Guid.NewGuid().ToString().ToUpper()}";
+          newModel.MessageRefId = $"UA{newModel.ReportingPeriod.Value.Year}-{newModel.SendingCompanyIN.ToUpper()}-{Guid.NewGuid().ToString().ToUpper()}";
           // DocRefId has the shape "UA-{DEPT}-{GUID}", in upper case. A null SendingCompanyIN
           // would throw on ToUpper here.
-          model.ReportInfos[0].ReportingFI.DocSpec.DocRefId = "UA-" + model.SendingCompanyIN.ToUpper() + "-" + Guid.NewGuid().ToString().ToUpper();
+          newModel.ReportInfos[0].ReportingFI.DocSpec.DocRefId = "UA-" + newModel.SendingCompanyIN.ToUpper() + "-" + Guid.NewGuid().ToString().ToUpper();
 
           // The file name is requested after MessageRefId is set, in case GetXmlFileName uses it.
           // The ".XML" suffix is added here; Export later lowers it to ".xml".
-          model.XmlName = (await _docService.GetXmlFileName(model)) + ".XML";
+          newModel.XmlName = (await _docService.GetXmlFileName(newModel)) + ".XML";
 
           if (_appConfig.Value.IsCloud)
           {
-            model.EditorIpn = ctx.UserKeyDrfo;
+            newModel.EditorIpn = ctx.UserKeyDrfo;
           }
 
 
           // The audit "Created" action is written only after the insert succeeds, because it needs
-          // model.Id as assigned by AddReportDataAsync.
-          var addResult = await _docService.AddReportDataAsync(model);
+          // newModel.Id as assigned by AddReportDataAsync.
+          var addResult = await _docService.AddReportDataAsync(newModel);
 
           if (!addResult.IsSuccess)
           {
@@ -238,14 +236,14 @@ namespace CrsWeb.Controllers
 
           await _docService.CreateDocumentAction(new DocumentActionModel()
           {
-            ReportId = model.Id,
+            ReportId = newModel.Id,
             TimeStamp = DateTime.Now,
             Action = DocumentActionTypes.Created,
             UserId = ctx.UserCode,
             UserName = ctx.UserName
           });
 
-          return RedirectToAction("Doc", new { id = model.Id });
+          return RedirectToAction("Doc", new { id = newModel.Id });
         }
 
         return NotFound();

@@ -600,7 +600,7 @@ namespace CrsWeb.Controllers
                 await _docService.CreateDocumentAction(new DocumentActionModel() { ReportId = reportDataModel.Id, TimeStamp = DateTime.Now, Action = DocumentActionTypes.Redacted, UserName = "API" });
                 // Unlike the XML update, no shared timestamp is passed, so the editor stamp and
                 // the action time may differ.
-                await _docService.UpdateTimestampEditorAsync(reportDataModel.Id, "API");
+                await _docService.UpdateTimestampEditorAsync(reportDataModel.Id, "API", null);
                 return Result.Success(new ApiSuccessResponse(reportDataModel.Id, errors.Select(e => new KeyValuePair<string, string>(e.Identifier, e.ErrorMessage)).AsList()));
             }
             catch (Exception ex)
@@ -711,7 +711,7 @@ namespace CrsWeb.Controllers
                     return Result.CriticalError(string.Join(';', addResult.Errors));
                 }
                 await _docService.CreateDocumentAction(new DocumentActionModel() { ReportId = data.DocId.Value, TimeStamp = DateTime.Now, Action = DocumentActionTypes.Redacted, UserName = "API" });
-                await _docService.UpdateTimestampEditorAsync(data.DocId.Value, "API");
+                await _docService.UpdateTimestampEditorAsync(data.DocId.Value, "API", null);
                 // The stored report id is returned. No new report is created.
                 return Result.Success(new ApiSuccessResponse(oldDoc.Id, errors.Select(e => new KeyValuePair<string, string>(e.Identifier, e.ErrorMessage)).AsList()));
             }
@@ -828,7 +828,7 @@ namespace CrsWeb.Controllers
                     return Result.CriticalError(string.Join(';', addResult.Errors));
                 }
                 await _docService.CreateDocumentAction(new DocumentActionModel() { ReportId = data.DocId.Value, TimeStamp = DateTime.Now, Action = DocumentActionTypes.Redacted, UserName = "API" });
-                await _docService.UpdateTimestampEditorAsync(data.DocId.Value, "API");
+                await _docService.UpdateTimestampEditorAsync(data.DocId.Value, "API", null);
                 return Result.Success(new ApiSuccessResponse(oldDoc.Id, errors.Select(e => new KeyValuePair<string, string>(e.Identifier, e.ErrorMessage)).AsList()));
             }
             catch (Exception ex)
@@ -1271,7 +1271,7 @@ namespace CrsWeb.Controllers
             bool access = false;
             if (!_appConfig.Value.IsCloud)
             {// якщо треба перевіряти на наявність ліцензії онпрем
-                var resultLics = await _licenceManager.GetOrgLicences(edrpou);
+                var resultLics = await _licenceManager.GetOrgLicences(edrpou, null);
                 // Only the first licence-manager error is passed on. The others are dropped.
                 if (!resultLics.IsSuccess) return Result.Error(resultLics.Errors.FirstOrDefault());
                 var orgLics = resultLics.Value;

@@ -170,7 +170,7 @@ public class ServerSetupController : Controller
 			{
 				Server = smtpData.SmtpServer,
 				Port = smtpData.SmtpPort,
-				SSL = smtpData.SmtpUseSsl,
+				SSL = smtpData.SmtpUseSsl == true,
 				UserName = smtpData.SmtpUsername,
 				Sender = smtpData.From.Address
 			};

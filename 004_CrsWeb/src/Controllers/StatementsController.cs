@@ -66,7 +66,7 @@ public class StatementsController : Controller {
 		});
 		ViewBag.Months = months;
 
-		var filter = Extensions.GetCookie<DocsFilter>(this, "crsStatementsFilter");
+		var filter = Components.Utility.Extensions.GetCookie<DocsFilter>(this, "crsStatementsFilter");
 		if (filter != null && filter.From.HasValue && filter.To.HasValue) {
 			filter.YearSelected = filter.From.Value.Year.ToString();
 			if (filter.From.Value.Month == filter.To.Value.Month) {
@@ -95,7 +95,7 @@ public class StatementsController : Controller {
 	public async Task<IActionResult> Data(DocsFilter filter) {
 		await this.RefreshCurrent();
 		var ctx = await this.Current();
-		Extensions.SetCookie(this, "crsStatementsFilter", filter, DateTime.Now.AddDays(1), Url.Action("Index"));
+		Components.Utility.Extensions.SetCookie(this, "crsStatementsFilter", filter, DateTime.Now.AddDays(1), Url.Action("Index"));
 		var response = await _statementsService.GetDocsAsync(filter, ctx.Org!.Code, ctx.UserCode);
 		return new JsonResponse(response);
 	}
@@ -252,7 +252,7 @@ public class StatementsController : Controller {
 	[HttpPost, ValidateAntiForgeryToken]
 	public async Task<IActionResult> ImportAttachmentFile(AttachmentImportModel model) {
 		if (!ModelState.IsValid) {
-			return new JsonResponse(-1, Extensions.ErrorsMessage(ModelState));
+			return new JsonResponse(-1, Components.Utility.Extensions.ErrorsMessage(ModelState));
 		}
 
 		var ctx = await this.Current();

@@ -26,8 +26,6 @@ using NWebsec.Core.Common.Middleware.Options;
 using CryptoServices;
 using Npgsql;
 using UAParser.FormFactor;
-using ComponentsMs.Interfaces;
-using ComponentsOra.Interfaces;
 
 namespace CrsWeb.Extensions;
 

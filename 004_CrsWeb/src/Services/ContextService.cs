@@ -1,6 +1,5 @@
 using Components.Interfaces;
 using Components.Models.RefBook;
-using ComponentsCommon.Model;
 using ComponentsCommon.Models;
 using ComponentsCommon.Services.RefBook;
 using CrsWeb.Models;

@@ -110,7 +110,7 @@ namespace CrsWeb.Models.Doc
 		public CrsAcctHolderType? AcctHolderType
 		{
 			// Undefined or empty text reads as CrsAcctHolderType.Null rather than null.
-			get => new(!string.IsNullOrEmpty(AcctHolderTypeJSON) && Enum.IsDefined(typeof(CrsAcctHolderType), AcctHolderTypeJSON)
+			get => (!string.IsNullOrEmpty(AcctHolderTypeJSON) && Enum.IsDefined(typeof(CrsAcctHolderType), AcctHolderTypeJSON)
 				? Enum.Parse<CrsAcctHolderType>(AcctHolderTypeJSON) : CrsAcctHolderType.Null);
 			set { AcctHolderTypeJSON = value.HasValue ? value.ToString() : null; }
 		}

@@ -1,6 +1,5 @@
 using ComponentsCommon.Validation.Attributes;
 using ComponentsCommon.Validation.FileTypes;
-using CrsWeb.Models.Attributes;
 using Microsoft.AspNetCore.Http;
 using System.ComponentModel;
 using System.Text;

@@ -1,6 +1,4 @@
 using ComponentsCommon.Extensions;
-using CrsWeb.Configs;
-using CrsWeb.Controllers.Api;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.Extensions.Caching.Distributed;
 using Microsoft.Extensions.Options;

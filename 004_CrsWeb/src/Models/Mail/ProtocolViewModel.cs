@@ -1,4 +1,3 @@
-using CrsWeb.Utils;
 using System.Text.Json.Serialization;
 
 namespace CrsWeb.Models.Mail

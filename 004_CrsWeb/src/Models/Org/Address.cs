@@ -1,8 +1,6 @@
-using CrsWeb.Models.Enums;
 using ComponentsCommon.Interfaces;
 using System.Text.Json.Serialization;
 using ComponentsCommon.Validation.Attributes;
-using CrsWeb.Models.Helpers;
 using System.ComponentModel;
 using Newtonsoft.Json;
 

@@ -11,7 +11,7 @@ public interface IOrgStore
     /// The result is wrapped in Result so an unknown token can come back as a failure. The tuple
     /// holds a nullable id and a string.
     /// </summary>
-    Task<Result<(long?, string)>> GetMainOrgIdByTokenAsync(string token);
+    Task<Result<(long? OrgCode, string Edrpou)>> GetMainOrgIdByTokenAsync(string token);
     Task<Result<OrgModel>> GetMainOrgAsync(string edrpou, string depth = null);
     Task<OrgModel> GetOrgAsync(long code);
     /// <summary>

@@ -1,4 +1,3 @@
-using CrsWeb.Models.Metadata;
 using CrsWeb.Resources.Models;
 using System;
 using System.ComponentModel.DataAnnotations;

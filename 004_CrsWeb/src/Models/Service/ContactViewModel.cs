@@ -1,4 +1,3 @@
-using CrsWeb.Models.Metadata;
 using CrsWeb.Resources.Models;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;

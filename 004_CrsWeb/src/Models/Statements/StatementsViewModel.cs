@@ -1,7 +1,6 @@
 using ComponentsCommon.Extensions;
 using CrsWeb.Models.Docs;
 using CrsWeb.Models.Statement;
-using CrsWeb.Models.Statements.Pages;
 
 namespace CrsWeb.Models.Statements
 {

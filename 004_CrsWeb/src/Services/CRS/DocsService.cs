@@ -3,7 +3,6 @@ using CrsWeb.Models.Docs;
 using CrsWeb.Models.Org;
 using Ardalis.Result;
 using Dapper;
-using CrsWeb.Services.Interfaces;
 using ComponentsCommon.Interfaces;
 using CrsWeb.Extensions;
 using CrsWeb.Models.Doc;

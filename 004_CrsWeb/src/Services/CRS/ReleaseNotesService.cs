@@ -30,7 +30,7 @@ namespace CrsWeb.Services.CRS
             {
                 // In cloud mode the notes come from the Page component's connection string, which
                 // must then be configured; otherwise the default connection is used.
-                using (var con = _appConfig.IsCloud ? await _db.ConnectAsync(_componentsConfig.Page!.ConnectionString) : await _db.ConnectAsync(null))
+                using (var con = _appConfig.IsCloud ? await _db.ConnectAsync(_componentsConfig.Page!.ConnectionString) : await _db.ConnectAsync())
                 {
                     // The newest note is the one with the highest ID. An empty table makes
                     // QueryFirstAsync throw, so the caller gets an empty model instead.
@@ -53,7 +53,7 @@ namespace CrsWeb.Services.CRS
         {
             try
             {
-                using (var con = _appConfig.IsCloud ? await _db.ConnectAsync(_componentsConfig.Page!.ConnectionString) : await _db.ConnectAsync(null))
+                using (var con = _appConfig.IsCloud ? await _db.ConnectAsync(_componentsConfig.Page!.ConnectionString) : await _db.ConnectAsync())
                 {
                     List<ReleaseNotesGridViewModel>? notes = (await con.QueryAsync<ReleaseNotesGridViewModel>($"SELECT ID, TITLE, RELEASEDATE FROM RELEASENOTES ORDER BY ID DESC")).AsList();
                     foreach (ReleaseNotesGridViewModel note in notes)
@@ -76,7 +76,7 @@ namespace CrsWeb.Services.CRS
         {
             try
             {
-                using (var con = _appConfig.IsCloud ? await _db.ConnectAsync(_componentsConfig.Page!.ConnectionString) : await _db.ConnectAsync(null))
+                using (var con = _appConfig.IsCloud ? await _db.ConnectAsync(_componentsConfig.Page!.ConnectionString) : await _db.ConnectAsync())
                 {
                     // A missing ID throws inside QueryFirstAsync and ends in the catch, so an
                     // unknown note gives an empty model, not an error.

@@ -118,7 +118,7 @@ namespace CrsWeb.Services.CRS
         }
         public async Task<long?> GetAdminId()
         {            
-            using (IDbConnection con = await _db.ConnectAsync(null))
+            using (IDbConnection con = await _db.ConnectAsync())
             {
                 // Takes the first user in the ADMIN role, or null if none. The WHERE on R turns
                 // the left joins into inner ones, so users without roles are excluded.
@@ -131,7 +131,7 @@ namespace CrsWeb.Services.CRS
         }
         public async Task<string?> GetAdminUserName()
         {
-            using (IDbConnection con = await _db.ConnectAsync(null))
+            using (IDbConnection con = await _db.ConnectAsync())
             {
                 string? name = await con.QueryFirstOrDefaultAsync<string?>($@"select U.USERNAME from APPUSERS U
                                                             left join APPUSERROLES UR on U.ID = UR.USERID
@@ -150,7 +150,7 @@ namespace CrsWeb.Services.CRS
             {
                 try
                 {
-                    using (IDbConnection con = await _db.ConnectAsync(null))
+                    using (IDbConnection con = await _db.ConnectAsync())
                     {
                         await con.ExecuteScalarAsync<long>("SELECT COUNT(*) FROM APPVERSION");
                         return true;
@@ -172,7 +172,7 @@ namespace CrsWeb.Services.CRS
         }
         public async Task<bool> IsEmailConfirmed()
         {
-            using (IDbConnection con = await _db.ConnectAsync(null))
+            using (IDbConnection con = await _db.ConnectAsync())
             {
                 // A null result means no admin, and that counts as unconfirmed.
                 bool? res = await con.QueryFirstOrDefaultAsync<bool?>($@"select U.EMAILCONFIRMED from APPUSERS U
@@ -194,7 +194,7 @@ namespace CrsWeb.Services.CRS
         /// </summary>
         public async Task TruncateUsers()
         {
-            using (IDbConnection con = await _db.ConnectAsync(null))
+            using (IDbConnection con = await _db.ConnectAsync())
             {
                 await con.ExecuteAsync($@"DELETE FROM APPUSERS");
             }
@@ -207,7 +207,7 @@ namespace CrsWeb.Services.CRS
         {
             try
             {
-                using (IDbConnection con = await _db.ConnectAsync(null))
+                using (IDbConnection con = await _db.ConnectAsync())
                 {
                     return (await con.QueryAsync<EmailConfiguration, string, EmailConfiguration>(
                         $@"SELECT
@@ -232,7 +232,7 @@ namespace CrsWeb.Services.CRS
         {
             try
             {
-                using (IDbConnection con = await _db.ConnectAsync(null))
+                using (IDbConnection con = await _db.ConnectAsync())
                 {
                     // Starts from the config's own properties, then overrides Address and
                     // SmtpUseSsl with values the SQL can bind directly.

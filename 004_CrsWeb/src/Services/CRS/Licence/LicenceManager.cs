@@ -13,7 +13,6 @@ using Ardalis.Result;
 using ComponentsCommon.Interfaces;
 using CrsLicence;
 using CrsWeb.Models;
-using CSPLibCore6Net;
 using Dapper;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.Extensions.Logging;

@@ -1,11 +1,7 @@
 using ComponentsCommon.Interfaces;
-using CrsWeb.Controllers.DTO;
 using CrsWeb.Data;
 using CrsWeb.Models;
-using CrsWeb.Models.CRS.CRS;
-using CrsWeb.Models.CRS.Signer;
 using CrsWeb.Models.Docs;
-using CrsWeb.Models.Employee;
 using CrsWeb.Models.Org;
 using CrsWeb.Models.Statement;
 using CrsWeb.Services.CRS.SOAP;
