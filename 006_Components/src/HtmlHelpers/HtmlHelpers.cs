@@ -1,5 +1,6 @@
 using System.Text;
 using System.Text.Encodings.Web;
+using System.Text.Unicode;
 using Microsoft.AspNetCore.Html;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Rendering;
@@ -20,7 +21,10 @@ public static class HtmlHelpers
 
     private static string Js(object value) => JsonConvert.SerializeObject(value, JsSettings);
 
-    private static string Enc(string value) => HtmlEncoder.Default.Encode(value ?? string.Empty);
+    // Кирилиця виводиться як є, без числових посилань
+    private static readonly HtmlEncoder Encoder = HtmlEncoder.Create(UnicodeRanges.All);
+
+    private static string Enc(string value) => Encoder.Encode(value ?? string.Empty);
 
     // Виконати скрипт після завантаження сторінки, або відразу, якщо розмітку вставлено пізніше
     private static string OnReady(string body) =>
