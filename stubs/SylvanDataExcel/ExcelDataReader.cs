@@ -103,8 +103,7 @@ public sealed class ExcelDataReader : IDisposable
     private static string CellText(object value) => value switch
     {
         null => string.Empty,
-        double d when Math.Abs(d) < 1e28 => ((decimal)d).ToString(CultureInfo.InvariantCulture),
-        double d => d.ToString(CultureInfo.InvariantCulture),
+        double d when d == Math.Floor(d) && Math.Abs(d) < 9e15 => ((long)d).ToString(CultureInfo.InvariantCulture),
         DateTime dt => dt.ToString("s", CultureInfo.InvariantCulture),
         IFormattable f => f.ToString(null, CultureInfo.InvariantCulture),
         _ => value.ToString()
