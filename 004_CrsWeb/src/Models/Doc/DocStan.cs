@@ -9,5 +9,9 @@ public enum DocStan
 {
     [Description("Звітний")] HZ = 1,
     [Description("Звітний новий")] HZN = 2,
-    [Description("Уточнюючий")] HZU = 3
+    [Description("Уточнюючий")] HZU = 3,
+    /// <summary>
+    /// Another name of HZU.
+    /// </summary>
+    [Description("Уточнюючий")] Z = HZU
 }

@@ -17,6 +17,11 @@ public enum ReportStatus
     True = 2,
     [Description("Помилковий")]
     Erroneous = 3,
+    /// <summary>
+    /// Another name of Erroneous: the check found errors and the document is to be edited.
+    /// </summary>
+    [Description("Помилковий")]
+    Edit = Erroneous,
     [Description("На підписі")]
     OnTheSignature = 4,
     [Description("Готовий до подачі")]
