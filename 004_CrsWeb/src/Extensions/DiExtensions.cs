@@ -18,6 +18,7 @@ using ComponentsCommon;
 using ComponentsCommon.Interfaces;
 using ComponentsCommon.Services.Email;
 using ComponentsCommon.Services.RefBook;
+using ComponentsCommon.Services.Sms;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Localization;
@@ -89,6 +90,10 @@ public static class DiExtensions
             // the application still starts without mail settings.
             return new EmailService(logger, new EmailConfiguration());
         });
+
+        // SMS service (codes for phone change and password reset); the provider address comes
+        // from table HBSMSPROVIDERS, the account from the "Sms" section
+        services.AddSms(options => { configuration.GetSection("Sms").Bind(options); });
 
         // context service
         services.AddSingleton<IContextService, ContextService>();

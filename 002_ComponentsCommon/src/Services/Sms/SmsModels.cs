@@ -10,14 +10,14 @@ namespace ComponentsCommon.Services.Sms
         public static void AddSms(this IServiceCollection services, Action<SmsConfiguration> configureOptions, IWebProxy proxy = null)
         {
             services.Configure(configureOptions);
-            services.AddSingleton<ISmsProvidersStore, SmsProvidersStore>();
+            services.AddScoped<ISmsProvidersStore, SmsProvidersStore>();
             services.AddHttpClient<ISmsService, SmsService>()
                     .ConfigurePrimaryHttpMessageHandler(() => new HttpClientHandler()
                     {
                         AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate,
                         Proxy = proxy
                     });
-            services.AddSingleton<ISmsService, SmsService>();
+            services.AddScoped<ISmsService, SmsService>();
         }
     }
     public class SmsProviderModel
