@@ -14,7 +14,7 @@ namespace CrsWeb.Middleware
         private static readonly string _cryptoUrl = "/crypto";
         private static readonly string _confirmEmailUrl = "/account/confirmemail";
         private static readonly string _updateDbUrl = "/service/updatedb";
-        private static readonly string _setXmlNamesUrl = "/service/setxmlname";
+        private static readonly string _setXmlNamesUrl = "/service/setxmlnames";
         private static readonly string _setDocStanFromXmlNames = "/service/setdocstanfromxmlnames";
 
         public CloudMiddleware(RequestDelegate next)
