@@ -1,0 +1,97 @@
+using System.Net;
+using System.Text.RegularExpressions;
+using CrsWeb;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace WebTests;
+
+/// <summary>Sign-in, sign-out and the Manage pages over HTTP; changes are made on users of their own, not on the admin.</summary>
+[Collection("web")]
+public class AccountTests(WebApp app)
+{
+    private const string Password = "Us3r!pass";
+
+    private async Task<(HttpClient client, HttpResponseMessage answer)> SignIn(string login, string password)
+    {
+        var client = app.NewClient();
+        return (client, await app.PostForm("/account/login", "/account/login", new() { ["Email"] = login, ["Password"] = password }, client));
+    }
+
+    private async Task<HttpClient> NewUserSignedIn(string email)
+    {
+        using (var scope = app.Factory.Services.CreateScope())
+        {
+            var users = scope.ServiceProvider.GetRequiredService<UserManager<AppUser>>();
+            Assert.True((await users.CreateAsync(new AppUser { UserName = email, Email = email, Name = "Користувач" }, Password)).Succeeded);
+        }
+        var (client, answer) = await SignIn(email, Password);
+        Assert.Equal("/", answer.Headers.Location?.ToString());
+        return client;
+    }
+
+    private static string NewEmail() => "u" + Guid.NewGuid().ToString("N")[..10] + "@crs.test";
+
+    private static async Task<string> Text(HttpResponseMessage answer) => WebUtility.HtmlDecode(await answer.Content.ReadAsStringAsync());
+
+    [Fact]
+    public async Task AdminMadeByWizardSignsIn()
+    {
+        var (client, answer) = await SignIn(WebApp.AdminEmail, WebApp.AdminPassword);
+        Assert.Equal("/", answer.Headers.Location?.ToString());
+        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/manage/personaldata")).StatusCode);
+    }
+
+    [Fact]
+    public async Task WrongPasswordIsRefused()
+    {
+        var (client, answer) = await SignIn(WebApp.AdminEmail, WebApp.AdminPassword + "x");
+        Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
+        Assert.Contains("Невірний логін або пароль", await Text(answer));
+        Assert.StartsWith("https://localhost/account/login", (await client.GetAsync("/manage/personaldata")).Headers.Location?.ToString());
+    }
+
+    [Fact]
+    public async Task SignOutEndsTheSignIn()
+    {
+        var (client, _) = await SignIn(WebApp.AdminEmail, WebApp.AdminPassword);
+        Assert.Equal("/account/login", (await client.GetAsync("/account/logout")).Headers.Location?.ToString());
+        Assert.StartsWith("https://localhost/account/login", (await client.GetAsync("/manage/personaldata")).Headers.Location?.ToString());
+    }
+
+    [Fact]
+    public async Task ChangedPasswordSignsIn()
+    {
+        var email = NewEmail();
+        var client = await NewUserSignedIn(email);
+        var answer = await app.PostForm("/manage/changepassword", "/manage/changepassword",
+            new() { ["CurrentPassword"] = Password, ["Password"] = "N3w!passw", ["ConfirmPassword"] = "N3w!passw" }, client);
+        Assert.Equal("/manage/changepasswordsuccessfully", answer.Headers.Location?.ToString());
+        Assert.Equal(HttpStatusCode.OK, (await SignIn(email, Password)).answer.StatusCode);
+        Assert.Equal("/", (await SignIn(email, "N3w!passw")).answer.Headers.Location?.ToString());
+    }
+
+    [Fact]
+    public async Task ChangedEmailIsConfirmedByMailedLink()
+    {
+        var (email, newEmail) = (NewEmail(), NewEmail());
+        var client = await NewUserSignedIn(email);
+        var answer = await app.PostForm("/manage/changeemail", "/manage/changeemail", new() { ["NewEmail"] = newEmail, ["OldEmail"] = email }, client);
+        Assert.Equal("/manage/changeemailsuccessfully", answer.Headers.Location?.ToString());
+
+        var link = Regex.Match(app.LastMail(newEmail), @"href=""([^""]+)""").Groups[1].Value;
+        Assert.Contains("підтверджено", await Text(await app.NewClient().GetAsync(link)));
+        Assert.Equal("/", (await SignIn(newEmail, Password)).answer.Headers.Location?.ToString());
+    }
+
+    [Fact]
+    public async Task PersonalDataIsSaved()
+    {
+        var client = await NewUserSignedIn(NewEmail());
+        var answer = await app.PostForm("/manage/personaldata", "/manage/personaldata", new() { ["Name"] = "Петро Іваненко", ["Job"] = "Бухгалтер" }, client);
+        Assert.Equal("/manage/personaldatachangedsuccessfully", answer.Headers.Location?.ToString());
+        var page = await Text(await client.GetAsync("/manage/personaldata"));
+        Assert.Contains("value=\"Петро Іваненко\"", page);
+        Assert.Contains("value=\"Бухгалтер\"", page);
+    }
+}
