@@ -223,5 +223,107 @@ namespace Components.Controllers
             // URL.
             return RedirectToAction(nameof(Hint), new { id = url });
         }
+
+        #region Editing
+
+        // Ролі, яким дозволено редагувати сторінки і підказки
+        private static readonly string[] EditRoles = ["Admin", "Developer", "ContentUser"];
+
+        /// <summary>
+        /// <para xml:lang="uk">Форма редагування сторінки (id не вказано - нова сторінка)</para>
+        /// <para xml:lang="en">Page edit form (no id - a new page)</para>
+        /// </summary>
+        [HttpGet]
+        [Route("[controller]/[action]/{id?}")]
+        public async Task<IActionResult> Edit(int id = -1, int parent = 0, PageTypes tp = PageTypes.Page, int lang = (int)Langs.Uk)
+        {
+            if (!User.IsInAnyRole(EditRoles))
+            {
+                return this.AccessDenied();
+            }
+            PagesModel model = id >= 0 ? await _store.GetPage(id) : new PagesModel { Parent = parent, Tp = (int)tp };
+            if (model == null)
+            {
+                return NotFound();
+            }
+            model.PageData = (id >= 0 ? await _store.GetContentPage(lang, id) : null) ?? new PageDataModel { Page = model.Id, Lang = lang };
+            ViewData["Langs"] = await _store.GetLangs();
+            ViewData["PagesTypes"] = await _store.GetPagesTypes();
+            return View(model);
+        }
+
+        /// <summary>
+        /// <para xml:lang="uk">Зберегти сторінку і її вміст мовою PageData.Lang</para>
+        /// <para xml:lang="en">Save a page and its content in the PageData.Lang language</para>
+        /// </summary>
+        [HttpPost]
+        [Route("[controller]/[action]/{id?}")]
+        public async Task<IActionResult> Edit(PagesModel model)
+        {
+            if (!User.IsInAnyRole(EditRoles))
+            {
+                return this.AccessDenied();
+            }
+            if (!ModelState.IsValid || model.PageData == null)
+            {
+                return new JsonResponse(ModelState);
+            }
+            PageDataModel data = model.PageData;
+            data.Page = model.Id;
+            if (await _store.FindByUrl(data))
+            {
+                return new JsonResponse(-1, "Сторінка з таким посиланням вже існує");
+            }
+            bool saved = model.Id < 0 ? await _store.AddPage(model) : await _store.UpdatePage(model);
+            if (saved)
+            {
+                long userId = User.GetUserId();
+                data.Page = model.Id;
+                data.UserIdMode = userId;
+                if (await _store.GetContentPage(data.Lang, model.Id) == null)
+                {
+                    data.UserIdCreate = userId;
+                    saved = await _store.AddPageContent(data);
+                }
+                else
+                {
+                    saved = await _store.UpdatePageContent(data);
+                }
+            }
+            return saved ? new JsonResponse((object)model.Id) : new JsonResponse(-1, "Помилка збереження сторінки");
+        }
+
+        /// <summary>
+        /// <para xml:lang="uk">Видалити сторінку</para>
+        /// <para xml:lang="en">Delete a page</para>
+        /// </summary>
+        [HttpPost]
+        [Route("[controller]/[action]/{id}")]
+        public async Task<IActionResult> Delete(int id)
+        {
+            if (!User.IsInAnyRole(EditRoles))
+            {
+                return this.AccessDenied();
+            }
+            return await _store.DeletePage(id) ? new JsonResponse() : new JsonResponse(-1, "Помилка видалення сторінки");
+        }
+
+        /// <summary>
+        /// <para xml:lang="uk">Експорт сторінок від вузла id: архів XML або SQL-скриптів (для СУБД dbKind)</para>
+        /// <para xml:lang="en">Export the pages from node id: a zip of XML or of SQL scripts (for dbKind)</para>
+        /// </summary>
+        [HttpGet]
+        [Route("[controller]/[action]/{id?}")]
+        public async Task<IActionResult> Export(int id = 0, bool sql = false, ComponentsCommon.Interfaces.RDBMS dbKind = ComponentsCommon.Interfaces.RDBMS.Auto)
+        {
+            if (!User.IsInAnyRole(EditRoles))
+            {
+                return this.AccessDenied();
+            }
+            byte[] zip = sql ? await _store.ExportSqlZip(id, dbKind) : await _store.ExportXmlZip(id);
+            return File(zip, "application/zip", sql ? "pages-sql.zip" : "pages-xml.zip");
+        }
+
+        #endregion
     }
 }
