@@ -124,8 +124,9 @@ public class TestCa
     /// <summary>Whether a certificate with this serial number was issued here (or is one of the CA's own).</summary>
     public bool IsIssued(byte[] serial)
     {
-        var hex = Convert.ToHexString(serial);
-        return new[] { Root, Tsa, Ocsp }.Any(c => c.SerialNumber == hex)
-            || Directory.EnumerateFiles(_issued, "*.cer").Any(f => X509CertificateLoader.LoadCertificateFromFile(f).SerialNumber == hex);
+        // Compared without leading zero bytes, which DER adds to a serial whose first bit is set.
+        var hex = Convert.ToHexString(serial).TrimStart('0');
+        return new[] { Root, Tsa, Ocsp }.Any(c => c.SerialNumber.TrimStart('0') == hex)
+            || Directory.EnumerateFiles(_issued, "*.cer").Any(f => X509CertificateLoader.LoadCertificateFromFile(f).SerialNumber.TrimStart('0') == hex);
     }
 }
