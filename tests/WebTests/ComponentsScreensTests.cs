@@ -1,0 +1,131 @@
+using System.Net;
+using System.Security.Cryptography;
+using System.Security.Cryptography.Pkcs;
+using System.Security.Cryptography.X509Certificates;
+using Newtonsoft.Json.Linq;
+
+namespace WebTests;
+
+/// <summary>
+/// The library screens (006): reference books, help pages and hints, the time-stamp and OCSP proxies,
+/// the health check. The admin the wizard signed in works through AJAX requests, as the screens do.
+/// </summary>
+[Collection("web")]
+public class ComponentsScreensTests(WebApp app)
+{
+    /// <summary>
+    /// The test CA's servers (stubs/CryptoServers), once per run; its certificates go to the folder the
+    /// program's certificate storage reads by default (CertStorage in the working directory).
+    /// </summary>
+    static readonly Lazy<CryptoServers.TestCa> Ca = new(() =>
+    {
+        var folder = Path.Combine(Directory.GetCurrentDirectory(), "CertStorage");
+        if (Directory.Exists(folder)) Directory.Delete(folder, true);
+        var l = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        var url = "http://127.0.0.1:" + ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        var server = CryptoServers.Program.Create(["--urls", url, "--Folder", folder]);
+        server.StartAsync().GetAwaiter().GetResult();
+        return (CryptoServers.TestCa)server.Services.GetService(typeof(CryptoServers.TestCa));
+    });
+
+    async Task<JToken> Post(string url, Dictionary<string, string> form)
+    {
+        var request = new HttpRequestMessage(HttpMethod.Post, url) { Content = new FormUrlEncodedContent(form) };
+        request.Headers.Add("X-Requested-With", "XMLHttpRequest");
+        var response = await app.Client.SendAsync(request);
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        return JToken.Parse(await response.Content.ReadAsStringAsync());
+    }
+
+    async Task<string> Get(string url)
+    {
+        var request = new HttpRequestMessage(HttpMethod.Get, url);
+        request.Headers.Add("X-Requested-With", "XMLHttpRequest");
+        var response = await app.Client.SendAsync(request);
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        return WebUtility.HtmlDecode(await response.Content.ReadAsStringAsync());
+    }
+
+    /// <summary>Grid request as the DataTables grid sends it: first page, two columns, a search value.</summary>
+    static Dictionary<string, string> Grid(string search) => new()
+    {
+        ["draw"] = "1", ["start"] = "0", ["length"] = "10", ["search[value]"] = search,
+        ["columns[0][name]"] = "CODE", ["columns[0][searchable]"] = "true",
+        ["columns[1][name]"] = "NAME", ["columns[1][searchable]"] = "true",
+        ["order[0][column]"] = "0", ["order[0][dir]"] = "asc"
+    };
+
+    [Fact]
+    public async Task CountryBookOpensAndFindsCountry()
+    {
+        Assert.Contains("Країни", await Get("/refbook/open/12"));
+        var found = await Post("/refbook/gethbtab?num=12", Grid("Ukrai"));
+        Assert.Equal(1, (int)found["recordsTotal"]);
+        Assert.Equal("UA", (string)found["data"][0]["CODE"]);
+    }
+
+    [Fact]
+    public async Task RowIsAddedToEditableBookAndDeleted()
+    {
+        var added = await Post("/refbook/addhbrow", new() { ["num"] = "6", ["jrow[CHARCODE]"] = "2650", ["jrow[NAME]"] = "ГУ ДПС у м. Києві" });
+        Assert.Equal(0, (int)added["code"]);
+        var code = (string)added["data"]["CODE"];
+        Assert.Equal(1, (int)(await Post("/refbook/gethbtab?num=6", Grid("Києві")))["recordsTotal"]);
+
+        var deleted = await Post("/refbook/delhbrow", new() { ["num"] = "6", ["jrows[0][CODE]"] = code });
+        Assert.Equal(0, (int)deleted["code"]);
+        Assert.Equal(0, (int)(await Post("/refbook/gethbtab?num=6", Grid("Києві")))["recordsTotal"]);
+    }
+
+    [Fact]
+    public async Task HelpPageAndHintAreCreatedAndOpened()
+    {
+        Dictionary<string, string> Page(string tp, string url, string title) => new()
+        {
+            ["Id"] = "-1", ["Parent"] = "0", ["Tp"] = tp, ["PageData.Lang"] = "1",
+            ["PageData.Url"] = url, ["PageData.Title"] = title, ["PageData.Content"] = "<p>" + title + ": текст</p>"
+        };
+        Assert.Equal(0, (int)(await Post("/page/edit", Page("1", "reports-help", "Як подати звіт")))["code"]);
+        Assert.Equal(0, (int)(await Post("/page/edit", Page("3", "tin-hint", "Що таке TIN")))["code"]);
+
+        Assert.Contains("Як подати звіт: текст", await Get("/page/reports-help"));
+        Assert.Contains("/page/hint/tin-hint", await Get("/page/hintpagestree"));
+        Assert.Contains("Що таке TIN: текст", await Get("/page/hint/tin-hint"));
+    }
+
+    [Fact]
+    public async Task HashIsTimeStampedThroughReqTS()
+    {
+        var cert = Ca.Value.Issue("Тестовий Підписувач", "1234567890", "12345678");
+        var hash = SHA256.HashData("звіт"u8);
+        var query = Rfc3161TimestampRequest.CreateFromHash(hash, HashAlgorithmName.SHA256, requestSignerCertificates: true);
+
+        var reply = await Post("/crypto/reqts", new() { ["cert"] = Convert.ToBase64String(cert.RawData), ["hashes[0]"] = Convert.ToBase64String(query.Encode()) });
+
+        Assert.Equal(0, (int)reply["code"]);
+        var token = query.ProcessResponse(Convert.FromBase64String((string)reply["data"][0]), out _);
+        Assert.True(token.VerifySignatureForHash(hash, HashAlgorithmName.SHA256, out var tsa, new X509Certificate2Collection(Ca.Value.Tsa)));
+        Assert.Equal(Ca.Value.Tsa.Thumbprint, tsa.Thumbprint);
+    }
+
+    [Fact]
+    public async Task CertificateInfoWindowAndStatusAreRead()
+    {
+        var cert = Ca.Value.Issue("Власник Сертифіката");
+        Assert.Contains("Інформація про сертифікат", await Get("/crypto/getcertinfowindow"));
+
+        var status = await Post("/crypto/reqocsp", new() { ["cert"] = Convert.ToBase64String(cert.RawData) });
+        Assert.Equal(0, (int)status["data"]["Code"]);
+        Assert.Equal(0, (int)status["data"]["Ocsp"]["Status"]);
+    }
+
+    [Fact]
+    public async Task HealthCheckAnswers()
+    {
+        var response = await app.NewClient().GetAsync("/log/healthcheck");
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.True(DateTime.TryParse(await response.Content.ReadAsStringAsync(), out _));
+    }
+}
