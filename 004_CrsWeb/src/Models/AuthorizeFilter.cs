@@ -42,7 +42,7 @@ namespace CrsWeb.Models
                 context.Result = new BadRequestObjectResult(new ResultDetail<string>("Даний токен не існує"));
             }
 
-            if (string.IsNullOrEmpty(auth) || !_orgStore.ValidateTokenAsync(0, auth).GetAwaiter().GetResult())
+            if (string.IsNullOrEmpty(auth) || _orgStore.ValidateTokenAsync(0, auth).GetAwaiter().GetResult())
             {
                 context.Result = new BadRequestObjectResult(new ResultDetail<string>("Даний токен не існує"));
             }
