@@ -39,7 +39,6 @@ public class AccountController : Controller
 	private readonly IEmailService _emailSender;
 	private readonly IViewRenderService _viewRenderService;
 	private readonly ResourcesService _resources;
-	private readonly ICloudSetupService _cloudSetupService;
 	private readonly IAppUserApiTokens _apiTokens;
 	private readonly IConfiguration _configuration;
 	private readonly AppConfig _appConfig;
@@ -48,7 +47,7 @@ public class AccountController : Controller
 	public AccountController(
 		SignInManager<AppUser> signInManager, UserManager<AppUser> userManager,
 		IEmailService emailSender, IViewRenderService viewRenderService, ResourcesService resources,
-		ICloudSetupService cloudSetupService, IAppUserApiTokens apiTokens,
+		IAppUserApiTokens apiTokens,
 		IConfiguration configuration, IOptions<AppConfig> appConfig, ILogger<AccountController> logger)
 	{
 		_signInManager = signInManager;
@@ -56,7 +55,6 @@ public class AccountController : Controller
 		_emailSender = emailSender;
 		_viewRenderService = viewRenderService;
 		_resources = resources;
-		_cloudSetupService = cloudSetupService;
 		_apiTokens = apiTokens;
 		_configuration = configuration;
 		_appConfig = appConfig.Value;
@@ -166,11 +164,11 @@ public class AccountController : Controller
 		// code works in the database of their own tax number.
 		var edrpou = !string.IsNullOrEmpty(info.Info.subject.EDRPOU) ? info.Info.subject.EDRPOU : info.Info.subject.DRFO;
 		var dbName = "org_" + edrpou;
-		var exists = await _cloudSetupService.CheckDbExistsAsync(dbName);
+		var exists = await CloudSetup(null).CheckDbExistsAsync(dbName);
 		if (!exists.IsSuccess) return new JsonResponse(exists);
 		if (exists.Value)
 		{
-			var found = await OrgCloudSetupService(dbName).FindUserByNameAsync(userName);
+			var found = await CloudSetup(dbName).FindUserByNameAsync(userName);
 			if (!found.IsSuccess) return new JsonResponse(found);
 			if (found.Value != null)
 			{
@@ -180,7 +178,9 @@ public class AccountController : Controller
 			}
 		}
 
-		// A new user: the key data waits in the session for the sign-up form.
+		// A new user: the key data waits in the session for the sign-up form; the cookie lets the
+		// form through CloudMiddleware.
+		SetEdrpouCookie(edrpou);
 		await HttpContext.Session.Set(KeyRegisterSession, info.Info);
 		return new JsonResponse(0, string.Empty, Url.Action(nameof(Register)));
 	}
@@ -247,12 +247,12 @@ public class AccountController : Controller
 
 		var edrpou = !string.IsNullOrEmpty(key.subject.EDRPOU) ? key.subject.EDRPOU : key.subject.DRFO;
 		var dbName = "org_" + edrpou;
-		var exists = await _cloudSetupService.CheckDbExistsAsync(dbName);
-		var orgSetup = OrgCloudSetupService(dbName);
+		var exists = await CloudSetup(null).CheckDbExistsAsync(dbName);
+		var orgSetup = CloudSetup(dbName);
 		Result result = exists.IsSuccess ? Result.Success() : Result.Error(string.Join("; ", exists.Errors));
 		if (exists.IsSuccess && !exists.Value)
 		{
-			result = await _cloudSetupService.CreateDbAsync(dbName);
+			result = await CloudSetup(null).CreateDbAsync(dbName);
 			if (result.IsSuccess)
 			{
 				var convert = await new DBConvert(HttpContext.RequestServices.GetRequiredService<ILogger<DBConvert>>(), OrgDb(dbName), _configuration).Convert();
@@ -287,13 +287,17 @@ public class AccountController : Controller
 		return RedirectToAction(nameof(KeyLogin), new { token });
 	}
 
-	private PgDb<DbConnectionName> OrgDb(string dbName) => new(_configuration, (type, builder) =>
+	/// <summary>
+	/// The organisation database, or with null the server's own database (the one configured),
+	/// whatever database the request's edrpou cookie picks.
+	/// </summary>
+	private PgDb<DbConnectionName> OrgDb(string? dbName) => new(_configuration, dbName == null ? null : (type, builder) =>
 	{
 		if (type == DbConnectionName.DefaultConnection)
 			builder.Database = dbName;
 	});
 
-	private CloudSetupService OrgCloudSetupService(string dbName) =>
+	private CloudSetupService CloudSetup(string? dbName) =>
 		new(OrgDb(dbName), HttpContext.RequestServices.GetRequiredService<ILogger<CloudSetupService>>(), null);
 	#endregion
 
