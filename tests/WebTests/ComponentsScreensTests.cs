@@ -13,23 +13,6 @@ namespace WebTests;
 [Collection("web")]
 public class ComponentsScreensTests(WebApp app)
 {
-    /// <summary>
-    /// The test CA's servers (stubs/CryptoServers), once per run; its certificates go to the folder the
-    /// program's certificate storage reads by default (CertStorage in the working directory).
-    /// </summary>
-    static readonly Lazy<CryptoServers.TestCa> Ca = new(() =>
-    {
-        var folder = Path.Combine(Directory.GetCurrentDirectory(), "CertStorage");
-        if (Directory.Exists(folder)) Directory.Delete(folder, true);
-        var l = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        var url = "http://127.0.0.1:" + ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        var server = CryptoServers.Program.Create(["--urls", url, "--Folder", folder]);
-        server.StartAsync().GetAwaiter().GetResult();
-        return (CryptoServers.TestCa)server.Services.GetService(typeof(CryptoServers.TestCa));
-    });
-
     async Task<JToken> Post(string url, Dictionary<string, string> form)
     {
         var request = new HttpRequestMessage(HttpMethod.Post, url) { Content = new FormUrlEncodedContent(form) };
@@ -98,7 +81,7 @@ public class ComponentsScreensTests(WebApp app)
     [Fact]
     public async Task HashIsTimeStampedThroughReqTS()
     {
-        var cert = Ca.Value.Issue("Тестовий Підписувач", "1234567890", "12345678");
+        var cert = TestCaServer.Ca.Issue("Тестовий Підписувач", "1234567890", "12345678");
         var hash = SHA256.HashData("звіт"u8);
         var query = Rfc3161TimestampRequest.CreateFromHash(hash, HashAlgorithmName.SHA256, requestSignerCertificates: true);
 
@@ -106,14 +89,14 @@ public class ComponentsScreensTests(WebApp app)
 
         Assert.Equal(0, (int)reply["code"]);
         var token = query.ProcessResponse(Convert.FromBase64String((string)reply["data"][0]), out _);
-        Assert.True(token.VerifySignatureForHash(hash, HashAlgorithmName.SHA256, out var tsa, new X509Certificate2Collection(Ca.Value.Tsa)));
-        Assert.Equal(Ca.Value.Tsa.Thumbprint, tsa.Thumbprint);
+        Assert.True(token.VerifySignatureForHash(hash, HashAlgorithmName.SHA256, out var tsa, new X509Certificate2Collection(TestCaServer.Ca.Tsa)));
+        Assert.Equal(TestCaServer.Ca.Tsa.Thumbprint, tsa.Thumbprint);
     }
 
     [Fact]
     public async Task CertificateInfoWindowAndStatusAreRead()
     {
-        var cert = Ca.Value.Issue("Власник Сертифіката");
+        var cert = TestCaServer.Ca.Issue("Власник Сертифіката");
         Assert.Contains("Інформація про сертифікат", await Get("/crypto/getcertinfowindow"));
 
         var status = await Post("/crypto/reqocsp", new() { ["cert"] = Convert.ToBase64String(cert.RawData) });
