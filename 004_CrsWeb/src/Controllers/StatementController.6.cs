@@ -23,7 +23,7 @@ namespace CrsWeb.Controllers
         /// <summary>
         /// Читання коротеньких квітаків.
         /// </summary>
-        public async Task<ReceiptInfoViewModel> ReadReceipt(long attachmentId, ReceiptType receiptType)
+        private async Task<ReceiptInfoViewModel> ReadReceipt(long attachmentId, ReceiptType receiptType)
         {
             byte[] signerCertificate = null, receiptData = null;
             UATSInfo signTimeStamp = null, dataTimeStamp = null;
@@ -75,7 +75,7 @@ namespace CrsWeb.Controllers
         /// <summary>
         /// Читання коротеньких квітаків.
         /// </summary>
-        public async Task<ReceiptInfoViewModel> ReadStatementReceipt(long statementId, ReceiptType receiptType)
+        private async Task<ReceiptInfoViewModel> ReadStatementReceipt(long statementId, ReceiptType receiptType)
         {
             byte[] signerCertificate = null, receiptData = null;
             UATSInfo signTimeStamp = null, dataTimeStamp = null;
@@ -127,7 +127,7 @@ namespace CrsWeb.Controllers
         /// <summary>
         /// Повертає дату та назву файлу в архіві
         /// </summary>
-        public async Task<IActionResult> GetSendDateAndFileName(long attachmentId)
+        private async Task<IActionResult> GetSendDateAndFileName(long attachmentId)
         {
             var accessResult = await CheckIfUserHasAccessToAttachment(attachmentId);
             if (!accessResult.IsSuccess)
@@ -166,7 +166,7 @@ namespace CrsWeb.Controllers
         /// <summary>
         /// Повертає інформацію про підпис одного конкретного файлу в архіві
         /// </summary>
-        public async Task<IActionResult> GetSignDateAndFileName(long attachmentId)
+        private async Task<IActionResult> GetSignDateAndFileName(long attachmentId)
         {
             var accessResult = await CheckIfUserHasAccessToAttachment(attachmentId);
             if (!accessResult.IsSuccess)

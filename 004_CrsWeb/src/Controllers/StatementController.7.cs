@@ -16,8 +16,7 @@ namespace CrsWeb.Controllers
         // Send Info (Відправлення)
         // ==================================
 
-        [HttpPost]
-        public async Task<IActionResult> GetSendInfo(long statementId)
+        private async Task<IActionResult> GetSendInfo(long statementId)
         {
             var resultCheck = await CheckIfUserHasAccess(statementId);
             if (!resultCheck.IsSuccess)
@@ -47,8 +46,7 @@ namespace CrsWeb.Controllers
         // Sign Info (Інформація про підписання)
         // ==================================
 
-        [HttpPost]
-        public async Task<IActionResult> GetSignInfo(long statementId)
+        private async Task<IActionResult> GetSignInfo(long statementId)
         {
             var resultCheck = await CheckIfUserHasAccess(statementId);
             if (!resultCheck.IsSuccess)
