@@ -4,12 +4,8 @@ using System.Text.RegularExpressions;
 using CrsWeb;
 using CrsWeb.Models.Org;
 using CrsWeb.Services.CRS;
-using Microsoft.AspNetCore.Authentication;
-using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Identity;
-using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Options;
 
 namespace WebTests;
 
@@ -20,26 +16,24 @@ public class StatementTests(WebApp app)
     private HttpClient _client;
     private string _edrpou, _token;
 
-    /// <summary>A new user (UserManager) with a new organisation (OrgStore), signed in with the program's own cookie.</summary>
+    /// <summary>A new user (UserManager) with a new organisation (OrgStore), signed in through /account/login.</summary>
     private async Task SignInAsync()
     {
-        using var scope = app.Factory.Services.CreateScope();
-        var users = scope.ServiceProvider.GetRequiredService<UserManager<AppUser>>();
         var user = new AppUser { Name = "Користувач", UserName = $"user{Guid.NewGuid():N}@crs.test" };
         user.Email = user.UserName;
-        Assert.True((await users.CreateAsync(user, WebApp.AdminPassword)).Succeeded);
         _edrpou = Random.Shared.Next(10000000, 99999999).ToString();
-        var org = new OrgModel
+        using (var scope = app.Factory.Services.CreateScope())
         {
-            Edrpou = _edrpou, Dept = _edrpou, Residency = "UA", Contacts = "Контакт", IdentNums = [],
-            Names = [new OrgName { Name = "Банк " + _edrpou, Type = "OECD207" }],
-            Addresses = [new Address { Type = "OECD304", Country = "UA", City = "Київ", Street = "Хрещатик", Building = "1" }]
-        };
-        await scope.ServiceProvider.GetRequiredService<IOrgStore>().CreateOrgAsync(org, user.Id);
-        var principal = await scope.ServiceProvider.GetRequiredService<IUserClaimsPrincipalFactory<AppUser>>().CreateAsync(user);
-        var cookie = app.Factory.Services.GetRequiredService<IOptionsMonitor<CookieAuthenticationOptions>>().Get(IdentityConstants.ApplicationScheme);
-        _client = app.Factory.CreateClient(new WebApplicationFactoryClientOptions { BaseAddress = new Uri("https://localhost"), AllowAutoRedirect = false });
-        _client.DefaultRequestHeaders.Add("Cookie", $"{cookie.Cookie.Name}={cookie.TicketDataFormat.Protect(new AuthenticationTicket(principal, IdentityConstants.ApplicationScheme))}");
+            Assert.True((await scope.ServiceProvider.GetRequiredService<UserManager<AppUser>>().CreateAsync(user, WebApp.AdminPassword)).Succeeded);
+            await scope.ServiceProvider.GetRequiredService<IOrgStore>().CreateOrgAsync(new OrgModel
+            {
+                Edrpou = _edrpou, Dept = _edrpou, Residency = "UA", Contacts = "Контакт", IdentNums = [],
+                Names = [new OrgName { Name = "Банк " + _edrpou, Type = "OECD207" }],
+                Addresses = [new Address { Type = "OECD304", Country = "UA", City = "Київ", Street = "Хрещатик", Building = "1" }]
+            }, user.Id);
+        }
+        _client = app.NewClient();
+        Assert.Equal("/", (await app.PostForm("/account/login", "/account/login", new() { ["Email"] = user.Email, ["Password"] = WebApp.AdminPassword }, _client)).Headers.Location?.ToString());
         var index = await Text(_client.GetAsync("/statements"));
         Assert.Contains("Реєстр заяв", index);
         _token = Regex.Match(index, @"name=""__RequestVerificationToken"" type=""hidden"" value=""([^""]+)""").Groups[1].Value;
