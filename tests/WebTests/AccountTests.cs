@@ -1,4 +1,6 @@
 using System.Net;
+using System.Security.Cryptography.Pkcs;
+using System.Text;
 using System.Text.RegularExpressions;
 using CrsWeb;
 using Microsoft.AspNetCore.Identity;
@@ -18,13 +20,16 @@ public class AccountTests(WebApp app)
         return (client, await app.PostForm("/account/login", "/account/login", new() { ["Email"] = login, ["Password"] = password }, client));
     }
 
+    private async Task CreateUser(string userName, string email)
+    {
+        using var scope = app.Factory.Services.CreateScope();
+        var users = scope.ServiceProvider.GetRequiredService<UserManager<AppUser>>();
+        Assert.True((await users.CreateAsync(new AppUser { UserName = userName, Email = email, Name = "Користувач" }, Password)).Succeeded);
+    }
+
     private async Task<HttpClient> NewUserSignedIn(string email)
     {
-        using (var scope = app.Factory.Services.CreateScope())
-        {
-            var users = scope.ServiceProvider.GetRequiredService<UserManager<AppUser>>();
-            Assert.True((await users.CreateAsync(new AppUser { UserName = email, Email = email, Name = "Користувач" }, Password)).Succeeded);
-        }
+        await CreateUser(email, email);
         var (client, answer) = await SignIn(email, Password);
         Assert.Equal("/", answer.Headers.Location?.ToString());
         return client;
@@ -93,5 +98,23 @@ public class AccountTests(WebApp app)
         var page = await Text(await client.GetAsync("/manage/personaldata"));
         Assert.Contains("value=\"Петро Іваненко\"", page);
         Assert.Contains("value=\"Бухгалтер\"", page);
+    }
+
+    [Fact]
+    public async Task RegisteredKeyHolderSignsInWithSignedLoginData()
+    {
+        var cert = TestCaServer.Ca.Issue("Власник Ключа", "2345678901", "34567890");
+        await CreateUser("key_34567890_2345678901", NewEmail());
+        var client = app.NewClient();
+        var page = await Text(await client.GetAsync("/account/keylogin"));
+        var cms = new SignedCms(new ContentInfo(Encoding.UTF8.GetBytes(Regex.Match(page, @"<pre id=""keyLoginData"">([^<]+)</pre>").Groups[1].Value)));
+        cms.ComputeSignature(new CmsSigner(cert));
+        var request = new HttpRequestMessage(HttpMethod.Post, "/account/keylogin")
+        {
+            Content = new FormUrlEncodedContent(new Dictionary<string, string> { ["signed"] = Convert.ToBase64String(cms.Encode()) })
+        };
+        request.Headers.Add("RequestVerificationToken", Regex.Match(page, @"'RequestVerificationToken': '([^']+)'").Groups[1].Value);
+        Assert.Contains("\"code\":0", await (await client.SendAsync(request)).Content.ReadAsStringAsync());
+        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/manage/personaldata")).StatusCode);
     }
 }
