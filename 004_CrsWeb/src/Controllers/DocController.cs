@@ -1078,7 +1078,7 @@ namespace CrsWeb.Controllers
         };
       }
 
-      return PartialView(model);
+      return PartialView("~/Areas/Doc/Views/Record/Components/NameContextMenu/AccountName.cshtml", model);
     }
 
     [HttpPost]
