@@ -1,0 +1,177 @@
+using System.Net;
+using System.Text.RegularExpressions;
+using CrsWeb;
+using CrsWeb.Models.Org;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+
+namespace WebTests;
+
+/// <summary>CRS reports over HTTP by an ordinary user of an organisation: create, accounts, save, list, copy, correct, delete.</summary>
+[Collection("web")]
+public class DocsTests(WebApp app)
+{
+    private const string Password = "Us3r!pass";
+
+    /// <summary>A new user with an organisation of their own (the user is its admin), signed in.</summary>
+    private async Task<(HttpClient client, long org)> NewUserWithOrg()
+    {
+        var email = "d" + Guid.NewGuid().ToString("N")[..10] + "@crs.test";
+        var edrpou = Random.Shared.Next(10000000, 99999999).ToString();
+        long orgCode;
+        using (var scope = app.Factory.Services.CreateScope())
+        {
+            var users = scope.ServiceProvider.GetRequiredService<UserManager<AppUser>>();
+            Assert.True((await users.CreateAsync(new AppUser { UserName = email, Email = email, Name = "Звітувач" }, Password)).Succeeded);
+            var org = new OrgModel
+            {
+                Name = "Банк " + edrpou, Edrpou = edrpou, Dept = "D" + edrpou[..5], Residency = "UA", Contacts = "тел. 123",
+                Names = [new OrgName { Name = "Банк " + edrpou, Type = "OECD207" }],
+                Addresses = [new Address { Type = "OECD301", Country = "UA", City = "Київ", Street = "Хрещатик", Building = "1" }]
+            };
+            await scope.ServiceProvider.GetRequiredService<IOrgStore>().CreateOrgAsync(org, (await users.FindByEmailAsync(email)).Id);
+            orgCode = org.Code;
+        }
+        var client = app.NewClient();
+        await app.PostForm("/account/login", "/account/login", new() { ["Email"] = email, ["Password"] = Password }, client);
+        return (client, orgCode);
+    }
+
+    /// <summary>The fields of the first form in the page, as a browser would post them.</summary>
+    private static Dictionary<string, string> FormFields(string html)
+    {
+        var fields = new Dictionary<string, string>();
+        foreach (Match m in Regex.Matches(html, @"<input (?=[^>]*name=""([^""]+)"")(?:(?=[^>]*type=""(\w+)""))?(?:(?=[^>]*value=""([^""]*)""))?[^>]*>"))
+            if (m.Groups[2].Value is not ("checkbox" or "radio") || m.Value.Contains("checked"))
+                fields.TryAdd(m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[3].Value));
+        return fields;
+    }
+
+    private static async Task<JObject> Post(HttpClient client, string url, Dictionary<string, string> fields, string tokenPage = null)
+    {
+        if (tokenPage != null)
+            fields["__RequestVerificationToken"] = FormFields(await client.GetStringAsync(tokenPage))["__RequestVerificationToken"];
+        var answer = await client.PostAsync(url, new FormUrlEncodedContent(fields));
+        var text = await answer.Content.ReadAsStringAsync();
+        Assert.True(answer.StatusCode == HttpStatusCode.OK, text);
+        return JObject.Parse(text);
+    }
+
+    /// <summary>Creates a CRS701 report and returns its id and its reporting FI id.</summary>
+    private static async Task<(long id, long fi)> CreateReport(HttpClient client, long org)
+    {
+        var answer = await client.GetAsync($"/doc/doc?id=0&type=CRS701&orgCode={org}");
+        Assert.True(answer.StatusCode == HttpStatusCode.Redirect && Regex.IsMatch(answer.Headers.Location!.ToString(), @"\d+$"), answer.Headers.Location?.ToString());
+        var id = long.Parse(Regex.Match(answer.Headers.Location!.ToString(), @"(\d+)$").Value, null);
+        var page = await client.GetStringAsync($"/doc/doc/{id}");
+        return (id, long.Parse(FormFields(page)["ReportInfos[0].ReportingFI.Id"]));
+    }
+
+    private static async Task AddAccount(HttpClient client, long fi, Dictionary<string, string> fields)
+    {
+        var form = FormFields(await client.GetStringAsync($"/doc/account?id=0&reportingFiId={fi}&sendingCompanyIN=D1"));
+        foreach (var f in fields) form[f.Key] = f.Value;
+        Assert.Equal(0, (int)(await Post(client, "/doc/account", form))["code"]);
+    }
+
+    private static async Task<JArray> Accounts(HttpClient client, long fi) => (JArray)(await Post(client, $"/doc/accounts?reportingFiId={fi}",
+        new() { ["draw"] = "1", ["start"] = "0", ["length"] = "10", ["columns[0][name]"] = "Number", ["columns[0][search][value]"] = "" }))["data"];
+
+    [Fact]
+    public async Task ReportIsCreatedFilledSavedAndListed()
+    {
+        var (client, org) = await NewUserWithOrg();
+        var (id, fi) = await CreateReport(client, org);
+
+        await AddAccount(client, fi, new()
+        {
+            ["IsJur"] = "false", ["AccountNumber.Value"] = "UA001", ["AccountBalance.Value"] = "100.50", ["AccountBalance.CurrCodeJSON"] = "UAH",
+            ["Individual.Name[0].FirstName.Value"] = "Іван", ["Individual.Name[0].LastName.Value"] = "Петренко", ["Individual.Name[0].Action"] = "Added",
+            ["Individual.Tin[0].Value"] = "1234567890", ["Individual.Tin[0].IssuedBy"] = "UA", ["Individual.Tin[0].Action"] = "Added",
+            ["Individual.Address[0].CountryCode"] = "UA", ["Individual.Address[0].AddressFix.City"] = "Львів", ["Individual.Address[0].Action"] = "Added",
+            ["Individual.ResCountryCode[0]"] = "UA", ["Individual.BirthInfo.BirthDateValue"] = "1980-01-02",
+            ["Payment[0].PaymentTypeJSON"] = "CRS502", ["Payment[0].PaymentAmnt.Value"] = "10", ["Payment[0].PaymentAmnt.CurrCodeJSON"] = "UAH", ["Payment[0].Action"] = "Added"
+        });
+        await AddAccount(client, fi, new()
+        {
+            ["IsJur"] = "true", ["AccountNumber.Value"] = "UA002", ["AcctHolderType"] = "CRS101",
+            ["Organisation.Name[0].Value"] = "ТОВ Ромашка", ["Organisation.Name[0].Action"] = "Added", ["Organisation.ResCountryCode[0]"] = "UA",
+            ["Organisation.In[0].Value"] = "12345678", ["Organisation.In[0].INType"] = "EDRPOU", ["Organisation.In[0].IssuedBy"] = "UA", ["Organisation.In[0].Action"] = "Added",
+            ["Organisation.Address[0].CountryCode"] = "UA", ["Organisation.Address[0].AddressFree"] = "Одеса", ["Organisation.Address[0].Action"] = "Added",
+            ["ControllingPerson[0].Action"] = "Added", ["ControllingPerson[0].CtrlgPersonTypeValue"] = "CRS801",
+            ["ControllingPerson[0].Individual.Name[0].FirstName.Value"] = "Олена", ["ControllingPerson[0].Individual.Name[0].LastName.Value"] = "Коваль",
+            ["ControllingPerson[0].Individual.Name[0].Action"] = "Added", ["ControllingPerson[0].Individual.ResCountryCode[0]"] = "UA",
+            ["ControllingPerson[0].Individual.Address[0].CountryCode"] = "UA", ["ControllingPerson[0].Individual.Address[0].AddressFree"] = "Київ",
+            ["ControllingPerson[0].Individual.Address[0].Action"] = "Added"
+        });
+        var accounts = await Accounts(client, fi);
+        Assert.Equal(["UA001", "UA002"], accounts.Select(a => (string)a["Number"]).Order());
+        var individual = accounts.First(a => (string)a["Number"] == "UA001");
+        Assert.Equal(1, (int)individual["Payments"]);
+        var opened = WebUtility.HtmlDecode(await client.GetStringAsync($"/doc/account?id={individual["Id"]}&reportingFiId={fi}"));
+        Assert.Contains("1234567890", opened);
+        Assert.Contains("Львів", opened);
+        Assert.Contains("Коваль", WebUtility.HtmlDecode(await client.GetStringAsync($"/doc/account?id={accounts.First(a => (string)a["Number"] == "UA002")["Id"]}&reportingFiId={fi}")));
+
+        var form = FormFields(await client.GetStringAsync($"/doc/doc/{id}"));
+        form["Contact"] = "Нові контакти";
+        Assert.Equal(0, (int)(await Post(client, "/doc/save", form))["code"]);
+        Assert.Contains("Нові контакти", WebUtility.HtmlDecode(await client.GetStringAsync($"/doc/doc/{id}")));
+
+        var year = DateTime.Now.Year.ToString();
+        var list = (JArray)(await Post(client, "/docs/data", new() { ["StatusList"] = "", ["TypeList"] = "", ["YearSelected"] = year, ["Editor"] = "Звітувач" }))["data"];
+        Assert.Contains(list, d => (long)d["Id"] == id);
+        Assert.Empty((JArray)(await Post(client, "/docs/data", new() { ["StatusList"] = "", ["TypeList"] = "", ["YearSelected"] = year, ["Editor"] = "Хтось інший" }))["data"]);
+    }
+
+    [Fact]
+    public async Task ReportIsCopiedToAnotherYear()
+    {
+        var (client, org) = await NewUserWithOrg();
+        var (id, _) = await CreateReport(client, org);
+        var copy = await Post(client, "/docs/copy", new() { ["id"] = id.ToString(), ["year"] = "2024" }, $"/doc/doc/{id}");
+        Assert.Equal(0, (int)copy["code"]);
+        var page = await client.GetStringAsync($"/doc/doc/{copy["data"]}");
+        Assert.Matches(@"reportPeriod"">[^<]*2024", page);
+    }
+
+    [Fact]
+    public async Task CorrectiveReportIsMade()
+    {
+        var (client, org) = await NewUserWithOrg();
+        var (id, fi) = await CreateReport(client, org);
+        await AddAccount(client, fi, new() { ["IsJur"] = "false", ["AccountNumber.Value"] = "UA003", ["Individual.Name[0].FirstName.Value"] = "Ігор",
+            ["Individual.Name[0].LastName.Value"] = "Сидоренко", ["Individual.Name[0].Action"] = "Added" });
+        var account = (await Accounts(client, fi))[0]["Id"].ToString();
+        Assert.Contains("corrDocStep2Form", await (await client.PostAsync("/docs/corrdocstep2", new FormUrlEncodedContent(new Dictionary<string, string> { ["ReportId"] = id.ToString(), ["Type"] = "OECD2" }))).Content.ReadAsStringAsync());
+        var answer = await client.PostAsync("/docs/corrdoc", new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["ReportId"] = id.ToString(), ["Type"] = "OECD2", ["AccountsReportIds"] = account,
+            ["__RequestVerificationToken"] = FormFields(await client.GetStringAsync($"/doc/doc/{id}"))["__RequestVerificationToken"]
+        }));
+        var corrId = long.Parse(await answer.Content.ReadAsStringAsync());
+        Assert.Contains("CRS702", await client.GetStringAsync($"/doc/doc/{corrId}"));
+    }
+
+    [Fact]
+    public async Task ReportIsDeletedAndRestored()
+    {
+        var (client, org) = await NewUserWithOrg();
+        var (id, _) = await CreateReport(client, org);
+        Assert.Equal(0, (int)(await Post(client, "/docs/delete", new() { ["ids"] = id.ToString() }, $"/doc/doc/{id}"))["code"]);
+        var year = DateTime.Now.Year.ToString();
+        Assert.Contains((JArray)(await Post(client, "/docs/data", new() { ["StatusList"] = "", ["TypeList"] = "", ["YearSelected"] = year, ["Group"] = "Deleted" }))["data"], d => (long)d["Id"] == id);
+        Assert.Equal(0, (int)(await Post(client, "/doc/restore", new() { ["id"] = id.ToString() }, $"/doc/doc/{id}"))["code"]);
+        Assert.DoesNotContain((JArray)(await Post(client, "/docs/data", new() { ["StatusList"] = "", ["TypeList"] = "", ["YearSelected"] = year, ["Group"] = "Deleted" }))["data"], d => (long)d["Id"] == id);
+    }
+
+    [Fact]
+    public async Task UserOfAnotherOrganisationCannotOpenTheReport()
+    {
+        var (client, org) = await NewUserWithOrg();
+        var (id, _) = await CreateReport(client, org);
+        var (other, _) = await NewUserWithOrg();
+        Assert.Equal(-2, (int)JObject.Parse(await other.GetStringAsync($"/doc/doc/{id}"))["code"]);
+    }
+}
