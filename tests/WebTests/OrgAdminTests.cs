@@ -67,6 +67,24 @@ public class OrgAdminTests(WebApp app)
     }
 
     [Fact]
+    public async Task UserCreatedForOrganisationSignsInAndSeesIt()
+    {
+        var edrpou = NewEdrpou();
+        var code = await NewOrg(edrpou, "ТОВ Користувача " + edrpou);
+        var email = $"user{edrpou}@crs.test";
+        var created = await app.PostForm("/admin/orguser/0", "/admin/orguser", new()
+        {
+            ["Id"] = "0", ["Name"] = "Іван Петренко", ["Email"] = email, ["Password"] = "Us3r!pass", [$"Access[{code}]"] = "true"
+        });
+        Assert.Contains("\"code\":0", await created.Content.ReadAsStringAsync());
+
+        var user = app.NewClient();
+        await app.PostForm("/account/login", "/account/login", new() { ["Email"] = email, ["Password"] = "Us3r!pass" }, user);
+        Assert.Contains("ТОВ Користувача " + edrpou, await (await user.PostAsync("/org/getorgs", null)).Content.ReadAsStringAsync());
+        Assert.Contains("ТОВ Користувача " + edrpou, await Text(await user.GetAsync($"/org/orgmain/{code}")));
+    }
+
+    [Fact]
     public async Task DuplicateEdrpouIsRefused()
     {
         var edrpou = NewEdrpou();
