@@ -535,6 +535,11 @@ namespace CryptoServices
                 {
                     return CryptoCspErrors.FillCryptoResult(ret, CPReturnCodes.USC_BAD_BUFFER);
                 }
+                var verifyError = verifyResults.Select(UACADESConst.VrToCryptError).FirstOrDefault(e => e != CPReturnCodes.USC_OK);
+                if (verifyError != CPReturnCodes.USC_OK)
+                {
+                    return CryptoCspErrors.FillCryptoResult(ret, verifyError);
+                }
 
                 var info = cades.getInfo(0);
                 var cert = info.getSignerCert();

@@ -343,7 +343,8 @@ namespace CrsWeb.Services.CRS.SOAP
 		{
 			List<IncommingMailMessage> ret = new List<IncommingMailMessage>();
 			string receiptsDir;
-			if (_appConfig.Value.IsCloud)
+			// The job writes receipts to LocalStorageDir in both modes, so they are read from there.
+			if (_appConfig.Value.IsCloud || !string.IsNullOrEmpty(_appConfig.Value.LocalStorageDir))
 			{
 				if (!string.IsNullOrEmpty(_appConfig.Value.LocalStorageDir))
 				{
@@ -447,7 +448,8 @@ namespace CrsWeb.Services.CRS.SOAP
 			};
 
 			string receiptsDir;
-			if (_appConfig.Value.IsCloud)
+			// The job writes receipts to LocalStorageDir in both modes, so they are read from there.
+			if (_appConfig.Value.IsCloud || !string.IsNullOrEmpty(_appConfig.Value.LocalStorageDir))
 			{
 				if (!string.IsNullOrEmpty(_appConfig.Value.LocalStorageDir))
 				{
@@ -1402,6 +1404,8 @@ namespace CrsWeb.Services.CRS.SOAP
 						Buffer.BlockCopy(msg, i + 1, newMsg, 0, newMsg.Length);
 						return newMsg;
 					}
+					// Only the text before the first zero byte can be the e-mail; binary data may follow.
+					break;
 				}
 			return msg;
 		}
