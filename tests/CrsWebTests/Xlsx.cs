@@ -11,16 +11,16 @@ namespace CrsWebTests;
 /// </summary>
 public static class Xlsx
 {
-    public static byte[] Accounts(int count, string lastName = "Petrenko")
+    public static byte[] Accounts(int count, bool withTin = true)
     {
         string[] sheets = [DocExcelImportHelper.AccountReportSheetName, DocExcelImportHelper.ControllingPersonSheetName, DocExcelImportHelper.PaymentSheetName];
         var rows = Enumerable.Range(1, count).Select(i => new Dictionary<string, string>
         {
             ["AccountId"] = $"{i}", ["AccountNumber"] = $"UA2132231300000260072335{i:00000}", ["AccountNumberType"] = "OECD601",
             ["AccountBalance"] = "1000.50", ["AccountBalance.currCode"] = "UAH",
-            ["AccountHolder.Individual.ResCountryCode"] = "UA", ["AccountHolder.Individual.TIN"] = $"{1234500000 + i}",
+            ["AccountHolder.Individual.ResCountryCode"] = "UA", ["AccountHolder.Individual.TIN"] = withTin ? $"{1234500000 + i}" : "",
             ["AccountHolder.Individual.IssuedBy"] = "UA", ["AccountHolder.Individual.Name.nameType"] = "OECD202",
-            ["AccountHolder.Individual.Name.FirstName"] = "Ivan", ["AccountHolder.Individual.Name.LastName"] = lastName + i,
+            ["AccountHolder.Individual.Name.FirstName"] = "Ivan", ["AccountHolder.Individual.Name.LastName"] = "Petrenko" + i,
             ["AccountHolder.Individual.Address.legalAddressType"] = "OECD302", ["AccountHolder.Individual.Address.CountryCode"] = "UA",
             ["AccountHolder.Individual.Address.AddressFree"] = "Kyiv, Khreshchatyk 1", ["AccountHolder.Individual.BirthInfo.BirthDate"] = "1980-05-01"
         }).ToList();
