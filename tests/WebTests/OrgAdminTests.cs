@@ -1,5 +1,12 @@
 using System.Net;
 using System.Text.RegularExpressions;
+using ComponentsCommon.Utility;
+using CrsWeb;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace WebTests;
 
@@ -59,11 +66,15 @@ public class OrgAdminTests(WebApp app)
     }
 
     [Fact]
-    public async Task AdminAddsSubOrganisation()
+    public async Task AdminAddsSubOrganisationAndDeletesIt()
     {
         var parent = await NewOrg(NewEdrpou(), "ТОВ Головна");
-        Assert.NotEqual(0, await NewUnit(parent, "Відділення Подільське", "IN" + parent));
+        var unit = await NewUnit(parent, "Відділення Подільське", "IN" + parent);
+        Assert.NotEqual(0, unit);
         Assert.Contains("Відділення Подільське", await Text(await app.Client.GetAsync($"/admin/orgs?parentId={parent}")));
+
+        await app.PostForm($"/admin/orgmain/{parent}", $"/org/deleteorg?id={unit}", new());
+        Assert.DoesNotContain("Відділення Подільське", await Text(await app.Client.GetAsync($"/admin/orgs?parentId={parent}")));
     }
 
     [Fact]
@@ -82,6 +93,20 @@ public class OrgAdminTests(WebApp app)
         await app.PostForm("/account/login", "/account/login", new() { ["Email"] = email, ["Password"] = "Us3r!pass" }, user);
         Assert.Contains("ТОВ Користувача " + edrpou, await (await user.PostAsync("/org/getorgs", null)).Content.ReadAsStringAsync());
         Assert.Contains("ТОВ Користувача " + edrpou, await Text(await user.GetAsync($"/org/orgmain/{code}")));
+    }
+
+    [Fact]
+    public async Task AdminEditsAndDeletesUser()
+    {
+        var email = $"edit{NewEdrpou()}@crs.test";
+        await app.PostForm("/admin/orguser/0", "/admin/orguser", new() { ["Id"] = "0", ["Name"] = "Петро", ["Email"] = email, ["Password"] = "Us3r!pass" });
+        var id = Regex.Match(await Text(await app.Client.GetAsync("/admin/users")), $@"/admin/orguser/(\d+)""[^>]*>Петро</a></td>\s*<td>{email}").Groups[1].Value;
+        var edited = await app.PostForm($"/admin/orguser/{id}", "/admin/orguser", new() { ["Id"] = id, ["Name"] = "Петро Змінений", ["Email"] = email });
+        Assert.Contains("\"code\":0", await edited.Content.ReadAsStringAsync());
+        Assert.Contains("Петро Змінений", await Text(await app.Client.GetAsync("/admin/users")));
+
+        await app.PostForm("/admin", $"/admin/deleteuser?id={id}", new());
+        Assert.DoesNotContain(email, await Text(await app.Client.GetAsync("/admin/users")));
     }
 
     [Fact]
@@ -140,5 +165,48 @@ public class OrgAdminTests(WebApp app)
         Assert.DoesNotContain("\"code\":0", answer);
         Assert.Contains("При активації ключа виникла помилка", answer);
         Assert.Contains("Стан: <b data-licence-status>Не активовано", await Text(await app.Client.GetAsync($"/admin/orgmain/{code}")));
+    }
+
+    [Fact]
+    public async Task CloudOrgAdminAddsUserAndRefusesAccessRequestWithMails()
+    {
+        var edrpou = NewEdrpou();
+        var orgDb = "org_" + edrpou;
+        WebApp.Execute(app.ConnectionString, "CREATE DATABASE " + orgDb);
+        try
+        {
+            using var cloud = app.Factory.WithWebHostBuilder(b => b.ConfigureAppConfiguration(c => c.AddInMemoryCollection(
+                new Dictionary<string, string> { ["App:IsCloud"] = "true", ["App:AESEncryptionKey"] = "web-tests-key" })));
+            var client = cloud.CreateClient(new WebApplicationFactoryClientOptions { BaseAddress = new Uri("https://localhost"), AllowAutoRedirect = false });
+            Assert.Equal("OK", await (await client.GetAsync("/service/updatedb")).Content.ReadAsStringAsync());
+
+            // The organisation's database holds its admin (role 1 on the organisation) and a person waiting for access.
+            string hash;
+            using (var scope = app.Factory.Services.CreateScope())
+                hash = scope.ServiceProvider.GetRequiredService<IPasswordHasher<AppUser>>().HashPassword(new AppUser(), "Adm1n!pass");
+            var orgConnection = new Npgsql.NpgsqlConnectionStringBuilder(app.ConnectionString) { Database = orgDb }.ConnectionString;
+            WebApp.Execute(orgConnection, $@"
+                INSERT INTO appusers (id, username, normalizedusername, name, email, normalizedemail, emailconfirmed, passwordhash, securitystamp)
+                VALUES (101, 'boss@crs.test', 'BOSS@CRS.TEST', 'Керівник', 'boss@crs.test', 'BOSS@CRS.TEST', 1, '{hash}', 'stamp'),
+                       (102, 'key_{edrpou}_2222222222', 'KEY_{edrpou}_2222222222', 'Запитувач', 'asks@crs.test', 'ASKS@CRS.TEST', 1, NULL, 'stamp');
+                INSERT INTO org (code, name, edrpou, dept) VALUES (1, 'ТОВ Хмарна', '{edrpou}', 'D');
+                INSERT INTO rel_user_role_org VALUES (101, 1, 1);
+                INSERT INTO org_access_request VALUES (102);");
+
+            client.DefaultRequestHeaders.Add("Cookie", "edrpou=" + Uri.EscapeDataString(edrpou.EncryptStringAES("web-tests-key")));
+            await app.PostForm("/account/login", "/account/login", new() { ["Email"] = "boss@crs.test", ["Password"] = "Adm1n!pass" }, client);
+            var added = await app.PostForm("/org/orguser", "/org/orguser", new() { ["Rnokpp"] = "1111111111", ["Email"] = "new@crs.test" }, client);
+            Assert.Contains("\"code\":0", await added.Content.ReadAsStringAsync());
+            Assert.Contains("Вам надано доступ до організації <b>ТОВ Хмарна</b>", app.LastMail("new@crs.test"));
+
+            var refused = await app.PostForm("/org/orguser", "/org/deleteuser?id=102", new(), client);
+            Assert.Contains("\"code\":0", await refused.Content.ReadAsStringAsync());
+            Assert.Contains("Вам відмовлено у доступі до організації <b>ТОВ Хмарна</b>", app.LastMail("asks@crs.test"));
+        }
+        finally
+        {
+            Npgsql.NpgsqlConnection.ClearAllPools();
+            WebApp.Execute(app.ConnectionString, $"DROP DATABASE IF EXISTS {orgDb} WITH (FORCE)");
+        }
     }
 }
