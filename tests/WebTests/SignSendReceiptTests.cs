@@ -52,6 +52,7 @@ public class SignSendReceiptTests(WebApp app)
         try
         {
             if (_gateFolder != null) return;
+            _ = TestCaServer.Ca; // before the crypto services load their certificate storage
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             // Receipts the job fetched in an earlier run (the program's working directory is kept).
             if (Directory.Exists(ReceiptsDir)) Directory.Delete(ReceiptsDir, true);
@@ -183,6 +184,62 @@ public class SignSendReceiptTests(WebApp app)
         var begin = await Text(Post("/mail/beginprocmessage", new() { ["Edrpou"] = Edrpou, ["FileName"] = file }));
         var data = Newtonsoft.Json.Linq.JObject.Parse(begin)["Data"] ?? Newtonsoft.Json.Linq.JObject.Parse(begin)["data"];
         return await Text(Post("/mail/messagesprocessresult", new() { ["data"] = $"[{data}]" }));
+    }
+
+    /// <summary>The XML Doc/GetXml gives behind the licence check, signed as the signing agent does with a key of the test CA.</summary>
+    async Task<byte[]> SignAsAgentAsync(long id)
+    {
+        using var scope = app.Factory.Services.CreateScope();
+        var docs = Service<IDocService>(scope);
+        var crypto = Service<ICrypto>(scope);
+        var xml = docs.SerializeCrsRep(docs.ProcessConvertReportDataModelToXml((await docs.GetReportDataAsync(id)).Value));
+        var pfx = TestCaServer.Ca.Issue("Коваль Олена", "2345678901", Edrpou, "Тест Банк").Export(X509ContentType.Pkcs12, Pwd);
+        var key = crypto.OpenSecretKey(pfx, ".pfx", Pwd).Keys.Single();
+        return (await crypto.DfsSign(xml, key.Cert, key.Key, Pwd)).Data;
+    }
+
+    /// <summary>Doc/SaveSigned as the page posts it: the signed report as a file, the sender e-mail signed.</summary>
+    async Task<HttpResponseMessage> SaveSignedAsync(long id, byte[] signed)
+    {
+        var page = await (await Get("/admin")).Content.ReadAsStringAsync();
+        var form = new MultipartFormDataContent
+        {
+            { new StringContent(Regex.Match(page, @"name=""__RequestVerificationToken"" type=""hidden"" value=""([^""]+)""").Groups[1].Value), "__RequestVerificationToken" },
+            { new ByteArrayContent(signed), "data", "report.p7s" },
+            { new StringContent(id.ToString()), "reportId" }, { new StringContent(Edrpou), "edrpou" },
+            { new StringContent("crs@crs.test"), "email" }, { new StringContent(Convert.ToBase64String(signed)), "singedEmail" }
+        };
+        var request = new HttpRequestMessage(HttpMethod.Post, "/doc/savesigned") { Content = form };
+        request.Headers.Add("X-Requested-With", "XMLHttpRequest");
+        return await app.Client.SendAsync(request);
+    }
+
+    [Fact]
+    public async Task SignedReportShowsSignerAndTime()
+    {
+        var (id, xml) = await NewReportAsync();
+        Assert.DoesNotContain("<CRS_OECD", await Text(Post("/doc/getxml", new() { ["reportId"] = id.ToString() })));
+
+        Assert.Contains("\"code\":0", await Text(SaveSignedAsync(id, await SignAsAgentAsync(id))));
+
+        Assert.Equal(ReportStatus.Ready, await StatusAsync(id));
+        var info = await Text(Get($"/doc/showsigninfo?reportId={id}"));
+        Assert.Contains("Коваль Олена", info);
+        Assert.Contains(xml, info);
+        Assert.Matches(@"\d\d\.\d\d\.\d{4} \d\d:\d\d:\d\d", info);
+        await app.PostForm("/admin", "/doc/removesigned", new() { ["reportId"] = id.ToString() });
+        Assert.Equal(ReportStatus.New, await StatusAsync(id));
+    }
+
+    [Fact]
+    public async Task SignatureOverOtherDataIsRefused()
+    {
+        var (id, _) = await NewReportAsync();
+        var signed = await SignAsAgentAsync(id);
+        signed[signed.AsSpan().IndexOf("<"u8) + 1] ^= 1; // the signed XML changed after signing
+
+        Assert.NotEqual(HttpStatusCode.OK, (await SaveSignedAsync(id, signed)).StatusCode);
+        Assert.Equal(ReportStatus.New, await StatusAsync(id));
     }
 
     [Fact]
