@@ -1,9 +1,15 @@
+extern alias gate;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using CrsWeb;
 using CrsWeb.Models.Org;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using CrsWeb.Models.Docs;
 using CrsWeb.Services.CRS;
+using CrsWeb.Services.CRS.SOAP;
+using CryptoServices;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -128,5 +134,83 @@ public class StatementTests(WebApp app)
         var page = await Text(_client.GetAsync(link));
         Assert.Contains("J1408701", page);
         Assert.Contains("77", page);
+    }
+
+    private const string LicenceOnly = "Дія доступна лише за наявності активної ліцензії", Pwd = "secret";
+
+    private static CryptoSecretKey Key(ICrypto crypto, string subject)
+    {
+        using var rsa = RSA.Create(2048);
+        var req = new CertificateRequest(subject, rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        req.CertificateExtensions.Add(new X509SubjectKeyIdentifierExtension(req.PublicKey, false));
+        using var cert = req.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1));
+        return crypto.OpenSecretKey(cert.Export(X509ContentType.Pkcs12, Pwd), ".pfx", Pwd).Keys.Single();
+    }
+
+    [Fact]
+    public async Task StatementIsSignedSentAndItsReceiptProcessed()
+    {
+        await SignInAsync();
+        Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        var id = await CreateStatementAsync();
+        await CreateAttachmentAsync(id);
+        Assert.Contains("\"code\":0", await Text(Post("/statement/check", new() { ["statementId"] = id.ToString() })));
+        foreach (var url in new[] { "/statement/getxml", "/statement/finishsend", "/statement/checklicence" })
+            Assert.Contains(LicenceOnly, await Text(Post(url, new() { ["statementId"] = id.ToString() })));
+        Assert.Contains(LicenceOnly, await Text(Post("/statement/send", new() { ["data.StatementId"] = id.ToString(), ["data.GateId"] = "1", ["data.Data"] = "AAAA" })));
+
+        // Behind the licence check: the XML GetXml gives, signed by the browser's agent and kept as SaveSigned keeps it,
+        // encrypted for the gate and sent as Send does, then FinishSend's status.
+        var folder = Path.Combine(Path.GetTempPath(), "crs_gate12_" + Guid.NewGuid().ToString("N")[..8]);
+        await using var gateApp = gate::GovGate.Program.Create(["--urls", "http://127.0.0.1:0", "--Folder", folder]);
+        await gateApp.StartAsync();
+        using var scope = app.Factory.Services.CreateScope();
+        var sp = scope.ServiceProvider;
+        var (crypto, stmts, gates) = (sp.GetRequiredService<ICrypto>(), sp.GetRequiredService<IStatementService>(), sp.GetRequiredService<IGovGateService>());
+        var (signer, gateKey, tax) = (Key(crypto, "CN=Петренко Петро"), Key(crypto, "CN=Шлюз ДПС"), Key(crypto, "CN=ДПС України"));
+        var gateId = Random.Shared.Next(100, 100000);
+        WebApp.Execute(app.ConnectionString, $"INSERT INTO gates (id, name, email, gate, disabled, certserial) VALUES ({gateId}, 'Шлюз {gateId}', 'gate@localhost', '{gateApp.Urls.First()}/gate', 1, '43005393')");
+        var statement = (await stmts.GetStatementDataAsync(id)).Value;
+        statement.Attachments = (await stmts.GetAttachmentsAsync(id, true)).Value;
+        var files = statement.Attachments.Select(a => (a.Id, a.FileName, stmts.SerializeAttachment(stmts.ProcessConvertAttachmentDataModelToXml(a, statement))))
+            .Prepend((0L, statement.FileName, stmts.SerializeStatement(stmts.ProcessConvertStatementDataModelToXml(statement))));
+        var email = await gates.GetSenderEmail();
+        await sp.GetRequiredService<IDocService>().SaveSignedEmailAsync(_edrpou, email, (await crypto.DfsSign(Encoding.ASCII.GetBytes(email), signer.Cert, signer.Key, Pwd)).Data);
+        Assert.True((await stmts.SetGateIdAsync(gateId, id)).IsSuccess);
+        var client = new GateSoapClient(GateSoapClient.EndpointConfiguration.GateSoap12, await gates.GetGateUrlAsync(gateId));
+        foreach (var (attachmentId, name, xml) in files)
+        {
+            var signed = (await crypto.DfsSign(xml, signer.Cert, signer.Key, Pwd)).Data;
+            Assert.True((await stmts.SaveSignedAsync(signed, id, attachmentId)).IsSuccess);
+            var header = new MailHeader { { MailHeader.HeaderKeys.FILENAME, name }, { MailHeader.HeaderKeys.EDRPOU, _edrpou }, { MailHeader.HeaderKeys.SND_EMAIL, email } };
+            var encrypted = crypto.CadesEncrypt(signed, signer.Cert, signer.Key, Pwd, [gateKey.Cert]).Data;
+            Assert.Equal(govgate.ProcessResult.GATE_OK, (await client.SendAsync(name, email, header.GetBlock().Concat(encrypted).ToArray())).Body.SendResult);
+            Assert.True((await stmts.SetSendDateAsync(id, attachmentId)).IsSuccess);
+        }
+        await stmts.SetStatementSignDateAsync(id, DateTime.Now);
+        await stmts.UpdateStatementStatusAsync(id, ReportStatus.EnRoute);
+        Assert.Contains("Петренко Петро", await Text(Post("/statement/showstatementsigninfo", new() { ["statementId"] = id.ToString() })));
+        Assert.Contains(statement.FileName, await Text(Post("/statement/showstatementsendinfo", new() { ["statementId"] = id.ToString() })));
+
+        // The tax office's first receipt waits in the gate; the job fetches it and the user processes it in the mailer.
+        var w1251 = Encoding.GetEncoding(1251);
+        var receipt = (await crypto.DfsSign(w1251.GetBytes($"<DECLAR><DECLARHEAD><TIN>43005393</TIN></DECLARHEAD><DECLARBODY><HTIN>{_edrpou}</HTIN><HNAME>Банк</HNAME><HFILENAME>{statement.FileName}</HFILENAME><HDATE>{DateTime.Now:ddMMyyyy}</HDATE><HTIME>{DateTime.Now:HH:mm}</HTIME><HRESULT>Квитанція 1: заяву прийнято</HRESULT><HSENDER>ДПС України</HSENDER><TEXT>Без помилок</TEXT></DECLARBODY></DECLAR>"), tax.Cert, tax.Key, Pwd)).Data;
+        var receiptHeader = new MailHeader
+        {
+            { MailHeader.HeaderKeys.FILENAME, statement.FileName }, { MailHeader.HeaderKeys.SUBJECT, "Квитанція №1" },
+            { MailHeader.HeaderKeys.RCV_EDRPOU, _edrpou }, { MailHeader.HeaderKeys.KVTNUM, "2" }, { MailHeader.HeaderKeys.RESULT, "0" }
+        };
+        var inbox = Path.Combine(folder, "inbox", email);
+        Directory.CreateDirectory(inbox);
+        var rpl = statement.FileName.Replace(".XML", ".RPL");
+        await File.WriteAllBytesAsync(Path.Combine(inbox, "1-" + rpl), receiptHeader.GetBlock().Concat(receipt).ToArray());
+        await new CrsWeb.Jobs.GovGateJob(gates).Execute(null);
+        var file = Regex.Match(await Text(Post("/mail/getlist", new())), @"\d+-" + rpl).Value;
+        var begin = Newtonsoft.Json.Linq.JObject.Parse(await Text(Post("/mail/beginprocmessage", new() { ["Edrpou"] = _edrpou, ["FileName"] = file })));
+        Assert.Contains("Квитанція 1: заяву прийнято", await Text(Post("/mail/messagesprocessresult", new() { ["data"] = $"[{begin["Data"] ?? begin["data"]}]" })));
+
+        Assert.Equal((int)ReportStatus.Waiting2, (await stmts.GetStatementDataAsync(id)).Value.Status);
+        Assert.Contains("Квитанція 1: заяву прийнято", await Text(Post("/statement/showstatementfirstreceiptinfo", new() { ["statementId"] = id.ToString() })));
+        Assert.Contains(statement.FileName, await Text(Post("/statement/printstatementreceipt", new() { ["charCode"] = "J1499102", ["statementId"] = id.ToString() })));
     }
 }
