@@ -7,6 +7,7 @@ using CrsWeb.Models.Org;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using CrsWeb.Models.Docs;
+using CrsWeb.Models.Statement;
 using CrsWeb.Services.CRS;
 using CrsWeb.Services.CRS.SOAP;
 using CryptoServices;
@@ -25,6 +26,7 @@ public class StatementTests(WebApp app)
     /// <summary>A new user (UserManager) with a new organisation (OrgStore), signed in through /account/login.</summary>
     private async Task SignInAsync()
     {
+        Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
         var user = new AppUser { Name = "Користувач", UserName = $"user{Guid.NewGuid():N}@crs.test" };
         user.Email = user.UserName;
         _edrpou = Random.Shared.Next(10000000, 99999999).ToString();
@@ -75,26 +77,121 @@ public class StatementTests(WebApp app)
         return (long)json["data"]!["Id"]!;
     }
 
-    [Fact]
-    public async Task StatementWithAttachmentIsEditedCheckedCopiedAndDeleted()
-    {
-        await SignInAsync();
-        var id = await CreateStatementAsync();
+    private async Task SaveStatementAsync(long id, string mail) =>
         Assert.Contains("\"code\":0", await Text(Post("/statement/savestatement", new()
         {
-            ["Id"] = id.ToString(), ["TYPEZ_1"] = "true", ["EDRPOU"] = _edrpou, ["NAME"] = "Банк " + _edrpou, ["MAIL"] = "bank@crs.test",
-            ["RUK"] = "Петренко Петро", ["RUKINN"] = "1234567890", ["CRDATE"] = DateTime.Now.ToString("yyyy-MM-dd"),
-            ["TAB1[0].TAB1_A2"] = "", ["TAB1[0].TAB1_A3"] = "", ["TAB2[0].TAB2_A2"] = ""
+            ["Id"] = id.ToString(), ["TYPEZ_1"] = "true", ["EDRPOU"] = _edrpou, ["NAME"] = "Банк " + _edrpou, ["MAIL"] = mail,
+            ["RUK"] = "Петренко Петро", ["RUKINN"] = "1234567890", ["N1"] = "true", ["N3"] = "true",
+            ["LASTNAME"] = "Петренко", ["FIRSTNAME"] = "Петро", ["PHONENUM"] = "+380 44 1234567", ["EMAIL"] = "petro@crs.test", ["CRDATE"] = DateTime.Now.ToString("yyyy-MM-dd"),
+            ["TAB1[0].TAB1_A2"] = "Фонд", ["TAB1[0].TAB1_A3"] = "12345678", ["TAB2[0].TAB2_A2"] = ""
         })));
-        var attachmentId = await CreateAttachmentAsync(id);
+
+    private async Task<long> CreateFilledAttachmentAsync(long statementId)
+    {
+        var attachmentId = await CreateAttachmentAsync(statementId);
         Assert.Contains("\"code\":0", await Text(Post("/statement/saveattachment", new()
         {
-            ["Id"] = attachmentId.ToString(), ["N1"] = "1", ["FIRM_NAME"] = "Банк " + _edrpou, ["FIRM_EDRPOU"] = _edrpou, ["N2"] = "Статут", ["N3"] = "7"
+            ["Id"] = attachmentId.ToString(), ["N1"] = "1", ["FIRM_NAME"] = "Банк " + _edrpou, ["FIRM_EDRPOU"] = _edrpou, ["N2"] = "Статут", ["N3"] = "7", ["REP_DATE"] = "2025-03-01", ["N4"] = "2025-02-01",
+            ["REP_DPANM"] = "ДПС України", ["FIRM_RUK"] = "Петренко Петро"
         })));
         Assert.Contains("\"code\":0", await Text(Post("/statement/updateattachmentfile", new()
         {
             ["attachmentId"] = attachmentId.ToString(), ["name"] = "statut.pdf", ["data"] = Convert.ToBase64String(Encoding.UTF8.GetBytes("%PDF статут"))
         })));
+        return attachmentId;
+    }
+
+    private async Task<DocStatementModel> LoadAsync(long id)
+    {
+        using var scope = app.Factory.Services.CreateScope();
+        var stmts = scope.ServiceProvider.GetRequiredService<IStatementService>();
+        var statement = (await stmts.GetStatementDataAsync(id)).Value;
+        statement.Attachments = (await stmts.GetAttachmentsAsync(id, true)).Value;
+        return statement;
+    }
+
+    [Fact]
+    public async Task CheckGivesEditWithProtocolErrorOnBrokenRuleAndReadyOtherwise()
+    {
+        await SignInAsync();
+        var id = await CreateStatementAsync();
+        await SaveStatementAsync(id, "bank@@crs.test");
+        await CreateFilledAttachmentAsync(id);
+        Assert.Contains("\"code\":0", await Text(Post("/statement/check", new() { ["statementId"] = id.ToString() })));
+        Assert.Contains("Невірний формат електронної пошти.", await Text(_client.GetAsync($"/statement/statement/{id}")));
+        Assert.Equal((int)ReportStatus.Edit, (await LoadAsync(id)).Status);
+
+        await SaveStatementAsync(id, "bank@crs.test");
+        Assert.Contains("\"code\":0", await Text(Post("/statement/check", new() { ["statementId"] = id.ToString() })));
+        Assert.DoesNotContain("Невірний формат електронної пошти.", await Text(_client.GetAsync($"/statement/statement/{id}")));
+        Assert.Equal((int)ReportStatus.Ready, (await LoadAsync(id)).Status);
+    }
+
+    private MultipartFormDataContent Files(params (string Name, byte[] Data)[] files)
+    {
+        var form = new MultipartFormDataContent { { new StringContent(_token), "__RequestVerificationToken" } };
+        foreach (var (name, data) in files)
+            form.Add(new ByteArrayContent(data), "File", name);
+        return form;
+    }
+
+    [Fact]
+    public async Task StatementAndAttachmentsAreImportedFromFilesAndStatementDeletedPermanently()
+    {
+        await SignInAsync();
+        var id = await CreateStatementAsync();
+        await SaveStatementAsync(id, "bank@crs.test");
+        await CreateFilledAttachmentAsync(id);
+        var statement = await LoadAsync(id);
+        byte[] stmtXml, attXml;
+        using (var scope = app.Factory.Services.CreateScope())
+        {
+            var stmts = scope.ServiceProvider.GetRequiredService<IStatementService>();
+            stmtXml = stmts.SerializeStatement(stmts.ProcessConvertStatementDataModelToXml(statement));
+            attXml = stmts.SerializeAttachment(stmts.ProcessConvertAttachmentDataModelToXml(statement.Attachments[0], statement));
+        }
+
+        // The statement file with its linked attachment file, as _ImportFileForm sends them.
+        using var form = Files((statement.FileName, stmtXml), (statement.Attachments[0].FileName, attXml));
+        foreach (var (isStatement, i) in new[] { ("true", 0), ("false", 1) })
+        {
+            form.Add(new StringContent(isStatement), $"IsStatement[{i}]");
+            form.Add(new StringContent("false"), $"IsDecision[{i}]");
+        }
+        var imported = await Text(_client.PostAsync("/statements/importfiles", form));
+        Assert.Contains("J1360102", imported);
+        var importedId = long.Parse(Regex.Match(imported, @"/statement/statement/(\d+)").Groups[1].Value);
+        Assert.NotEqual(id, importedId);
+        var copy = await LoadAsync(importedId);
+        Assert.Equal("bank@crs.test", copy.R023G3S);
+        Assert.Single(copy.Attachments);
+
+        // An attachment file alone: into a chosen statement, then as a new statement.
+        Assert.Matches($"(?i)\"id\":{importedId}\\b", await Text(Post("/statements/importattachmentstatements", new() { ["year"] = (DateTime.Now.Year - 1).ToString(), ["month"] = "3" })));
+        foreach (var target in new[] { importedId, 0 })
+        {
+            using var attForm = Files((statement.Attachments[0].FileName, attXml));
+            attForm.Add(new StringContent(target.ToString()), "StatementId");
+            Assert.Contains("документ успішно завантажено", await Text(_client.PostAsync("/statements/importattachmentfile", attForm)));
+        }
+        Assert.Equal(2, (await LoadAsync(importedId)).Attachments.Count);
+
+        Assert.Contains("\"code\":0", await Text(Post("/statement/check", new() { ["statementId"] = importedId.ToString() })));
+        Assert.Contains("розділі \\\"Видалені", await Text(Post("/statement/deletestatementpermanently", new() { ["id"] = importedId.ToString() })));
+        Assert.Contains("\"code\":0", await Text(Post("/statement/deletestatement", new() { ["id"] = importedId.ToString() })));
+        Func<Task<string>> deleted = () => Text(Post("/statements/data", new() { ["Group"] = "5", ["TypeList"] = "", ["StatusList"] = "" }));
+        Assert.Contains($"\"StatementId\":{importedId},", await deleted());
+        Assert.Contains("\"code\":0", await Text(Post("/statement/deletestatementpermanently", new() { ["id"] = importedId.ToString() })));
+        Assert.DoesNotContain($"\"StatementId\":{importedId},", await deleted());
+    }
+
+    [Fact]
+    public async Task StatementWithAttachmentIsEditedCheckedCopiedAndDeleted()
+    {
+        await SignInAsync();
+        var id = await CreateStatementAsync();
+        await SaveStatementAsync(id, "bank@crs.test");
+        var attachmentId = await CreateFilledAttachmentAsync(id);
         Assert.Contains("statut.pdf", await Text(Post("/statement/getattachmentsfile", new() { ["attachmentId"] = attachmentId.ToString() })));
 
         Assert.Contains("\"code\":0", await Text(Post("/statement/check", new() { ["statementId"] = id.ToString() })));
@@ -117,7 +214,6 @@ public class StatementTests(WebApp app)
     public async Task DecisionIsImportedFromFileAndOpened()
     {
         await SignInAsync();
-        Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
         var xml = $"<?xml version=\"1.0\" encoding=\"windows-1251\"?><DECLAR><DECLARHEAD><TIN>{_edrpou}</TIN><C_DOC>J14</C_DOC><C_DOC_SUB>087</C_DOC_SUB><C_DOC_VER>1</C_DOC_VER>" +
             "<C_DOC_TYPE>0</C_DOC_TYPE><C_DOC_CNT>1</C_DOC_CNT><C_REG>99</C_REG><C_RAJ>0</C_RAJ><PERIOD_MONTH>3</PERIOD_MONTH><PERIOD_TYPE>1</PERIOD_TYPE>" +
             $"<PERIOD_YEAR>{DateTime.Now.Year - 1}</PERIOD_YEAR><C_STI_ORIG>9900</C_STI_ORIG><C_DOC_STAN>1</C_DOC_STAN><LINKED_DOCS xsi:nil=\"true\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" />" +
@@ -134,6 +230,7 @@ public class StatementTests(WebApp app)
         var page = await Text(_client.GetAsync(link));
         Assert.Contains("J1408701", page);
         Assert.Contains("77", page);
+        Assert.Contains(LicenceOnly, await Text(Post("/statement/exportdecision", new() { ["decisionId"] = link.Split('/').Last() })));
     }
 
     private const string LicenceOnly = "Дія доступна лише за наявності активної ліцензії", Pwd = "secret";
@@ -151,7 +248,6 @@ public class StatementTests(WebApp app)
     public async Task StatementIsSignedSentAndItsReceiptProcessed()
     {
         await SignInAsync();
-        Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
         var id = await CreateStatementAsync();
         await CreateAttachmentAsync(id);
         Assert.Contains("\"code\":0", await Text(Post("/statement/check", new() { ["statementId"] = id.ToString() })));
