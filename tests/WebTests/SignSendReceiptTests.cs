@@ -125,19 +125,21 @@ public class SignSendReceiptTests(WebApp app)
     }
 
     /// <summary>The tax office's answer put in the gateway's inbox for the sender: header, then text (notification) or the signed receipt.</summary>
-    async Task PlaceReceiptAsync(string xml, int kvtNum, long msgId)
+    async Task PlaceReceiptAsync(string xml, int kvtNum, long msgId, string result = "0", byte[] encryptFor = null)
     {
         using var scope = app.Factory.Services.CreateScope();
         var crypto = Service<ICrypto>(scope);
         var w1251 = Encoding.GetEncoding(1251);
         var payload = kvtNum == 1
             ? w1251.GetBytes($"Повідомлення про отримання звітності\r\nЗвіт: {xml}")
-            : (await crypto.DfsSign(w1251.GetBytes($"<DECLAR><DECLARHEAD><TIN>43005393</TIN></DECLARHEAD><DECLARBODY><HTIN>{Edrpou}</HTIN><HNAME>Тест Банк</HNAME><HFILENAME>{xml}</HFILENAME><HZY>2024</HZY><HDATE>{DateTime.Now:ddMMyyyy}</HDATE><HTIME>{DateTime.Now:HH:mm}</HTIME><HRESULT>Квитанція {kvtNum - 1}: документ прийнято</HRESULT><HSENDER>ДПС України</HSENDER><TEXT>Без помилок</TEXT></DECLARBODY></DECLAR>"), _tax.Cert, _tax.Key, Pwd)).Data;
+            : (await crypto.DfsSign(w1251.GetBytes($"<DECLAR><DECLARHEAD><TIN>43005393</TIN></DECLARHEAD><DECLARBODY><HTIN>{Edrpou}</HTIN><HNAME>Тест Банк</HNAME><HFILENAME>{xml}</HFILENAME><HZY>2024</HZY><HDATE>{DateTime.Now:ddMMyyyy}</HDATE><HTIME>{DateTime.Now:HH:mm}</HTIME><HRESULT>Квитанція {kvtNum - 1}: документ {(result == "0" ? "прийнято" : "не прийнято")}</HRESULT><HSENDER>ДПС України</HSENDER><TEXT>Без помилок</TEXT></DECLARBODY></DECLAR>"), _tax.Cert, _tax.Key, Pwd)).Data;
         var header = new MailHeader
         {
             { MailHeader.HeaderKeys.FILENAME, xml }, { MailHeader.HeaderKeys.SUBJECT, kvtNum == 1 ? "Повідомлення" : $"Квитанція №{kvtNum - 1}" },
-            { MailHeader.HeaderKeys.RCV_EDRPOU, Edrpou }, { MailHeader.HeaderKeys.KVTNUM, kvtNum.ToString() }, { MailHeader.HeaderKeys.RESULT, "0" }
+            { MailHeader.HeaderKeys.RCV_EDRPOU, Edrpou }, { MailHeader.HeaderKeys.KVTNUM, kvtNum.ToString() }, { MailHeader.HeaderKeys.RESULT, result }
         };
+        if (encryptFor != null)
+            payload = crypto.DfsEncrypt(payload, _tax.Cert, _tax.Key, Pwd, [encryptFor]).Data;
         var inbox = Path.Combine(_gateFolder, "inbox", await Service<IGovGateService>(scope).GetSenderEmail());
         Directory.CreateDirectory(inbox);
         await File.WriteAllBytesAsync(Path.Combine(inbox, $"{msgId}-{xml.Replace(".XML", ".RPL")}"), header.GetBlock().Concat(payload).ToArray());
@@ -149,15 +151,39 @@ public class SignSendReceiptTests(WebApp app)
         return (await Service<IDocService>(scope).GetStatusAsync(id)).Value;
     }
 
-    Task<HttpResponseMessage> Post(string url, Dictionary<string, string> form = null) =>
-        app.Client.PostAsync(url, new FormUrlEncodedContent(form ?? new()));
+    Task<HttpResponseMessage> Post(string url, Dictionary<string, string> form = null, HttpClient client = null) =>
+        (client ?? app.Client).PostAsync(url, new FormUrlEncodedContent(form ?? new()));
 
     /// <summary>GET as the screens' scripts make it (the wizard admin's plain page requests go to /admin).</summary>
-    Task<HttpResponseMessage> Get(string url)
+    Task<HttpResponseMessage> Get(string url, HttpClient client = null)
     {
         var request = new HttpRequestMessage(HttpMethod.Get, url);
         request.Headers.Add("X-Requested-With", "XMLHttpRequest");
-        return app.Client.SendAsync(request);
+        return (client ?? app.Client).SendAsync(request);
+    }
+
+    /// <summary>An ordinary user given access to the organisation by the admin, signed in.</summary>
+    async Task<HttpClient> UserAsync()
+    {
+        await SetUpAsync();
+        var email = "mail" + Guid.NewGuid().ToString("N")[..8] + "@crs.test";
+        using var scope = app.Factory.Services.CreateScope();
+        var users = Service<UserManager<AppUser>>(scope);
+        Assert.True((await users.CreateAsync(new AppUser { UserName = email, Email = email, Name = "Бухгалтер" }, "Us3r!pass")).Succeeded);
+        await Service<IOrgStore>(scope).UpdateUserOrgsAsync((await users.FindByEmailAsync(email)).Id, new() { [_org.Code] = true });
+        var client = app.NewClient();
+        await app.PostForm("/account/login", "/account/login", new() { ["Email"] = email, ["Password"] = "Us3r!pass" }, client);
+        return client;
+    }
+
+    /// <summary>The job fetches the messages; the user's mailer lists them and begins processing the one of the report.</summary>
+    async Task<(string file, Newtonsoft.Json.Linq.JObject begin)> FetchAndBeginAsync(string xml, HttpClient client)
+    {
+        using (var scope = app.Factory.Services.CreateScope())
+            await new CrsWeb.Jobs.GovGateJob(Service<IGovGateService>(scope)).Execute(null);
+        var file = Regex.Match(await Text(Post("/mail/getlist", null, client)), @"\d+-" + xml.Replace(".XML", ".RPL")).Value;
+        Assert.NotEmpty(file);
+        return (file, Newtonsoft.Json.Linq.JObject.Parse(await Text(Post("/mail/beginprocmessage", new() { ["Edrpou"] = Edrpou, ["FileName"] = file }, client))));
     }
 
     async Task<string> Text(Task<HttpResponseMessage> response)
@@ -299,5 +325,64 @@ public class SignSendReceiptTests(WebApp app)
 
         Assert.Contains("транспортний заголовок", answer);
         Assert.False(File.Exists(Path.Combine(dir, name)));
+    }
+
+    [Fact]
+    public async Task EncryptedReceiptIsDecryptedByUserAndProcessed()
+    {
+        var user = await UserAsync();
+        var (id, xml) = await NewReportAsync();
+        Assert.Equal(govgate.ProcessResult.GATE_OK, await SendBehindLicenceAsync(id, xml));
+        await PlaceReceiptAsync(xml, 2, 11, encryptFor: _signer.Cert);
+
+        var (file, begin) = await FetchAndBeginAsync(xml, user);
+        Assert.Equal((int)IncommingMailMessageAction.Decrypt, (int)(begin["Action"] ?? begin["action"]));
+        Assert.Equal(ReportStatus.EnRoute, await StatusAsync(id));
+        var data = begin["Data"] ?? begin["data"];
+        var encrypted = Convert.FromBase64String((string)(data["EncryptedDoc"] ?? data["encryptedDoc"]));
+        byte[] signed;
+        using (var scope = app.Factory.Services.CreateScope())
+            signed = Service<ICrypto>(scope).DfsDecrypt(encrypted, _signer.Cert, _signer.Key, Pwd).Data;
+        var form = new Dictionary<string, string> { ["Edrpou"] = Edrpou, ["FileName"] = file, ["SignedDoc"] = Convert.ToBase64String(signed) };
+        foreach (var p in (Newtonsoft.Json.Linq.JObject)(data["MailHeader"] ?? data["mailHeader"]))
+            form[$"MailHeader[{p.Key}]"] = (string)p.Value;
+        var processed = await Text(Post("/mail/procmessage", form, user));
+
+        Assert.Equal(ReportStatus.Waiting2, await StatusAsync(id));
+        Assert.Contains("Квитанція 1: документ прийнято", await Text(Post("/mail/messagesprocessresult", new() { ["data"] = $"[{processed}]" }, user)));
+        Assert.Contains("Квитанція 1: документ прийнято", await Text(Get($"/doc/showfirstreceiptinfo?reportId={id}", user)));
+        Assert.Contains(xml, await Text(Post("/doc/viewreceipt", new() { ["charCode"] = "J1499102", ["reportId"] = id.ToString() }, user)));
+    }
+
+    [Fact]
+    public async Task RejectingReceiptMovesReportToUnaccepted()
+    {
+        var user = await UserAsync();
+        var (id, xml) = await NewReportAsync();
+        Assert.Equal(govgate.ProcessResult.GATE_OK, await SendBehindLicenceAsync(id, xml));
+        await PlaceReceiptAsync(xml, 2, 12, "1");
+
+        await FetchAndBeginAsync(xml, user);
+
+        Assert.Equal(ReportStatus.Unaccepted, await StatusAsync(id));
+    }
+
+    [Fact]
+    public async Task ReceiptIsDeletedWithReason()
+    {
+        var user = await UserAsync();
+        var (id, xml) = await NewReportAsync();
+        Assert.Equal(govgate.ProcessResult.GATE_OK, await SendBehindLicenceAsync(id, xml));
+        await PlaceReceiptAsync(xml, 1, 13);
+        using (var scope = app.Factory.Services.CreateScope())
+            await new CrsWeb.Jobs.GovGateJob(Service<IGovGateService>(scope)).Execute(null);
+        var file = Regex.Match(await Text(Post("/mail/notifications", null, user)), @"\d+-" + xml.Replace(".XML", ".RPL")).Value;
+        Assert.NotEmpty(file);
+
+        Assert.Contains("\"code\":0", await Text(Post("/mail/deletereceipt", new() { ["fileName"] = file, ["reason"] = "Дубль" }, user)));
+
+        Assert.False(File.Exists(Path.Combine(ReceiptsDir, file)));
+        Assert.DoesNotContain(file, await Text(Post("/mail/getlist", null, user)));
+        Assert.Equal(ReportStatus.EnRoute, await StatusAsync(id));
     }
 }
