@@ -282,30 +282,42 @@ public class StatementTests(WebApp app)
             var encrypted = crypto.CadesEncrypt(signed, signer.Cert, signer.Key, Pwd, [gateKey.Cert]).Data;
             Assert.Equal(govgate.ProcessResult.GATE_OK, (await client.SendAsync(name, email, header.GetBlock().Concat(encrypted).ToArray())).Body.SendResult);
             Assert.True((await stmts.SetSendDateAsync(id, attachmentId)).IsSuccess);
+            if (attachmentId != 0) await stmts.UpdateAttachmentStatusAsync(attachmentId, ReportStatus.EnRoute);
         }
         await stmts.SetStatementSignDateAsync(id, DateTime.Now);
         await stmts.UpdateStatementStatusAsync(id, ReportStatus.EnRoute);
         Assert.Contains("Петренко Петро", await Text(Post("/statement/showstatementsigninfo", new() { ["statementId"] = id.ToString() })));
         Assert.Contains(statement.FileName, await Text(Post("/statement/showstatementsendinfo", new() { ["statementId"] = id.ToString() })));
 
-        // The tax office's first receipt waits in the gate; the job fetches it and the user processes it in the mailer.
+        // The tax office's notification and first receipts wait in the gate; the job fetches them and the user processes them in the mailer.
         var w1251 = Encoding.GetEncoding(1251);
-        var receipt = (await crypto.DfsSign(w1251.GetBytes($"<DECLAR><DECLARHEAD><TIN>43005393</TIN></DECLARHEAD><DECLARBODY><HTIN>{_edrpou}</HTIN><HNAME>Банк</HNAME><HFILENAME>{statement.FileName}</HFILENAME><HDATE>{DateTime.Now:ddMMyyyy}</HDATE><HTIME>{DateTime.Now:HH:mm}</HTIME><HRESULT>Квитанція 1: заяву прийнято</HRESULT><HSENDER>ДПС України</HSENDER><TEXT>Без помилок</TEXT></DECLARBODY></DECLAR>"), tax.Cert, tax.Key, Pwd)).Data;
-        var receiptHeader = new MailHeader
-        {
-            { MailHeader.HeaderKeys.FILENAME, statement.FileName }, { MailHeader.HeaderKeys.SUBJECT, "Квитанція №1" },
-            { MailHeader.HeaderKeys.RCV_EDRPOU, _edrpou }, { MailHeader.HeaderKeys.KVTNUM, "2" }, { MailHeader.HeaderKeys.RESULT, "0" }
-        };
         var inbox = Path.Combine(folder, "inbox", email);
         Directory.CreateDirectory(inbox);
-        var rpl = statement.FileName.Replace(".XML", ".RPL");
-        await File.WriteAllBytesAsync(Path.Combine(inbox, "1-" + rpl), receiptHeader.GetBlock().Concat(receipt).ToArray());
-        await new CrsWeb.Jobs.GovGateJob(gates).Execute(null);
-        var file = Regex.Match(await Text(Post("/mail/getlist", new())), @"\d+-" + rpl).Value;
-        var begin = Newtonsoft.Json.Linq.JObject.Parse(await Text(Post("/mail/beginprocmessage", new() { ["Edrpou"] = _edrpou, ["FileName"] = file })));
-        Assert.Contains("Квитанція 1: заяву прийнято", await Text(Post("/mail/messagesprocessresult", new() { ["data"] = $"[{begin["Data"] ?? begin["data"]}]" })));
+        async Task Receive(string fileName, int kvtnum, byte[] body)
+        {
+            var header = new MailHeader
+            {
+                { MailHeader.HeaderKeys.FILENAME, fileName }, { MailHeader.HeaderKeys.SUBJECT, "Квитанція" },
+                { MailHeader.HeaderKeys.RCV_EDRPOU, _edrpou }, { MailHeader.HeaderKeys.KVTNUM, kvtnum.ToString() }, { MailHeader.HeaderKeys.RESULT, "0" }
+            };
+            var rpl = fileName.Replace(".XML", ".RPL");
+            await File.WriteAllBytesAsync(Path.Combine(inbox, $"{kvtnum}-{rpl}"), header.GetBlock().Concat(body).ToArray());
+            await new CrsWeb.Jobs.GovGateJob(gates).Execute(null);
+            var file = Regex.Match(await Text(Post("/mail/getlist", new())), @"\d+-" + rpl).Value;
+            var begin = Newtonsoft.Json.Linq.JObject.Parse(await Text(Post("/mail/beginprocmessage", new() { ["Edrpou"] = _edrpou, ["FileName"] = file })));
+            Assert.Contains(fileName, await Text(Post("/mail/messagesprocessresult", new() { ["data"] = $"[{begin["Data"] ?? begin["data"]}]" })));
+        }
+        Task<CryptoSignResult> Receipt(string fileName, string text) => crypto.DfsSign(w1251.GetBytes($"<DECLAR><DECLARHEAD><TIN>43005393</TIN></DECLARHEAD><DECLARBODY><HTIN>{_edrpou}</HTIN><HNAME>Банк</HNAME><HFILENAME>{fileName}</HFILENAME><HDATE>{DateTime.Now:ddMMyyyy}</HDATE><HTIME>{DateTime.Now:HH:mm}</HTIME><HRESULT>{text}</HRESULT><HSENDER>ДПС України</HSENDER><TEXT>Без помилок</TEXT></DECLARBODY></DECLAR>"), tax.Cert, tax.Key, Pwd);
+        await Receive(statement.FileName, 2, (await Receipt(statement.FileName, "Квитанція 1: заяву прийнято")).Data);
+        var attachment = statement.Attachments[0];
+        await Receive(attachment.FileName, 1, w1251.GetBytes("Повідомлення про отримання звітності\nЗвіт: " + attachment.FileName));
+        await Receive(attachment.FileName, 2, (await Receipt(attachment.FileName, "Квитанція 1: додаток прийнято")).Data);
+        Assert.Contains(attachment.FileName, await Text(Post("/statement/showattachmentnotificationinfo", new() { ["attachmentId"] = attachment.Id.ToString() })));
+        Assert.Contains("Квитанція 1: додаток прийнято", await Text(Post("/statement/showattachmentfirstreceiptinfo", new() { ["attachmentId"] = attachment.Id.ToString() })));
+        Assert.Contains(attachment.FileName, await Text(Post("/statement/viewattachmentreceipt", new() { ["charCode"] = "J1499102", ["attachmentId"] = attachment.Id.ToString(), ["statementId"] = id.ToString() })));
 
         Assert.Equal((int)ReportStatus.Waiting2, (await stmts.GetStatementDataAsync(id)).Value.Status);
+        Assert.Equal((int)ReportStatus.Waiting2, (await LoadAsync(id)).Attachments[0].Status);
         Assert.Contains("Квитанція 1: заяву прийнято", await Text(Post("/statement/showstatementfirstreceiptinfo", new() { ["statementId"] = id.ToString() })));
         Assert.Contains(statement.FileName, await Text(Post("/statement/printstatementreceipt", new() { ["charCode"] = "J1499102", ["statementId"] = id.ToString() })));
     }
