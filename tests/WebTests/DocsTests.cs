@@ -174,4 +174,74 @@ public class DocsTests(WebApp app)
         var (other, _) = await NewUserWithOrg();
         Assert.Equal(-2, (int)JObject.Parse(await other.GetStringAsync($"/doc/doc/{id}"))["code"]);
     }
+
+    private static Dictionary<string, string> Individual(string number) => new() { ["IsJur"] = "false", ["AccountNumber.Value"] = number,
+        ["Individual.Name[0].FirstName.Value"] = "Ігор", ["Individual.Name[0].LastName.Value"] = "Сидоренко", ["Individual.Name[0].Action"] = "Added" };
+
+    private static string SelectedNumberType(string page) => Regex.Match(page, @"AcctNumberTypeValue""[\s\S]*?<option selected=""selected"" value=""(\w+)""").Groups[1].Value;
+
+    [Fact]
+    public async Task AccountsAreCopiedGroupEditedAndDeleted()
+    {
+        var (client, org) = await NewUserWithOrg();
+        var (id, fi) = await CreateReport(client, org);
+        await AddAccount(client, fi, Individual("UA010"));
+        var first = (string)(await Accounts(client, fi))[0]["Id"];
+        Assert.Equal(0, (int)(await Post(client, "/doc/copyaccount", new() { ["id"] = first }, $"/doc/doc/{id}"))["code"]);
+        var ids = (await Accounts(client, fi)).Select(a => (string)a["Id"]).ToList();
+        Assert.Equal(2, ids.Count);
+        Assert.Contains("OECD603", await (await client.PostAsync("/doc/groupeditingaccounts", null)).Content.ReadAsStringAsync());
+
+        Assert.Equal(0, (int)(await Post(client, "/doc/processgroupeditingaccounts", new() { ["reportId"] = id.ToString(), ["groupAccountNumberType"] = "OECD603" }, $"/doc/doc/{id}"))["code"]);
+        Assert.Equal(0, (int)(await Post(client, "/doc/processselectedgroupeditingaccounts", new() { ["ids"] = ids[1], ["reportId"] = id.ToString(), ["groupAccountNumberType"] = "OECD602" }, $"/doc/doc/{id}"))["code"]);
+        Assert.Equal("OECD603", SelectedNumberType(await client.GetStringAsync($"/doc/account?id={ids[0]}&reportingFiId={fi}")));
+        Assert.Equal("OECD602", SelectedNumberType(await client.GetStringAsync($"/doc/account?id={ids[1]}&reportingFiId={fi}")));
+
+        Assert.Equal(0, (int)(await Post(client, "/doc/deleteaccounts", new() { ["ids"] = ids[1] }, $"/doc/doc/{id}"))["code"]);
+        Assert.Equal([ids[0]], (await Accounts(client, fi)).Select(a => (string)a["Id"]));
+    }
+
+    [Fact]
+    public async Task JournalRecordsTheReportsHistory()
+    {
+        var (client, org) = await NewUserWithOrg();
+        var (id, fi) = await CreateReport(client, org);
+        await Post(client, "/docs/delete", new() { ["ids"] = id.ToString() }, $"/doc/doc/{id}");
+        await Post(client, "/doc/restore", new() { ["id"] = id.ToString() }, $"/doc/doc/{id}");
+        await AddAccount(client, fi, Individual("UA011"));
+        var journal = (JArray)(await Post(client, $"/doc/documentactions?reportId={id}", new() { ["draw"] = "1", ["start"] = "0", ["length"] = "20" }))["data"];
+        Assert.Equal(["Редагування", "Відновлення", "Відкриття", "Видалення", "Відкриття", "Створення"], journal.Select(a => (string)a["ActionName"]));
+        Assert.All(journal, a => Assert.Equal("Звітувач", (string)a["UserName"]));
+    }
+
+    [Fact]
+    public async Task NoteIsSaved()
+    {
+        var (client, org) = await NewUserWithOrg();
+        var (id, _) = await CreateReport(client, org);
+        Assert.True((await client.GetAsync($"/doc/updatenote?reportId={id}&note=" + Uri.EscapeDataString("Перевірити до п'ятниці"))).IsSuccessStatusCode);
+        Assert.Contains("Перевірити до п'ятниці", WebUtility.HtmlDecode(await client.GetStringAsync($"/doc/doc/{id}")));
+    }
+
+    [Fact]
+    public async Task ReportIsDeletedPermanentlyOnlyFromDeleted()
+    {
+        var (client, org) = await NewUserWithOrg();
+        var (id, fi) = await CreateReport(client, org);
+        await AddAccount(client, fi, Individual("UA012"));
+        Assert.Equal(-1, (int)JObject.Parse(await client.GetStringAsync($"/doc/deletepermanently?id={id}"))["code"]);
+        await Post(client, "/docs/delete", new() { ["ids"] = id.ToString() }, $"/doc/doc/{id}");
+        Assert.Equal(0, (int)JObject.Parse(await client.GetStringAsync($"/doc/deletepermanently?id={id}"))["code"]);
+        await using var db = new Npgsql.NpgsqlConnection(app.ConnectionString);
+        await db.OpenAsync();
+        Assert.Equal(0L, await new Npgsql.NpgsqlCommand($"SELECT COUNT(*) FROM crs_reports WHERE id = {id}", db).ExecuteScalarAsync());
+    }
+
+    [Fact]
+    public async Task NameEditorOpensForANameWithoutPrefix()
+    {
+        var (client, _) = await NewUserWithOrg();
+        var answer = await client.PostAsync("/doc/accountname", new FormUrlEncodedContent(new Dictionary<string, string> { ["FirstName.Value"] = "Іван", ["LastName.Value"] = "Коваль" }));
+        Assert.Contains("Коваль", WebUtility.HtmlDecode(await answer.Content.ReadAsStringAsync()));
+    }
 }

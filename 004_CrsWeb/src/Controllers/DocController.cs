@@ -1077,6 +1077,10 @@ namespace CrsWeb.Controllers
           new Name_MiddleName()
         };
       }
+      // The view reads these parts directly, so a name posted without a prefix (or a new, empty name) gets empty parts.
+      model.FirstName ??= new Name_FirstName();
+      model.LastName ??= new Name_LastName();
+      model.NamePrefix ??= new Name_NamePrefix();
 
       return PartialView("~/Areas/Doc/Views/Record/Components/NameContextMenu/AccountName.cshtml", model);
     }
