@@ -19,27 +19,7 @@ public class DocCheckImportTests(WebApp app)
     private HttpClient client;
     private OrgModel org;
 
-    /// <summary>A new user with a new main organisation (stored by OrgStore, which links its creator), signed in.</summary>
-    private async Task SignInUserOfNewOrgAsync()
-    {
-        var edrpou = Random.Shared.Next(10000000, 99999999).ToString();
-        var email = $"u{edrpou}@crs.test";
-        org = new OrgModel
-        {
-            Edrpou = edrpou, Dept = edrpou, Name = "Банк " + edrpou, Residency = "UA", Contacts = "Контакт", IdentNums = [],
-            Names = [new OrgName { Name = "Bank " + edrpou, Type = "OECD207" }],
-            Addresses = [new Address { Type = "OECD304", Country = "UA", City = "Kyiv", Street = "Khreshchatyk", Building = "1" }]
-        };
-        using (var scope = app.Factory.Services.CreateScope())
-        {
-            var user = new AppUser { UserName = email, Email = email, Name = "Користувач" };
-            Assert.True((await scope.ServiceProvider.GetRequiredService<UserManager<AppUser>>().CreateAsync(user, WebApp.AdminPassword)).Succeeded);
-            await scope.ServiceProvider.GetRequiredService<IOrgStore>().CreateOrgAsync(org, user.Id);
-        }
-        client = app.NewClient();
-        var login = await app.PostForm("/account/login", "/account/login", new() { ["Email"] = email, ["Password"] = WebApp.AdminPassword }, client);
-        Assert.Equal("/", login.Headers.Location?.ToString());
-    }
+    private async Task SignInUserOfNewOrgAsync() => (client, org) = await app.UserOfNewOrgAsync();
 
     /// <summary>An empty report of the user's organisation, saved through DocService.</summary>
     private async Task<long> NewReportAsync()

@@ -12,30 +12,11 @@ namespace WebTests;
 [Collection("web")]
 public class DocsTests(WebApp app)
 {
-    private const string Password = "Us3r!pass";
-
     /// <summary>A new user with an organisation of their own (the user is its admin), signed in.</summary>
     private async Task<(HttpClient client, long org)> NewUserWithOrg()
     {
-        var email = "d" + Guid.NewGuid().ToString("N")[..10] + "@crs.test";
-        var edrpou = Random.Shared.Next(10000000, 99999999).ToString();
-        long orgCode;
-        using (var scope = app.Factory.Services.CreateScope())
-        {
-            var users = scope.ServiceProvider.GetRequiredService<UserManager<AppUser>>();
-            Assert.True((await users.CreateAsync(new AppUser { UserName = email, Email = email, Name = "Звітувач" }, Password)).Succeeded);
-            var org = new OrgModel
-            {
-                Name = "Банк " + edrpou, Edrpou = edrpou, Dept = "D" + edrpou[..5], Residency = "UA", Contacts = "тел. 123",
-                Names = [new OrgName { Name = "Банк " + edrpou, Type = "OECD207" }],
-                Addresses = [new Address { Type = "OECD301", Country = "UA", City = "Київ", Street = "Хрещатик", Building = "1" }]
-            };
-            await scope.ServiceProvider.GetRequiredService<IOrgStore>().CreateOrgAsync(org, (await users.FindByEmailAsync(email)).Id);
-            orgCode = org.Code;
-        }
-        var client = app.NewClient();
-        await app.PostForm("/account/login", "/account/login", new() { ["Email"] = email, ["Password"] = Password }, client);
-        return (client, orgCode);
+        var (client, org) = await app.UserOfNewOrgAsync();
+        return (client, org.Code);
     }
 
     /// <summary>The fields of the first form in the page, as a browser would post them.</summary>

@@ -23,25 +23,12 @@ public class StatementTests(WebApp app)
     private HttpClient _client;
     private string _edrpou, _token;
 
-    /// <summary>A new user (UserManager) with a new organisation (OrgStore), signed in through /account/login.</summary>
+    /// <summary>A new user with a new organisation, signed in; the statements register's antiforgery token.</summary>
     private async Task SignInAsync()
     {
         Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-        var user = new AppUser { Name = "Користувач", UserName = $"user{Guid.NewGuid():N}@crs.test" };
-        user.Email = user.UserName;
-        _edrpou = Random.Shared.Next(10000000, 99999999).ToString();
-        using (var scope = app.Factory.Services.CreateScope())
-        {
-            Assert.True((await scope.ServiceProvider.GetRequiredService<UserManager<AppUser>>().CreateAsync(user, WebApp.AdminPassword)).Succeeded);
-            await scope.ServiceProvider.GetRequiredService<IOrgStore>().CreateOrgAsync(new OrgModel
-            {
-                Edrpou = _edrpou, Dept = _edrpou, Residency = "UA", Contacts = "Контакт", IdentNums = [],
-                Names = [new OrgName { Name = "Банк " + _edrpou, Type = "OECD207" }],
-                Addresses = [new Address { Type = "OECD304", Country = "UA", City = "Київ", Street = "Хрещатик", Building = "1" }]
-            }, user.Id);
-        }
-        _client = app.NewClient();
-        Assert.Equal("/", (await app.PostForm("/account/login", "/account/login", new() { ["Email"] = user.Email, ["Password"] = WebApp.AdminPassword }, _client)).Headers.Location?.ToString());
+        (_client, var org) = await app.UserOfNewOrgAsync();
+        _edrpou = org.Edrpou;
         var index = await Text(_client.GetAsync("/statements"));
         Assert.Contains("Реєстр заяв", index);
         _token = Regex.Match(index, @"name=""__RequestVerificationToken"" type=""hidden"" value=""([^""]+)""").Groups[1].Value;
