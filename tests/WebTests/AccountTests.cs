@@ -1,9 +1,13 @@
 using System.Net;
 using System.Security.Cryptography.Pkcs;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.RegularExpressions;
 using CrsWeb;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Identity;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace WebTests;
@@ -100,12 +104,9 @@ public class AccountTests(WebApp app)
         Assert.Contains("value=\"Бухгалтер\"", page);
     }
 
-    [Fact]
-    public async Task RegisteredKeyHolderSignsInWithSignedLoginData()
+    /// <summary>Signs the key sign-in page's login data with the key, as the browser's crypto worker would, and posts it.</summary>
+    private static async Task<string> KeyLogin(HttpClient client, X509Certificate2 cert)
     {
-        var cert = TestCaServer.Ca.Issue("Власник Ключа", "2345678901", "34567890");
-        await CreateUser("key_34567890_2345678901", NewEmail());
-        var client = app.NewClient();
         var page = await Text(await client.GetAsync("/account/keylogin"));
         var cms = new SignedCms(new ContentInfo(Encoding.UTF8.GetBytes(Regex.Match(page, @"<pre id=""keyLoginData"">([^<]+)</pre>").Groups[1].Value)));
         cms.ComputeSignature(new CmsSigner(cert));
@@ -114,7 +115,53 @@ public class AccountTests(WebApp app)
             Content = new FormUrlEncodedContent(new Dictionary<string, string> { ["signed"] = Convert.ToBase64String(cms.Encode()) })
         };
         request.Headers.Add("RequestVerificationToken", Regex.Match(page, @"'RequestVerificationToken': '([^']+)'").Groups[1].Value);
-        Assert.Contains("\"code\":0", await (await client.SendAsync(request)).Content.ReadAsStringAsync());
+        return await (await client.SendAsync(request)).Content.ReadAsStringAsync();
+    }
+
+    [Fact]
+    public async Task RegisteredKeyHolderSignsInWithSignedLoginData()
+    {
+        var cert = TestCaServer.Ca.Issue("Власник Ключа", "2345678901", "34567890");
+        await CreateUser("key_34567890_2345678901", NewEmail());
+        var client = app.NewClient();
+        Assert.Contains("\"code\":0", await KeyLogin(client, cert));
         Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/manage/personaldata")).StatusCode);
+    }
+
+    [Fact]
+    public async Task CloudKeyHoldersSignUpAndTheAdminGetsTheAccessRequest()
+    {
+        var edrpou = Random.Shared.Next(10_000_000, 99_999_999).ToString();
+        using var cloud = app.Factory.WithWebHostBuilder(b => b.ConfigureAppConfiguration(c => c.AddInMemoryCollection(
+            new Dictionary<string, string> { ["App:IsCloud"] = "true", ["App:AESEncryptionKey"] = "web-tests-key" })));
+        async Task<HttpClient> SignUp(string name, string drfo, string email)
+        {
+            var client = cloud.CreateClient(new WebApplicationFactoryClientOptions { BaseAddress = new Uri("https://localhost"), AllowAutoRedirect = false });
+            Assert.Contains("/account/register", await KeyLogin(client, TestCaServer.Ca.Issue(name, drfo, edrpou, "ТОВ Хмарна " + edrpou)));
+            var signUp = await app.PostForm("/account/register", "/account/register", new()
+            {
+                ["Name"] = name, ["Email"] = email, ["Phone"] = "+38 (067) 123 - 45 - 67", ["Password"] = Password,
+                ["ConfirmPassword"] = Password, ["Accepted"] = "true", ["AcceptPrivatePolicy"] = "true"
+            }, client);
+            Assert.Equal("/", (await client.GetAsync(signUp.Headers.Location)).Headers.Location?.ToString());
+            return client;
+        }
+        try
+        {
+            var adminEmail = NewEmail();
+            var admin = await SignUp("Перший Власник", "1111111111", adminEmail);
+            await admin.GetAsync(Regex.Match(app.LastMail(adminEmail), @"href=""([^""]+)""").Groups[1].Value);
+            Assert.Contains("Створити звіт", await Text(await admin.GetAsync("/")));
+
+            await SignUp("Другий Власник", "2222222222", NewEmail());
+            // the mails are kept unordered (netDumbster), so the request is looked for among all the admin's mails
+            Assert.Contains(app.Smtp.ReceivedEmail, m => m.ToAddresses.Any(a => a.Address == adminEmail) &&
+                WebUtility.HtmlDecode(m.MessageParts[0].BodyData).Contains("Користувач <b>Другий Власник</b> (РНОКПП 2222222222"));
+        }
+        finally
+        {
+            Npgsql.NpgsqlConnection.ClearAllPools();
+            WebApp.Execute(app.ConnectionString, $"DROP DATABASE IF EXISTS org_{edrpou} WITH (FORCE)");
+        }
     }
 }

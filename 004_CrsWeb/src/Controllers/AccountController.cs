@@ -214,7 +214,7 @@ public class AccountController : Controller
 	/// <summary>
 	/// Cloud sign-up of the key holder: a new organisation gets its database org_&lt;edrpou&gt; (schema
 	/// by DBConvert) with this user as its admin; in an existing one the user waits for the admin
-	/// to grant access. Then the user is signed in there.
+	/// to grant access, and the admin gets the request by mail. Then the user is signed in there.
 	/// </summary>
 	[HttpPost]
 	[ValidateAntiForgeryToken]
@@ -246,6 +246,7 @@ public class AccountController : Controller
 		user.PasswordHash = _userManager.PasswordHasher.HashPassword(user, model.Password);
 
 		var edrpou = !string.IsNullOrEmpty(key.subject.EDRPOU) ? key.subject.EDRPOU : key.subject.DRFO;
+		var orgName = !string.IsNullOrEmpty(key.subject.organizationName) ? key.subject.organizationName : key.subject.commonName;
 		var dbName = "org_" + edrpou;
 		var exists = await CloudSetup(null).CheckDbExistsAsync(dbName);
 		var orgSetup = CloudSetup(dbName);
@@ -262,7 +263,7 @@ public class AccountController : Controller
 			{
 				var org = new OrgModel
 				{
-					Name = !string.IsNullOrEmpty(key.subject.organizationName) ? key.subject.organizationName : key.subject.commonName,
+					Name = orgName,
 					Edrpou = edrpou,
 					Names = [],
 					Addresses = []
@@ -274,6 +275,11 @@ public class AccountController : Controller
 		{
 			var found = await orgSetup.FindUserByNameAsync(user.UserName);
 			result = found.IsSuccess && found.Value != null ? Result.Error("Користувач з цим ключем вже зареєстрований") : found.IsSuccess ? await orgSetup.CreateUserAsync(user) : Result.Error(string.Join("; ", found.Errors));
+			if (result.IsSuccess)
+			{
+				var sent = await SendAccessRequestEmail(orgSetup, user, orgName, edrpou);
+				if (!sent.IsSuccess) _logger.LogError("Помилки при відправці листа: {error}", string.Join("; ", sent.Errors));
+			}
 		}
 		if (!result.IsSuccess)
 		{
@@ -299,6 +305,21 @@ public class AccountController : Controller
 
 	private CloudSetupService CloudSetup(string? dbName) =>
 		new(OrgDb(dbName), HttpContext.RequestServices.GetRequiredService<ILogger<CloudSetupService>>(), null);
+
+	/// <summary>
+	/// Tells the organisation's admin that the user asks for access (as OrgController tells the user
+	/// of the admin's grant or refusal).
+	/// </summary>
+	private async Task<Result> SendAccessRequestEmail(CloudSetupService orgSetup, AppUser user, string orgName, string edrpou)
+	{
+		var adminEmail = await orgSetup.GetAdminEmailAsync();
+		if (!adminEmail.IsSuccess || string.IsNullOrEmpty(adminEmail.Value))
+			return Result.Error("Не знайдено e-mail адміністратора організації ЄДРПОУ " + edrpou);
+
+		string mailText = await _viewRenderService.RenderToStringAsync("Org/AccessRequestEmail",
+			(orgName, edrpou, user.Name, user.Identifier, user.Email));
+		return await _emailSender.SendAsync(adminEmail.Value, $"Запит на доступ до організації {orgName} ЄДРПОУ {edrpou}", mailText);
+	}
 	#endregion
 
 	#region Персональні дані і підтвердження e-mail
