@@ -470,7 +470,8 @@ public class PageStore : IPageStore
 
 				if (!string.IsNullOrEmpty(search))
 				{
-					sql += @" AND UPPER(PD.TITLE) LIKE UPPER(" + _db.Param("search") + @")";
+					// The root stays, so that the tree of the found pages has its root.
+					sql += @" AND (P.ID = " + _db.Param("fromId") + @" OR UPPER(PD.TITLE) LIKE UPPER(" + _db.Param("search") + @"))";
 					param.Add("search", "%" + search + "%");
 				}
 
