@@ -766,11 +766,6 @@ public partial class RefBookController : Controller
                 continue;
             }
             newRow.TryGetValue(fld.Name, out string newVal);
-            // A required field (not marked DontRequired) must not be left empty.
-            if (string.IsNullOrWhiteSpace(newVal) && !fld.DontRequired && !fld.ReadOnly)
-            {
-                return Result.Error(string.Format(ValidationMessages.RequiredAttribute, fld.Caption));
-            }
             // Tag, length and pattern checks run only on non-empty input. An empty string is not
             // null, so it is still converted below.
             if (!string.IsNullOrEmpty(newVal))
