@@ -119,7 +119,7 @@ public static class HtmlHelpers
         script.Append($"var table=$({id}).DataTable({{{string.Join(",", opt)}}});");
         if (!string.IsNullOrEmpty(dt.rowClick))
         {
-            script.Append($"$({id}).on('click','tbody tr',function(event){{var data=table.row(this).data();{dt.rowClick}}});");
+            script.Append($"$({id}).on('click','tbody tr',function(event){{var data=table.row(this).data();if(!data)return;{dt.rowClick}}});");
         }
         if (!string.IsNullOrEmpty(dt.cellClick))
         {
