@@ -46,6 +46,23 @@ public class ServicePagesTests(WebApp app)
     }
 
     [Fact]
+    public async Task RegistryLoadsTheBrowserLibrariesAndScriptsItNames()
+    {
+        var (client, _) = await app.UserOfNewOrgAsync();
+        var page = await Text(await client.GetAsync("/"));
+        var files = System.Text.RegularExpressions.Regex.Matches(page, "<(?:script src|link rel=\"stylesheet\" href)=\"(/[^\"]+)\"")
+            .Select(m => m.Groups[1].Value).ToList();
+        Assert.Contains("/lib/vendor/jquery.min.js", files);
+        Assert.Contains("/js/docs.min.js", files);
+        foreach (var file in files)
+        {
+            var answer = await client.GetAsync(file);
+            Assert.True(answer.IsSuccessStatusCode, file);
+            Assert.NotEmpty(await answer.Content.ReadAsStringAsync());
+        }
+    }
+
+    [Fact]
     public async Task DeveloperDownloadsTableAsXml()
     {
         var refused = await (await SignIn("Dealer")).GetAsync("/home/downloadxml?tableName=approles");
