@@ -138,6 +138,8 @@ public class AccountTests(WebApp app)
         {
             var client = cloud.CreateClient(new WebApplicationFactoryClientOptions { BaseAddress = new Uri("https://localhost"), AllowAutoRedirect = false });
             Assert.Contains("/account/register", await KeyLogin(client, TestCaServer.Ca.Issue(name, drfo, edrpou, "ТОВ Хмарна " + edrpou)));
+            // the browser's equalto rule compares the hidden Accepted with the ticked box's "true"
+            Assert.Contains("value=\"true\"", Regex.Match(await Text(await client.GetAsync("/account/register")), @"<input[^>]*name=""Accepted""[^>]*>").Value);
             var signUp = await app.PostForm("/account/register", "/account/register", new()
             {
                 ["Name"] = name, ["Email"] = email, ["Phone"] = "+38 (067) 123 - 45 - 67", ["Password"] = Password,

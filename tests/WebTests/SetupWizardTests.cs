@@ -1,4 +1,5 @@
 using System.Net;
+using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Mvc.Testing;
 
 namespace WebTests;
@@ -20,6 +21,11 @@ public class SetupWizardTests(WebApp app)
         var home = await app.Client.GetAsync("/");
         Assert.Equal(HttpStatusCode.Redirect, home.StatusCode);
         Assert.StartsWith("/admin", home.Headers.Location!.ToString(), StringComparison.OrdinalIgnoreCase);
+
+        // the admin's menu offers no link that the setup middleware sends back to /admin
+        var page = await app.Client.GetStringAsync("/admin");
+        foreach (Match link in Regex.Matches(page[page.IndexOf("<nav")..page.IndexOf("</nav>")], @"href=""(/(?!account/logout)[^""]*)"""))
+            Assert.False((await app.Client.GetAsync(link.Groups[1].Value)).Headers.Location?.ToString() == "/admin", link.Value);
     }
 
     [Fact]

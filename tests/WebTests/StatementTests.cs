@@ -114,6 +114,17 @@ public class StatementTests(WebApp app)
         Assert.Equal((int)ReportStatus.Ready, (await LoadAsync(id)).Status);
     }
 
+    [Fact]
+    public async Task CheckProtocolShowsItsMarkupAsHtml()
+    {
+        await SignInAsync();
+        var id = await CreateStatementAsync();
+        await CreateAttachmentAsync(id);
+        Assert.Contains("\"code\":0", await Text(Post("/statement/check", new() { ["statementId"] = id.ToString() })));
+        var page = await (await _client.GetAsync($"/statement/statement/{id}")).Content.ReadAsStringAsync();
+        Assert.Contains("<span class=\"fw-semibold\">Документ № 1:</span>", page);
+    }
+
     private MultipartFormDataContent Files(params (string Name, byte[] Data)[] files)
     {
         var form = new MultipartFormDataContent { { new StringContent(_token), "__RequestVerificationToken" } };
