@@ -14,8 +14,9 @@ namespace ComponentsCommon.Extensions
         /// <returns>EPOCH time in seconds</returns>
         public static long ToUnixTimestamp(this DateTime target)
         {
-            // The epoch takes the input's Kind and no time-zone conversion happens, so a Local
-            // value counts from local midnight of 1970, not UTC.
+            // A Local value is converted to UTC first; any other value is counted from midnight
+            // of 1970 in its own Kind, with no time-zone conversion.
+            if (target.Kind == DateTimeKind.Local) target = target.ToUniversalTime();
             DateTime start = new DateTime(1970, 1, 1, 0, 0, 0, target.Kind);
             // Convert.ToInt64 rounds to the nearest second, with halves going to even: 1.6 s gives
             // 2 and 2.5 s gives 2.
@@ -30,9 +31,11 @@ namespace ComponentsCommon.Extensions
         /// <returns>EPOCH time in milliseconds</returns>
         public static long ToUnixMilliseconds(this DateTime target)
         {
-            // The seconds are rounded before scaling, so sub-second precision is lost: 1500 ms
-            // past the epoch gives 2000, not 1500.
-            return target.ToUnixTimestamp() * 1000;
+            // The milliseconds are taken from the difference directly, so sub-second precision is
+            // kept: 1500 ms past the epoch gives 1500.
+            if (target.Kind == DateTimeKind.Local) target = target.ToUniversalTime();
+            DateTime start = new DateTime(1970, 1, 1, 0, 0, 0, target.Kind);
+            return Convert.ToInt64((target - start).TotalMilliseconds);
         }
         /// <summary>
         /// Conversion DateTime from UNIX-time
