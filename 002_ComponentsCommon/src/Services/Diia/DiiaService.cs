@@ -66,7 +66,7 @@ namespace ComponentsCommon.Services.Diia
 
 		private async Task<string> GetSessionToken()
 		{
-			if (this._sessionToken == null || this._sessionToken.ValidTo < DateTime.UtcNow.AddMilliseconds(-this._config.Timeout))
+			if (this._sessionToken == null || this._sessionToken.ValidTo < DateTime.UtcNow.AddMilliseconds(this._config.Timeout))
 			{
 				try
 				{
