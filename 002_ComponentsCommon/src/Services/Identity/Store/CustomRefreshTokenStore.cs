@@ -113,13 +113,16 @@ public class CustomRefreshTokenStore : IRefreshTokenStore
                 var child = await con.QueryFirstOrDefaultAsync<CustomRefreshToken>(
                     $"SELECT * FROM AppUserRefreshTokens WHERE Id = {_db.Param("Id")}", new{ Id = token.ReplacedByTokenId.Value });
 
-                if (child != null && child.IsActive)
+                if (child != null)
                 {
-                    child.RevokedAt = DateTime.UtcNow;
-                    await con.ExecuteAsync(
-                        $"UPDATE AppUserRefreshTokens \n" +
-                        $"                               SET RevokedAt = {_db.Param("RevokedAt")}\n" +
-                        $"                               WHERE Id = {_db.Param("Id")}", new{ child.RevokedAt, child.Id });
+                    if (child.IsActive)
+                    {
+                        child.RevokedAt = DateTime.UtcNow;
+                        await con.ExecuteAsync(
+                            $"UPDATE AppUserRefreshTokens \n" +
+                            $"                               SET RevokedAt = {_db.Param("RevokedAt")}\n" +
+                            $"                               WHERE Id = {_db.Param("Id")}", new{ child.RevokedAt, child.Id });
+                    }
                     await RevokeDescendantTokens(child);
                 }
             }
