@@ -329,7 +329,7 @@ namespace ComponentsCommon.Services.Identity.Store
             // user, provider and name.
             return await con.QuerySingleOrDefaultAsync<IdentityUserToken<long>>($@"SELECT * FROM AppUserTokens
                     WHERE UserId = {_db.Param("UserId")} AND LoginProvider = {_db.Param("loginProvider")} AND Name = {_db.Param("name")}",
-                new { user.Id, loginProvider, name });
+                new { UserId = user.Id, loginProvider, name });
         }
 
         protected async Task AddUserTokenAsync(IdentityUserToken<long> token)
@@ -375,6 +375,10 @@ namespace ComponentsCommon.Services.Identity.Store
             else
             {
                 token.Value = value;
+                using var con = await _db.ConnectAsync(cancellationToken).ConfigureAwait(false);
+                await con.ExecuteAsync($@"UPDATE AppUserTokens SET Value = {_db.Param("Value")}
+                    WHERE UserId = {_db.Param("UserId")} AND LoginProvider = {_db.Param("LoginProvider")} AND Name = {_db.Param("Name")}",
+                    new DynamicParameters(token)).ConfigureAwait(false);
             }
         }
 
