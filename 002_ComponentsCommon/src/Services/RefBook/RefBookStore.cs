@@ -486,6 +486,7 @@ SELECT ");
                     }
                     bool firstFld = true;
                     string joinStr = string.Empty;
+                    string countJoinStr = string.Empty;
                     // Join aliases C1, C2, ... are numbered only for references whose target
                     // dictionary is found.
                     int dc = 1;
@@ -551,6 +552,8 @@ SELECT ");
                                 "." + 
                                 field.DictionaryRef.Code.ToUpper() +
                                 "";
+                            countJoinStr += "\nLEFT JOIN " + sprJoin.TableNameDictionary + " " + tableJoinAlias + " ON " + tableName + "." +
+                                (field.DictionaryRef.IsVirtual ? field.DictionaryRef.Name.ToUpper() : field.Name.ToUpper()) + "=" + tableJoinAlias + "." + field.DictionaryRef.Code.ToUpper();
                         }
                         else
                         {
@@ -587,7 +590,7 @@ SELECT ");
                     {
                         text.Append("\n,");
                         text.Append($@"CASE
-                                            WHEN EXISTS(SELECT 1 FROM {sprMain.TableNameDictionary} WHERE {tableAlias}.{sprMain.Field_Parent} = {sprMain.Field_Child}) THEN 1
+                                            WHEN EXISTS(SELECT 1 FROM {sprMain.TableNameDictionary} ch WHERE ch.{sprMain.Field_Parent} = {tableAlias}.{sprMain.Field_Child}) THEN 1
                                             ELSE 0
                                         END AS {sprMain.Field_HasChilds}");
                     }
@@ -637,6 +640,7 @@ SELECT ");
                     else
                         text.Append(" ");
                     text.Append(joinStr);
+                    tcount.Append(countJoinStr);
                     if (sprMain.PreferRows)
                     {
                         // With preferRows set the join is INNER, so only favourites are returned.
@@ -702,8 +706,8 @@ SELECT ");
                     {
                         int p = 1;
                         // Each non-empty filter list gets its own prefix, FLTR1_, FLTR2_, and so
-                        // on. The count query is rebuilt with the same prefix and no alias, so
-                        // parameter names match in both queries. p advances even when a list
+                        // on. The count query is rebuilt with the same prefix on the bare table
+                        // name, so parameter names match in both queries. p advances even when a list
                         // yields no SQL.
                         foreach (var filter in filters.Where(filter => filter?.Count > 0))
                         {
@@ -714,7 +718,7 @@ SELECT ");
                             {
                                 text.Append("\nAND " + twhere.ToString());
                                 twhere.Length = 0;
-                                GSGetFilter(db, countParam, dicColName, filter, "", twhere, pref);
+                                GSGetFilter(db, countParam, dicColName, filter, tableName + ".", twhere, pref);
                                 tcount.Append("\nAND " + twhere.ToString());
                             }
                             p++;
@@ -950,7 +954,7 @@ SELECT ");
                 {
                     // The primary key is left to the database and read back through the RETURNING
                     // clause below.
-                    if (field.Name != sprDesc.PrimaryKeyField)
+                    if (field.Name != sprDesc.PrimaryKeyField && field.DictionaryRef?.IsVirtual != true)
                     {
                         sql.Append("");
                         sql.Append(field.Name);
@@ -1029,7 +1033,7 @@ SELECT ");
                 StringBuilder sql = new("UPDATE " + tableName + " SET ");
                 foreach (ZvitSprField field in sprDesc.FieldList)
                 {
-                    if (field.ReadOnly || field.Name == sprDesc.PrimaryKeyField)
+                    if (field.ReadOnly || field.Name == sprDesc.PrimaryKeyField || field.DictionaryRef?.IsVirtual == true)
                         continue;
                     sql.Append("");
                     sql.Append(field.Name);
@@ -1230,8 +1234,8 @@ SELECT ");
     }
 
     /// <summary>
-    /// Paging bounds are zero-based, with rowEnd exclusive. When both are given, only FIRST is
-    /// written here, with count rowEnd - rowStart. When only rowEnd is given, FIRST rowEnd. When
+    /// Paging bounds are zero-based, with rowEnd exclusive. When both are given, FIRST is
+    /// written with count rowEnd - rowStart, then SKIP rowStart. When only rowEnd is given, FIRST rowEnd. When
     /// only rowStart is given, SKIP rowStart.
     /// </summary>
     private void GSAddFBStartSkip(DynamicParameters param, int? rowStart, int? rowEnd, StringBuilder text)
@@ -1241,6 +1245,8 @@ SELECT ");
         {
             text.Append(" FIRST ");
             text.Append(rowEnd.Value - rowStart.Value);
+            text.Append(" SKIP ");
+            text.Append(rowStart.Value);
             text.Append(" ");
         }
         else if (rowStart == null && rowEnd != null)
