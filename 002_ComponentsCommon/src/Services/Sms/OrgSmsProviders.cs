@@ -197,14 +197,14 @@ namespace ComponentsCommon.Services.Sms
         }
 
         /// <summary>
-        /// Returns 0, not null, when the organisation has no default account, because the query
-        /// reads an int.
+        /// Returns null when the organisation has no default account, because the query
+        /// reads a nullable int.
         /// </summary>
         public async Task<int?> GetDefaultOrgProviderIdAsync(long id)
         {
 
             using (var con = await _db.ConnectAsync())
-                return await con.QueryFirstOrDefaultAsync<int>($@"
+                return await con.QueryFirstOrDefaultAsync<int?>($@"
                     SELECT OMP.ID
                     FROM HBORGSMSPROVIDERS OMP
                     WHERE IDORG = {_db.Param("id")} AND OMP.ISDEFAULT = 1", new { id });
@@ -284,6 +284,7 @@ namespace ComponentsCommon.Services.Sms
                 catch (Exception ex)
                 {
                     _logger.LogError(ex, "AddOrUpdateOrgProviderAsync {IdOrg}, {Provider}", provider.IdOrg, provider.Provider);
+                    throw;
                 }
 
                 return provider;
