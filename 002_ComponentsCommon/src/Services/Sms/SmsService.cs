@@ -61,9 +61,9 @@ namespace ComponentsCommon.Services.Sms
         /// <param name="code">Номер - код</param>
         public string GetFormatedCode(string? code)
         {
-            if (!string.IsNullOrEmpty(code))
+            if (!string.IsNullOrEmpty(code) && Regex.IsMatch(code, @"^\d+$"))
             {
-                string regexText = @"\d{2}";
+                string regexText = @"\d{1,2}";
 
                 Regex re = new(regexText);
                 Match m = re.Match(code);
@@ -314,13 +314,13 @@ namespace ComponentsCommon.Services.Sms
 
         private string GetMessageToTurboSMS(string sender, string phone, string? text)
         {
-            // Values are concatenated without JSON escaping, so a quote or backslash in the sender
-            // or text changes the request body.
+            // Only the text is JSON-escaped; a quote or backslash in the sender changes the request
+            // body.
             string xml = "{\"recipients\":" +
                          "[\"" + phone + "\"]," +
                          "\"sms\":" +
                          "{\"sender\":\"" + sender + "\"," +
-                         "\"text\":\"" + text + "\"}}";
+                         "\"text\":\"" + System.Text.Json.JsonEncodedText.Encode(text ?? "").ToString() + "\"}}";
 
             return xml;
         }
