@@ -16,7 +16,7 @@ namespace ComponentsCommon.Utility
         public static long ToUnixTimestamp(this DateTime target)
         {
             var date = new DateTime(1970, 1, 1, 0, 0, 0, target.Kind);
-            var unixTimestamp = System.Convert.ToInt64((target - date).TotalSeconds);
+            var unixTimestamp = System.Convert.ToInt64(((target.Kind == DateTimeKind.Local ? target.ToUniversalTime() : target) - date).TotalSeconds);
 
             return unixTimestamp;
         }
@@ -27,7 +27,8 @@ namespace ComponentsCommon.Utility
         /// <param name="target"></param>
         public static long ToUnixMilliseconds(this DateTime target)
         {
-            return target.ToUnixTimestamp() * 1000;
+            var date = new DateTime(1970, 1, 1, 0, 0, 0, target.Kind);
+            return System.Convert.ToInt64(((target.Kind == DateTimeKind.Local ? target.ToUniversalTime() : target) - date).TotalMilliseconds);
         }
 
         //by default транслируем миллисекунды
