@@ -54,7 +54,7 @@ namespace ComponentsCommon.Utility
             bool isParse;
             var (LastName, Name, Patronym) = ParseFullNameSeparation(fullName, out isParse);
 
-            if (isParse && $"{LastName} {Name} {Patronym}" == fullName)
+            if (isParse && $"{LastName} {Name} {Patronym}".TrimEnd() == fullName)
             {
                 string result = LastName + " ";
 
@@ -160,7 +160,7 @@ namespace ComponentsCommon.Utility
 
             if (phone.Length > 10)
             {
-                phone = phone[..10];
+                phone = phone[^10..];
             }
 
             if (phone.Length < 10)
@@ -287,11 +287,11 @@ namespace ComponentsCommon.Utility
             {
                 codePage = Encoding.UTF8;
             }
-            else if (bytes[0] == 0xFE && bytes[1] == 0xFF && bytes[2] == 0x00)
+            else if (bytes[0] == 0xFE && bytes[1] == 0xFF)
             {
                 codePage = Encoding.BigEndianUnicode;
             }
-            else if (bytes[0] == 0xFF && bytes[1] == 0xFE && bytes[2] == 0x41)
+            else if (bytes[0] == 0xFF && bytes[1] == 0xFE)
             {
                 codePage = Encoding.Unicode;
             }
