@@ -149,8 +149,7 @@ namespace ComponentsCommon.Utility
 
         private static string Str(long val, bool male, string one, string two, string five)
         {
-            frac20[1] = "один ";
-            frac20[2] = "два ";
+            var words = (string[])frac20.Clone();
             var n = val % 1000;
             if (n == 0)
                 return "";
@@ -160,19 +159,19 @@ namespace ComponentsCommon.Utility
 
             if (!male)
             {
-                frac20[1] = "одна ";
-                frac20[2] = "дві ";
+                words[1] = "одна ";
+                words[2] = "дві ";
             }
 
             var sb = new StringBuilder(hunds[n / 100]);
             if (n % 100 < 20)
             {
-                sb.Append(frac20[n % 100]);
+                sb.Append(words[n % 100]);
             }
             else
             {
                 sb.Append(tens[(n % 100) / 10]);
-                sb.Append(frac20[n % 10]);
+                sb.Append(words[n % 10]);
             }
             sb.Append(Case(n, one, two, five));
             return sb.ToString();
