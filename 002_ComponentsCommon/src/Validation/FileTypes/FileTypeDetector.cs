@@ -372,7 +372,8 @@ internal static class FileTypeValidators
 
         // JSON must start with an object or array after whitespace within the first 32 bytes; a
         // top-level scalar is rejected.
-        for (int i = 0; i < n; i++)
+        int start = (n >= 3 && h[0] == 0xEF && h[1] == 0xBB && h[2] == 0xBF) ? 3 : 0;
+        for (int i = start; i < n; i++)
         {
             byte b = h[i];
 
