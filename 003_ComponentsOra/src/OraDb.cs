@@ -113,12 +113,12 @@ public class OraDb<TConnectionName> : IDb
     
     /// <summary>
     /// Every property returned by GetProperties carries a ColumnAttribute, so the forced
-    /// dereference holds; a null attribute Name would still give a null column.
+    /// dereference holds; a null attribute Name falls back to the property name.
     /// </summary>
     private static IList<ColumnToPropertyMapping> GetGenericMappings<T>()
     {
         var properties = GetProperties<T>();
-        List<ColumnToPropertyMapping> list = [.. properties.Select(p => new ColumnToPropertyMapping(p.GetCustomAttribute<ColumnAttribute>()!.Name, p.Name))];
+        List<ColumnToPropertyMapping> list = [.. properties.Select(p => new ColumnToPropertyMapping(p.GetCustomAttribute<ColumnAttribute>()!.Name ?? p.Name, p.Name))];
         return list;
     }
 
