@@ -210,9 +210,10 @@ public class DocsTests(WebApp app)
         var (client, org) = await NewUserWithOrg();
         var (id, fi) = await CreateReport(client, org);
         await AddAccount(client, fi, Individual("UA012"));
-        Assert.Equal(-1, (int)JObject.Parse(await client.GetStringAsync($"/doc/deletepermanently?id={id}"))["code"]);
+        Assert.Equal(-1, (int)(await Post(client, "/doc/deletepermanently", new() { ["id"] = id.ToString() }, $"/doc/doc/{id}"))["code"]);
         await Post(client, "/docs/delete", new() { ["ids"] = id.ToString() }, $"/doc/doc/{id}");
-        Assert.Equal(0, (int)JObject.Parse(await client.GetStringAsync($"/doc/deletepermanently?id={id}"))["code"]);
+        Assert.False((await client.GetAsync($"/doc/deletepermanently?id={id}")).IsSuccessStatusCode);
+        Assert.Equal(0, (int)(await Post(client, "/doc/deletepermanently", new() { ["id"] = id.ToString() }, $"/doc/doc/{id}"))["code"]);
         await using var db = new Npgsql.NpgsqlConnection(app.ConnectionString);
         await db.OpenAsync();
         Assert.Equal(0L, await new Npgsql.NpgsqlCommand($"SELECT COUNT(*) FROM crs_reports WHERE id = {id}", db).ExecuteScalarAsync());

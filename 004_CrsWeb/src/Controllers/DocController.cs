@@ -1569,6 +1569,7 @@ namespace CrsWeb.Controllers
         }
       }
 
+      List<long>? oldIds = null;
       if (docResult.Value.ReportInfos[0].AccountReports != null)
       {
         if (docResult.Value.ReportInfos[0].AccountReports.Count > 0)
@@ -1578,10 +1579,9 @@ namespace CrsWeb.Controllers
           if (!_appConfig.Value.IsCloud ||
             (_appConfig.Value.IsCloud && (_appConfig.Value.ImportExcelOrgs == null || !_appConfig.Value.ImportExcelOrgs.Exists(x => x == docResult.Value.SendingCompanyIN))))
           {
-            // Existing accounts are deleted before the new ones are added. If adding fails, the
-            // old accounts are already gone.
-            await _docService.DeleteAccountsAsync(
-              docResult.Value.ReportInfos[0].AccountReports.Select(x => x.Id).ToList());
+            // Existing accounts are deleted after the new ones are added, so a failed import
+            // keeps them.
+            oldIds = docResult.Value.ReportInfos[0].AccountReports.Select(x => x.Id).ToList();
           }
         }
       }
@@ -1591,6 +1591,22 @@ namespace CrsWeb.Controllers
       if (!addingAccounts.IsSuccess)
       {
         return new JsonResponse(addingAccounts);
+      }
+
+      if (oldIds != null)
+      {
+        var delOldResult = await _docService.DeleteAccountsAsync(oldIds);
+        if (!delOldResult.IsSuccess)
+        {
+          // The old accounts stay, so the newly added ones are removed again.
+          var reloaded = await _docService.GetReportDataAsync((long)model.ReportId, true);
+          if (reloaded.IsSuccess && reloaded.Value.ReportInfos[0].AccountReports != null)
+          {
+            await _docService.DeleteAccountsAsync(
+              reloaded.Value.ReportInfos[0].AccountReports.Select(x => x.Id).Where(i => !oldIds.Contains(i)).ToList());
+          }
+          return new JsonResponse(delOldResult);
+        }
       }
 
       string? editorIpn = null;
@@ -2062,6 +2078,8 @@ namespace CrsWeb.Controllers
       return new JsonResponse();
     }
 
+    [ValidateAntiForgeryToken]
+    [HttpPost]
     public async Task<IActionResult> DeletePermanently(long id)
     {
       var checkAccessResult = await CheckIfUserHasAccess(id);
