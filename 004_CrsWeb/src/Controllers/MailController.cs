@@ -169,8 +169,8 @@ namespace CrsWeb.Controllers
                             if (msg.StatementId == null)
                             {
                                 var statement = await _govGateService.GetStatementAndAttachmentIdByXmlFileNameAsync(msg.FileName);
-                                msg.AttachmentId = statement.StatementId;
-                                msg.StatementId = statement.AttachmentId;
+                                msg.AttachmentId = statement.AttachmentId;
+                                msg.StatementId = statement.StatementId;
 
                                 msg.DocType = "Заява про взяття на облік/зняття з обліку підзвітної фінансової установи (Пов'язані документи)";
                             }
