@@ -18,6 +18,7 @@ using Microsoft.AspNetCore.Routing;
 using System.Text;
 using Components.Utility;
 using CrsWeb.Models.Docs;
+using System.Linq;
 
 namespace CrsWeb.Controllers {
 
@@ -115,6 +116,12 @@ namespace CrsWeb.Controllers {
 			// An attachment id of zero means the statement itself is sent; otherwise the
 			// attachment's file name goes into the header and to the gateway.
 			if(data.AttachmentId != 0) {
+				var statementAttachments = await _statementService.GetAttachmentsAsync(data.StatementId, false);
+				if(!statementAttachments.IsSuccess) return new JsonResponse(statementAttachments);
+				if(!statementAttachments.Value.Any(a => a.Id == data.AttachmentId)) {
+					_logger.LogWarning("Користувач не має доступу до документу {attachmentId}", data.AttachmentId);
+					return new JsonResponse(-2, "Доступ до документу заборонено!");
+				}
 				var attachmentResp = await _statementService.GetAttachmentAsync(data.AttachmentId);
 				if(!attachmentResp.IsSuccess) return new JsonResponse(attachmentResp);
 				fileName = attachmentResp.Value.FileName;
