@@ -40,9 +40,9 @@ namespace CrsWeb.Data
                     var datas = new HashSet<string>();
 
                     var first = lst.First();
-                    // A version 0 item exists only when the database has no recorded version. Its
-                    // scripts alone build the full current schema.
-                    if (first.Ver == 0)
+                    // A version 0 item means a fresh install only when the database has no recorded
+                    // version. Its scripts alone build the full current schema.
+                    if (first.Ver == 0 && ver.Minor == -1 && ver.Build == -1)
                     {
                         // практично нова БД
                         foreach (var scr in first.Scripts)
