@@ -43,11 +43,11 @@ namespace CrsWeb.Data
                 // Every existing row of the target table is deleted first, so the write replaces
                 // the table's contents. This is not done in a transaction, so a failure partway
                 // through leaves the table partly filled.
-                cmd.CommandText = "delete from " + table.TableName;
+                cmd.CommandText = "delete from " + (targetTableName ?? table.TableName);
                 cmd.ExecuteNonQuery();
 
                 sb.Append("insert into ");
-                sb.Append(table.TableName);
+                sb.Append(targetTableName ?? table.TableName);
                 sb.Append(" (");
                 // The flag really means "a column has already been written": a separator goes
                 // before every column except the first. For example, columns A and B give "insert
