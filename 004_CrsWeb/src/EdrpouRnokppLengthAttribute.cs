@@ -26,7 +26,7 @@ public class EdrpouRnokppLengthAttribute : StringLengthLocalizedAttribute
 /// </summary>
 public class EdrpouRnokppRegexAttribute(
     [System.Diagnostics.CodeAnalysis.StringSyntax("Regex")]
-    string pattern = "EttnRegex.EdrpouRnokpp"
+    string pattern = CommonRegex.EdrpouRnokpp
     ) : RegexLocalizedAttribute(pattern)
 {
 }
