@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Mvc.Controllers;
 using Microsoft.AspNetCore.Mvc.Filters;
 using System;
 using System.Linq;
+using System.Threading;
 
 namespace CrsWeb.Models
 {
@@ -13,7 +14,7 @@ namespace CrsWeb.Models
 
 
         OrgStore _orgStore;
-        static HttpRequest _request;
+        static readonly AsyncLocal<HttpRequest> _request = new AsyncLocal<HttpRequest>();
 
         public void OnActionExecuted(ActionExecutedContext context)
         { }
@@ -22,7 +23,7 @@ namespace CrsWeb.Models
         {
             _orgStore = (OrgStore)context.HttpContext.RequestServices.GetService(typeof(IOrgStore));
             var request = context.HttpContext.Request;
-            _request = request;
+            _request.Value = request;
 
             var HeaderAuthorization = request.Headers.TryGetValue("Authorization", out var token);
             var auth = string.Empty;
@@ -59,7 +60,7 @@ namespace CrsWeb.Models
         
         public static string GetToken()
         {
-            var HeaderAuthorization = _request.Headers.TryGetValue("Authorization", out var token);
+            var HeaderAuthorization = _request.Value.Headers.TryGetValue("Authorization", out var token);
 
             if (token.FirstOrDefault() != null)
             {
