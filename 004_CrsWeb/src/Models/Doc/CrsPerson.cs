@@ -38,26 +38,26 @@ namespace CrsWeb.Models.Doc
                 }
                 if(ResCountryCodeJSON != null)
                 {
-                    // Enum.Parse throws on any code string that is not a CrsCountryCode member,
-                    // unlike the IssuedBy and CountryCode setters, which map unknown codes to
-                    // null.
-                    var _ResCountryCode = ResCountryCodeJSON.Select(s => System.Enum.Parse<CrsCountryCode>(s)).ToList();
+                    // A code string that is not a CrsCountryCode member is left out, as in
+                    // Organisation.
+                    var _ResCountryCode = ResCountryCodeJSON.Where(s => s != null && System.Enum.IsDefined(typeof(CrsCountryCode), s)).Select(s => System.Enum.Parse<CrsCountryCode>(s)).ToList();
                     return _ResCountryCode;
                 }
                 return null;
             }
             set
             {
-                // A null value throws here. An empty list leaves ResCountryCodeJSON as it was, so
-                // the old codes still serialize while this property reads back empty.
-                if(value.Count > 0)
+                // A null value clears both lists. An empty list also empties ResCountryCodeJSON,
+                // so no old codes are serialized.
+                if(value != null && value.Count > 0)
                 {
                     ResCountryCodeJSON = value.Select(s => s.ToString()).ToList();
                     _resCountryCode = value;
                 }
                 else
                 {
-                    _resCountryCode = new List<CrsCountryCode>();
+                    ResCountryCodeJSON = value == null ? null : new List<string>();
+                    _resCountryCode = value;
                 }
             }
         }
@@ -109,10 +109,10 @@ namespace CrsWeb.Models.Doc
                     // Counts as present when any entry has a name type, a non-empty first or last
                     // name or its type, or a general suffix. The Suffix test is true when no item
                     // is empty, so an empty Suffix list also counts. Null FirstName, LastName,
-                    // Suffix, MiddleName or GenerationIdentifier on any entry throws here.
-                    return this.Name.Any(s => s.NameTypeJSONSpecified || !String.IsNullOrEmpty(s.FirstName.Value) || !String.IsNullOrEmpty(s.FirstName.xnlNameType) || !String.IsNullOrEmpty(s.GeneralSuffix)
-                    || !s.Suffix.Any(i => String.IsNullOrEmpty(i)) || (!s.MiddleName.Any(i => String.IsNullOrEmpty(i.Value) || String.IsNullOrEmpty(i.xnlNameType))
-                    && s.GenerationIdentifier.Any(i => String.IsNullOrEmpty(i))) || !String.IsNullOrEmpty(s.LastName.Value) || !String.IsNullOrEmpty(s.LastName.xnlNameType));
+                    // Suffix, MiddleName or GenerationIdentifier on an entry count as missing.
+                    return this.Name.Any(s => s.NameTypeJSONSpecified || !String.IsNullOrEmpty(s.FirstName?.Value) || !String.IsNullOrEmpty(s.FirstName?.xnlNameType) || !String.IsNullOrEmpty(s.GeneralSuffix)
+                    || (s.Suffix != null && !s.Suffix.Any(i => String.IsNullOrEmpty(i))) || (s.MiddleName != null && s.GenerationIdentifier != null && !s.MiddleName.Any(i => String.IsNullOrEmpty(i.Value) || String.IsNullOrEmpty(i.xnlNameType))
+                    && s.GenerationIdentifier.Any(i => String.IsNullOrEmpty(i))) || !String.IsNullOrEmpty(s.LastName?.Value) || !String.IsNullOrEmpty(s.LastName?.xnlNameType));
                 }
                 return false;
             }
