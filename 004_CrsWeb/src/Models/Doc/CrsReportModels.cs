@@ -208,7 +208,7 @@ namespace CrsWeb.Models.Doc
                 {
                     for (int i = 0; i < ControllingPerson.Count; i++)
                     {
-                        if (ControllingPerson[i].Individual.BirthInfo != null && ControllingPerson[i].Individual.BirthInfo.CountryInfo != null)
+                        if (ControllingPerson[i].Individual != null && ControllingPerson[i].Individual.BirthInfo != null && ControllingPerson[i].Individual.BirthInfo.CountryInfo != null)
                         {
                             if (ControllingPerson[i].Individual.BirthInfo.CountryInfo.CountryCode != null
                             && !string.IsNullOrWhiteSpace(ControllingPerson[i].Individual.BirthInfo.CountryInfo.FormerCountryName))
