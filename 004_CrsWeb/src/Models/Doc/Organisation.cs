@@ -28,15 +28,15 @@ namespace CrsWeb.Models.Doc
 		public List<CrsCountryCode>? ResCountryCode
 		{
 			// An explicitly set list takes priority; otherwise the list is parsed from the strings
-			// on each read, so edits to that returned list are not kept. An unknown code makes
-			// Enum.Parse throw.
+			// on each read, so edits to that returned list are not kept. An unknown code is
+			// left out of the list.
 			get
 			{
 				if (_resCountryCode != null) return _resCountryCode;
 
 				if (ResCountryCodeJSON != null)
 				{
-					var list = ResCountryCodeJSON.Select(s => Enum.Parse<CrsCountryCode>(s)).ToList();
+					var list = ResCountryCodeJSON.Where(s => s != null && Enum.IsDefined(typeof(CrsCountryCode), s)).Select(s => Enum.Parse<CrsCountryCode>(s)).ToList();
 					return list;
 				}
 				
@@ -142,8 +142,8 @@ namespace CrsWeb.Models.Doc
 
 				if (ResCountryCodeJSON != null)
 				{
-					// Unlike Organisation, unknown codes become null entries instead of throwing,
-					// so the list keeps the same length and order as the strings.
+					// Unlike Organisation, unknown codes become null entries instead of being left
+					// out, so the list keeps the same length and order as the strings.
 					var list = ResCountryCodeJSON.Select(s => Enum.IsDefined(typeof(CrsCountryCode), s) ? Enum.Parse<CrsCountryCode>(s) : (CrsCountryCode?)null).ToList();
 					return list;
 				}
