@@ -703,14 +703,15 @@ namespace CrsWeb.Models.Org
             using (var con = await _db.ConnectAsync())
             {
                 // Replaces all of the user's links, whatever the role, with role 2 links. The bool
-                // values in the dictionary are ignored, so every key is granted, even one mapped
-                // to false. There is no transaction, so a failure partway through leaves only some
+                // values in the dictionary decide the grant, so only keys mapped to true are
+                // granted. There is no transaction, so a failure partway through leaves only some
                 // links in place.
                 await con.ExecuteAsync($@"DELETE FROM rel_user_role_org WHERE IdUser = {_db.Param("userId")}", new { userId });
                 if (access != null)
                 {
                     foreach (KeyValuePair<long, bool> org_role in access)
                     {
+                        if (!org_role.Value) continue;
                         await con.ExecuteAsync(@$"INSERT INTO rel_user_role_org(idUser, idRole, idOrg) 
                         VALUES ({_db.Param("userId")}, {_db.Param("idRole")}, {_db.Param("idOrg")})", new { userId, idRole = 2L, idOrg = org_role.Key });
                     }
@@ -768,9 +769,9 @@ namespace CrsWeb.Models.Org
                     param.Add("Org", orgId);
                     if (orgId != 0)
                     {
-                        // Reads parentid as int into a long?. A top-level organisation whose
-                        // parentid is NULL makes this throw instead of yielding null.
-                        parentId = await con.QuerySingleAsync<int>(
+                        // Reads parentid into a long?. A top-level organisation whose parentid is
+                        // NULL yields null.
+                        parentId = await con.QuerySingleAsync<long?>(
                             "SELECT parentid FROM org WHERE code=" + _db.Param("Org"), param);
                     }
                 }
