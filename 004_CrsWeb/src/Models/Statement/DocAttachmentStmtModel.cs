@@ -77,7 +77,7 @@ namespace CrsWeb.Models.Statement
         /// <summary>
         /// Назва періоду місяць
         /// </summary>
-        public string PeriodMonthName => (new DateTime(1,PeriodMonth,1)).ToString("MMMM");
+        public string PeriodMonthName => PeriodMonth >= 1 && PeriodMonth <= 12 ? (new DateTime(1,PeriodMonth,1)).ToString("MMMM") : null;
 
         /// <summary>
         /// Помилки ТЛК
