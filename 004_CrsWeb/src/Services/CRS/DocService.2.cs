@@ -138,6 +138,8 @@ namespace CrsWeb.Services.CRS
 			return Result.Success(repData);
 		}
 
+		private static XmlSerializer _crsRepXmlSerializer;
+
 		/// <summary>
 		/// Серіалізація моделі даних для створення xml файлу
 		/// </summary>
@@ -153,7 +155,7 @@ namespace CrsWeb.Services.CRS
 				var xmlOverrides = new XmlAttributeOverrides();
 				xmlOverrides.Add(typeof(CrsReportXmlModel), xmlRootAttr);
 
-				var xmlSerializer = new XmlSerializer(typeof(CrsReportXmlModel), xmlOverrides);
+				var xmlSerializer = _crsRepXmlSerializer ??= new XmlSerializer(typeof(CrsReportXmlModel), xmlOverrides);
 				using MemoryStream ms = new();
 				using XmlSecuredTextWriter txtWriter = new(ms, Encoding.GetEncoding("utf-8"))
 				{
@@ -293,7 +295,31 @@ namespace CrsWeb.Services.CRS
 			{
 				using (var trn = connect.BeginTransaction())
 				{
-					string sqlUpdateReport = $@"UPDATE CRS_REPORTS SET
+					try
+					{
+						// The report row and every ReportInfo are written in one transaction, so a
+						// failure in any of them rolls back the whole update.
+						await UpdateReportDataAsync(model, connect, trn);
+						trn.Commit();
+						return Result.Success();
+					}
+					catch (Exception ex)
+					{
+						trn.Rollback();
+						_logger.LogError(ex, "Помилка оновлення в БД даних Звіт CRS (reportId = {reportId})", model.Id);
+						return Result.Error("Сталася помилка при оновленні даних про звіт CRS в ЦБД.");
+					}
+				}
+
+			}
+		}
+
+		/// <summary>
+		/// Writes the report row and its reporting FIs on the caller's connection and transaction.
+		/// </summary>
+		private async Task UpdateReportDataAsync(CrsReportDataModel model, IDbConnection connect, IDbTransaction trn)
+		{
+			string sqlUpdateReport = $@"UPDATE CRS_REPORTS SET
 					SENDING_COMPANY_IN = {_db.Param("SENDING_COMPANY_IN")},
 					TRANSMITTING_COUNTRY = {_db.Param("TRANSMITTING_COUNTRY")},
 					RECEIVING_COUNTRY = {_db.Param("RECEIVING_COUNTRY")},
@@ -316,33 +342,17 @@ namespace CrsWeb.Services.CRS
                     EDITOR_IPN = {_db.Param("EDITOR_IPN")}
 					WHERE ID = {_db.Param("ID")}";
 
-					try
-					{
-						// The report row and every ReportInfo are written in one transaction, so a
-						// failure in any of them rolls back the whole update.
-						var parameters = model.GetParams();
-						parameters.Add("ID", model.Id);
-						await connect.ExecuteAsync(sqlUpdateReport, parameters, trn);
+			var parameters = model.GetParams();
+			parameters.Add("ID", model.Id);
+			await connect.ExecuteAsync(sqlUpdateReport, parameters, trn);
 
-						// A null or empty ReportInfos list updates only the report row.
-						if (model.ReportInfos != null && model.ReportInfos.Count > 0)
-						{
-							foreach (var reportInfo in model.ReportInfos)
-							{
-								await UpdateReportingFIDataAsync(reportInfo, model.Id, connect, trn);
-							}
-						}
-						trn.Commit();
-						return Result.Success();
-					}
-					catch (Exception ex)
-					{
-						trn.Rollback();
-						_logger.LogError(ex, "Помилка оновлення в БД даних Звіт CRS (reportId = {reportId})", model.Id);
-						return Result.Error("Сталася помилка при оновленні даних про звіт CRS в ЦБД.");
-					}
+			// A null or empty ReportInfos list updates only the report row.
+			if (model.ReportInfos != null && model.ReportInfos.Count > 0)
+			{
+				foreach (var reportInfo in model.ReportInfos)
+				{
+					await UpdateReportingFIDataAsync(reportInfo, model.Id, connect, trn);
 				}
-
 			}
 		}
 
@@ -437,12 +447,7 @@ namespace CrsWeb.Services.CRS
 
 						// A failed update stops the import before the protocol errors and the
 						// status are touched.
-						var resUpdRep = await UpdateReportDataAsync(crsReport);
-						if (!resUpdRep.IsSuccess)
-						{
-							trn.Rollback();
-							return resUpdRep;
-						}
+						await UpdateReportDataAsync(crsReport, connect, trn);
 
 						// Earlier check errors no longer apply to the new data.
 						await connect.ExecuteAsync("DELETE FROM CRS_CHECK_PROTOCOL_ERRORS WHERE REPORT_ID = " + _db.Param("Id"),
