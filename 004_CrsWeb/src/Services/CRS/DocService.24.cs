@@ -34,11 +34,12 @@ public partial class DocService : IDocService
                     (name[i1].MiddleName.Count() == 0 && name[i2].MiddleName.Count() == 0  || name[i1].MiddleName.Count() == name[i2].MiddleName.Count() && 
                      name[i1].MiddleName.Concat(name[i2].MiddleName).GroupBy(x => new { x.Value, x.xnlNameType }).Count() == name[i1].MiddleName.Count()) &&
                      (name[i1].Suffix.Count() == 0 && name[i2].Suffix.Count() == 0 ||  name[i1].Suffix != null && name[i2].Suffix != null && name[i1].Suffix.Count() > 0 && name[i2].Suffix != null && name[i2].Suffix.Count() > 0 && 
-                     name[i1].Suffix.Where(s1 => name[i2].Suffix.Any(s2 => s1 != s2)).Count() == 0) &&
+                     name[i1].Suffix.Count() == name[i2].Suffix.Count() && name[i1].Suffix.Where(s1 => name[i2].Suffix.All(s2 => s1 != s2)).Count() == 0) &&
                      (name[i1].Title.Count() == 0 && name[i2].Title.Count() == 0  || name[i1].Title != null && name[i2].Title != null && name[i1].Title.Count() > 0 && name[i2].Title != null && name[i2].Title.Count() > 0 && 
-                     name[i1].Title.Where(s1 => name[i2].Title.Any(s2 => s1 != s2)).Count() == 0) &&
+                     name[i1].Title.Count() == name[i2].Title.Count() && name[i1].Title.Where(s1 => name[i2].Title.All(s2 => s1 != s2)).Count() == 0) &&
                      (name[i1].GenerationIdentifier.Count() == 0 && name[i2].GenerationIdentifier.Count() == 0  || name[i1].GenerationIdentifier != null && name[i2].GenerationIdentifier != null && name[i1].GenerationIdentifier.Count() > 0 && 
-                     name[i2].GenerationIdentifier.Count() > 0 && name[i1].GenerationIdentifier.Where(s1 => name[i2].GenerationIdentifier.Any(s2 => s1 != s2)).Count() == 0))
+                     name[i2].GenerationIdentifier.Count() > 0 && name[i1].GenerationIdentifier.Count() == name[i2].GenerationIdentifier.Count() && 
+                     name[i1].GenerationIdentifier.Where(s1 => name[i2].GenerationIdentifier.All(s2 => s1 != s2)).Count() == 0))
                 {
                     // The later entry of the pair is reported, shifted by one to a one-based
                     // position.
