@@ -263,8 +263,8 @@ namespace CrsWeb.Services.CRS
                                 CONCAT(p.CURRENCY_CODE , CONCAT(' (' , CONCAT(c.NAME, ')'))) AS CurrCodeFull,
                                 p.AMOUNT AS Value
                             FROM CRS_ACCOUNT_PAYMENTS p
-                            LEFT JOIN HBMIX h ON p.PAYMENT_TYPE = h.CHARCODE
-                            LEFT JOIN HBCURRENCY c ON p.CURRENCY_CODE = c.CODE AND h.IDSPR = {3008}
+                            LEFT JOIN HBMIX h ON p.PAYMENT_TYPE = h.CHARCODE AND h.IDSPR = {3008}
+                            LEFT JOIN HBCURRENCY c ON p.CURRENCY_CODE = c.CODE
                             WHERE p.ACCOUNT_REPORTS_ID = {_db.Param("accountId")}
                             ORDER BY p.ID DESC";
 
