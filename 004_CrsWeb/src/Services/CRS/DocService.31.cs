@@ -118,14 +118,14 @@ namespace CrsWeb.Services.CRS
 				{
 					sort = "ORDER BY ";
 					// Column indexes map to grid columns 1 to 4; other indexes add nothing. The
-					// separator is written only when orderCol is not 0, so if the first entry is
-					// an unknown column, the output can be left as just "ORDER BY".
+					// separator is written only after a column has been added, and if no entry
+					// maps to a known column the default order is used.
 					for (byte orderCol = 0; orderCol < order.Count; orderCol++)
 					{
 						Components.HtmlHelpers.DataTablesOrder currOrder = order[orderCol];
 						if (currOrder.column == 1)
 						{
-							if (orderCol != 0)
+							if (sort != "ORDER BY ")
 								sort += ", ";
 							sort += "a.ACCOUNT_NUMBER ";
 							if (currOrder.dir == Components.HtmlHelpers.DataTablesOrdering.desc)
@@ -133,7 +133,7 @@ namespace CrsWeb.Services.CRS
 						}
 						else if (currOrder.column == 2)
 						{
-							if (orderCol != 0)
+							if (sort != "ORDER BY ")
 								sort += ", ";
 							sort += @"CASE
 											WHEN a.ISJUR=1 THEN limitAcName.canName
@@ -144,7 +144,7 @@ namespace CrsWeb.Services.CRS
 						}
 						else if (currOrder.column == 3)
 						{
-							if (orderCol != 0)
+							if (sort != "ORDER BY ")
 								sort += ", ";
 							sort += "a.ACCOUNT_BALANCE ";
 							if (currOrder.dir == Components.HtmlHelpers.DataTablesOrdering.desc)
@@ -152,7 +152,7 @@ namespace CrsWeb.Services.CRS
 						}
 						else if (currOrder.column == 4)
 						{
-							if (orderCol != 0)
+							if (sort != "ORDER BY ")
 								sort += ", ";
 							sort += @"CASE
 											WHEN a.ACCOUNT_BALANCE_CURR_CODE IS NULL THEN NULL
@@ -162,6 +162,8 @@ namespace CrsWeb.Services.CRS
 								sort += "DESC ";
 						}
 					}
+					if (sort == "ORDER BY ")
+						sort = "ORDER BY a.ID DESC";
 				}
 
 				// The count query uses the same CTE and filter as the page query but omits the
