@@ -219,9 +219,8 @@ namespace CrsWeb.Services.CRS
         public CrsReportXmlModel ProcessConvertReportDataModelToXml(CrsReportDataModel dataModel)
         {
             // Only the first ReportInfos entry is filtered and converted; any further reporting
-            // FIs are left out of the XML. ReportInfos must hold at least one entry, or indexing
-            // throws.
-            if (dataModel.ReportInfos[0].AccountReports != null && dataModel.ReportInfos[0].AccountReports.Count > 0)
+            // FIs are left out of the XML. An empty ReportInfos skips the filtering.
+            if (dataModel.ReportInfos.Count > 0 && dataModel.ReportInfos[0].AccountReports != null && dataModel.ReportInfos[0].AccountReports.Count > 0)
             {
                 foreach (CrsAccountReportDataModel accountReport in dataModel.ReportInfos[0].AccountReports)
                 {
@@ -289,7 +288,9 @@ namespace CrsWeb.Services.CRS
             }
 
             var converted_data = dataModel;
-            var reportInfo = converted_data.ReportInfos.First();
+            var reportInfo = converted_data.ReportInfos.FirstOrDefault();
+            if (reportInfo == null)
+                return xmlModel;
 
             List<AccountReport> accountReports = new List<AccountReport>();
             // AccountReports is enumerated without a null check here, unlike the filtering block
