@@ -26,9 +26,14 @@ namespace CrsWeb.Services.CRS
 
         public async Task<Ardalis.Result.Result<long>> CopyAsync(long id, string editorName, string editorIpn, int year)
         {
-            // With the second argument true, the full report data is loaded to copy. The value is
-            // used without checking the result's status.
-            var model = (await _docService.GetReportDataAsync(id, true)).Value;
+            // With the second argument true, the full report data is loaded to copy. A missing
+            // report or a failed load ends the copy with a not-found or error result.
+            var reportResult = await _docService.GetReportDataAsync(id, true);
+            if (reportResult.Status == Ardalis.Result.ResultStatus.NotFound || (reportResult.IsSuccess && reportResult.Value == null))
+                return Ardalis.Result.Result<long>.NotFound();
+            if (!reportResult.IsSuccess)
+                return Ardalis.Result.Result<long>.Error("Помилка при завантаженні даних звіту.");
+            var model = reportResult.Value;
 
             // The copy starts as a new draft: status 0, the current editor, no receipts and no
             // gate id.
