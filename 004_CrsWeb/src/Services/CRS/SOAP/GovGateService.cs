@@ -1431,6 +1431,7 @@ namespace CrsWeb.Services.CRS.SOAP
 						if (unsignResult.Code != CryptoServices.CPReturnCodes.USCRV_E_OK)
 						{
 							_logger.LogError("Помилка при знятті підпису BUF_UNI_SIGN з розшифрованого файлу {fileName}", fileName);
+							throw new InvalidDataException($"Помилка при знятті підпису BUF_UNI_SIGN з розшифрованого файлу {fileName}");
 						}
 						break;
 					case CryptoServices.USCBuffType.BUF_CADES_SIGN:
@@ -1438,6 +1439,7 @@ namespace CrsWeb.Services.CRS.SOAP
 						if (unsignResult1.Code != CryptoServices.CPReturnCodes.USCRV_E_OK)
 						{
 							_logger.LogError("Помилка при знятті підпису BUF_CADES_SIGN з розшифрованого файлу {fileName}", fileName);
+							throw new InvalidDataException($"Помилка при знятті підпису BUF_CADES_SIGN з розшифрованого файлу {fileName}");
 						}
 						break;
 					default:
