@@ -171,7 +171,7 @@ namespace CrsWeb.Services.CRS
 									--WHEN m.H13 = 1 THEN o.NAME
 									ELSE NULL
 								END LIKE UPPER(CONCAT(CONCAT('%', {_db.Param("PFUName")}),'%'))";
-                    queryDecisions += $" AND d.NAME_PFU LIKE UPPER(CONCAT(CONCAT('%', {_db.Param("PFUName")}),'%'))";
+                    queryDecisions += $" AND UPPER(d.NAME_PFU) LIKE UPPER(CONCAT(CONCAT('%', {_db.Param("PFUName")}),'%'))";
                     param.Add("PFUName", filter.PFUName);
                 }
                 if (!string.IsNullOrEmpty(filter.SendingCompanyIn))
@@ -243,7 +243,7 @@ namespace CrsWeb.Services.CRS
 									END AS PfuName
 								FROM J13087_MAIN m
 								LEFT JOIN HBFORM f ON m.FORM_ID = f.CODE
-								LEFT JOIN ORG o ON m.ORG_MAIN_CODE = o.CODE
+								LEFT JOIN ORG o ON m.R051G1S = o.DEPT
 								WHERE m.ORG_MAIN_CODE = {_db.Param("orgMainCode")} AND m.PERIOD_YEAR = {_db.Param("year")} AND m.STATUS {_db.InParam("statuses")} AND (m.DELETED IS NULL OR m.DELETED = 0)";
                 // A month of zero or less means the whole year.
                 if (month > 0)
