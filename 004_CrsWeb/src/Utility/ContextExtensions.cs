@@ -226,6 +226,10 @@ namespace CrsWeb.Utility
         public static async Task<BratavexContext> RefreshCurrent(this Controller ctr)
         {
             var ctx = await ctr.Current();
+            if (ReferenceEquals(ctx, PromoContext))
+            {
+                return ctx;
+            }
 
             var userStore = ctr.HttpContext.RequestServices.GetService(typeof(IUserStore<AppUser>)) as
                    IUserStore<AppUser>;
