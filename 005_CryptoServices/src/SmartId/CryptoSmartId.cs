@@ -460,9 +460,8 @@ namespace CryptoServices.SmartId
                             ret.SetSignatures[keyId].ErrorMessage);
                     }
                     var signatures = new List<byte[]>();
-                    // Indexes missing from SignData are skipped silently, so the returned list can
-                    // be shorter than hashes and its positions can then stop lining up with the
-                    // input. Only an entirely empty result becomes an error.
+                    // An index missing from SignData ends the call as CryptographyError, so the
+                    // returned list always lines up position for position with the input.
                     for (int idx = 0; idx < hashes.Count; idx++)
                     {
                         if (ret.SetSignatures[keyId].SignData.ContainsKey(idx))
@@ -476,6 +475,10 @@ namespace CryptoServices.SmartId
                                     ret.SetSignatures[keyId].SignData[idx].CryptMessage);
                             }
                             signatures.Add(ret.SetSignatures[keyId].SignData[idx].Signature);
+                        }
+                        else
+                        {
+                            return new CryptoRemoteSignaturesResult(ErrorCode.CryptographyError);
                         }
                     }
                     // An empty hashes list always ends here as CryptographyError.
@@ -547,7 +550,7 @@ namespace CryptoServices.SmartId
                                         string responseJson = Encoding.UTF8.GetString(data);
                                         if (_config.SmartIdTrace)
                                         {
-                                            _logger.LogDebug("SmartId запит \n {RequestJson} \n відповідь \n {ResponseJson}", json, responseJson);
+                                            _logger.LogDebug("SmartId запит \n {RequestJson} \n відповідь \n {ResponseJson}", MaskPassword(json), responseJson);
                                         }
                                         return JsonSerializer.Deserialize<ResponseDoOperations>(responseJson, _serializerOptions);
                                     }
@@ -556,7 +559,7 @@ namespace CryptoServices.SmartId
                                 {
                                     if (_config.SmartIdTrace)
                                     {
-                                        _logger.LogDebug("SmartId запит \n {RequestJson} \n відповідь \n {ResponseJson}", json, JsonSerializer.Serialize(resp, _serializerOptions));
+                                        _logger.LogDebug("SmartId запит \n {RequestJson} \n відповідь \n {ResponseJson}", MaskPassword(json), JsonSerializer.Serialize(resp, _serializerOptions));
                                     }
                                     return resp;
                                 }
@@ -577,7 +580,7 @@ namespace CryptoServices.SmartId
                     if (_config.SmartIdTrace)
                     {
                         _logger.LogDebug("SmartId запит \n {RequestJson} \n відповідь \n {ResponseJson}",
-                            json, JsonSerializer.Serialize(ret, _serializerOptions));
+                            MaskPassword(json), JsonSerializer.Serialize(ret, _serializerOptions));
                     }
                     if (ret.ErrorCode != ErrorCode.Ok)
                     {
@@ -590,6 +593,12 @@ namespace CryptoServices.SmartId
             // decryption failure, a null reply, or an exception.
             return new ResponseDoOperations(ErrorCode.CryptographyError);
         }
+
+        /// <summary>
+        /// Копія JSON запиту для журналу без значень паролів
+        /// </summary>
+        private static string MaskPassword(string json) =>
+            System.Text.RegularExpressions.Regex.Replace(json, "\"Password\":\"(?:[^\"\\\\]|\\\\.)*\"", "\"Password\":null");
 
         /// <summary>
         /// Вичитування результату виконання запиту
