@@ -766,8 +766,8 @@ public partial class RefBookController : Controller
                 continue;
             }
             newRow.TryGetValue(fld.Name, out string newVal);
-            // Tag, length and pattern checks run only on non-empty input. An empty string is not
-            // null, so it is still converted below.
+            // Tag, length and pattern checks run only on non-empty input. An empty string is kept
+            // for text columns and stored as null for other types below.
             if (!string.IsNullOrEmpty(newVal))
             {
                 //виправляємо зайві пробіли з обох сторін
@@ -799,7 +799,7 @@ public partial class RefBookController : Controller
             {
                 // A field absent from the request is set to null, so an update clears every field
                 // the client omits.
-                if (newVal == null)
+                if (newVal == null || (newVal.Length == 0 && fldType != typeof(string)))
                 {
                     oldRow[fld.Name] = null;
                 }
