@@ -70,12 +70,20 @@ public class ComponentsScreensTests(WebApp app)
             ["Id"] = "-1", ["Parent"] = "0", ["Tp"] = tp, ["PageData.Lang"] = "1",
             ["PageData.Url"] = url, ["PageData.Title"] = title, ["PageData.Content"] = "<p>" + title + ": текст</p>"
         };
-        Assert.Equal(0, (int)(await Post("/page/edit", Page("1", "reports-help", "Як подати звіт")))["code"]);
+        var saved = await Post("/page/edit", Page("1", "reports-help", "Як подати звіт"));
+        Assert.Equal(0, (int)saved["code"]);
         Assert.Equal(0, (int)(await Post("/page/edit", Page("3", "tin-hint", "Що таке TIN")))["code"]);
 
         Assert.Contains("Як подати звіт: текст", await Get("/page/reports-help"));
         Assert.Contains("/page/hint/tin-hint", await Get("/page/hintpagestree"));
         Assert.Contains("Що таке TIN: текст", await Get("/page/hint/tin-hint"));
+
+        // The page's own export (its branch) carries its content, as XML and as SQL.
+        foreach (var (query, entry) in new[] { ("", "PAGEDATA.xml"), ("?sql=true", "PAGEDATA.sql") })
+        {
+            using var zip = new System.IO.Compression.ZipArchive(new MemoryStream(await app.Client.GetByteArrayAsync($"/page/export/{saved["data"]}{query}")));
+            Assert.Contains("Як подати звіт: текст", new StreamReader(zip.GetEntry(entry)!.Open()).ReadToEnd());
+        }
     }
 
     [Fact]

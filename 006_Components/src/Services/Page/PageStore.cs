@@ -48,6 +48,15 @@ public class PageStore : IPageStore
 		};
 	}
 
+	/// <summary>
+	/// Wraps text into an Oracle TO_CLOB(q'[...]') literal; a ]' sequence is split between two
+	/// literals joined with ||.
+	/// </summary>
+	private static string ToOracleClob(string text)
+	{
+		return "TO_CLOB(q'[" + text.Replace("]'", "]]') || TO_CLOB(q'['") + "]')";
+	}
+
 	public async Task<IEnumerable<KeyValuePair<int, string>>> GetLangs()
 	{
 		try
@@ -786,31 +795,28 @@ public class PageStore : IPageStore
 						param.Add("rootId", rootId);
 						if (_db.IsDbOracle)
 							query = sql + @"
-                                   START WITH P.ID = " + _db.Param("rootId") + @"
-                                   CONNECT BY PRIOR P.ID = P.PARENT
+                                   WHERE P.ID IN (SELECT ID FROM PAGES
+                                   START WITH ID = " + _db.Param("rootId") + @"
+                                   CONNECT BY PRIOR ID = PARENT)
                                    ORDER BY P.ID";
 						else if (_db.DbKind == RDBMS.Pgsql)
-							query = $@"WITH RECURSIVE base AS (
-                                  {sql}
-                               ),
-                               cte AS (
-                                    SELECT base.* FROM base WHERE base.ID = {_db.Param("rootId")}
+							query = $@"WITH RECURSIVE cte AS (
+                                    SELECT ID, PARENT FROM PAGES WHERE ID = {_db.Param("rootId")}
                                     UNION ALL
-                                    SELECT base.* FROM base JOIN cte ON base.PARENT = cte.ID
+                                    SELECT pg.ID, pg.PARENT FROM PAGES pg JOIN cte ON pg.PARENT = cte.ID
                                )
-                               SELECT cte.* FROM cte
-                               ORDER BY cte.ID;";
+                               {sql}
+                               JOIN cte ON cte.ID = p.ID
+                               ORDER BY p.ID;";
 						else if (_db.DbKind == RDBMS.SQLServer)
-							query = $@"WITH base AS (
-                                  {sql}
-                               ),
-                               cte AS (
-                                    SELECT base.* FROM base WHERE base.ID = {_db.Param("rootId")}
+							query = $@"WITH cte AS (
+                                    SELECT ID, PARENT FROM PAGES WHERE ID = {_db.Param("rootId")}
                                     UNION ALL
-                                    SELECT base.* FROM base JOIN cte ON base.PARENT = cte.ID
+                                    SELECT pg.ID, pg.PARENT FROM PAGES pg JOIN cte ON pg.PARENT = cte.ID
                                )
-                               SELECT cte.* FROM cte
-                               ORDER BY cte.ID;";
+                               {sql}
+                               JOIN cte ON cte.ID = p.ID
+                               ORDER BY p.ID;";
 						else
 							throw new NotSupportedException($"Ієрархічна вибірка для СУБД {_db.DbKind} не реалізована");
 					}
@@ -908,7 +914,7 @@ public class PageStore : IPageStore
 				}
 				
 				// For a branch export a synthetic root row (Id 0, Parent -1, Tp 1) is placed
-				// first. The real branch root, which lands at index 1 after the prepend, is then
+				// first. The real branch root, recognised by its Id, is then
 				// re-parented to 0, so the script forms a complete tree on its own.
 				if (rootId != 0)
 					pages = pages.Prepend(new PagesModel()
@@ -920,10 +926,8 @@ public class PageStore : IPageStore
 				for (var i = 0; i < pages.Count; i++)
 				{
 					var pagesModel = pages[i];
-					// Index 1 is the branch root only because the Oracle and CTE queries order by
-					// ID and the prepend adds exactly one row. If that ordering or the prepend
-					// changes, the wrong row gets Parent = 0.
-					if (rootId != 0 && i == 1)
+					// The branch root is recognised by its Id, whatever its position in the list.
+					if (rootId != 0 && pagesModel.Id == rootId)
 					{
 						pagesModel.Parent = 0;
 					}
@@ -959,40 +963,37 @@ public class PageStore : IPageStore
 			using (var con = await _db.ConnectAsync(_connectionName))
 			{
 				string? query = null;
-				// p.* follows pd.*, so base.ID and base.PARENT in the CTE come from PAGES. Mapping
-				// to PageDataModel picks up only the matching columns.
-				var sql = "SELECT pd.*, p.* FROM PAGEDATA pd JOIN PAGES p ON p.ID = pd.PAGE";
+				// Only PAGEDATA columns are selected. For a branch the hierarchy is walked over
+				// PAGES alone and the content rows are joined to it.
+				var sql = "SELECT pd.* FROM PAGEDATA pd JOIN PAGES p ON p.ID = pd.PAGE";
 				var param = new DynamicParameters();
 				if (rootId > 0)
 				{	
 					param.Add("rootId", rootId);
 					if (_db.IsDbOracle)
 						query = sql + @"
-                                   START WITH P.ID = " + _db.Param("rootId") + @"
-                                   CONNECT BY PRIOR P.ID = P.PARENT
+                                   WHERE P.ID IN (SELECT ID FROM PAGES
+                                   START WITH ID = " + _db.Param("rootId") + @"
+                                   CONNECT BY PRIOR ID = PARENT)
                                    ORDER BY P.ID";
 					else if (_db.DbKind == RDBMS.Pgsql)
-						query = $@"WITH RECURSIVE base AS (
-                                  {sql}
-                               ),
-                               cte AS (
-                                    SELECT base.* FROM base WHERE base.ID = {_db.Param("rootId")}
+						query = $@"WITH RECURSIVE cte AS (
+                                    SELECT ID, PARENT FROM PAGES WHERE ID = {_db.Param("rootId")}
                                     UNION ALL
-                                    SELECT base.* FROM base JOIN cte ON base.PARENT = cte.ID
+                                    SELECT pg.ID, pg.PARENT FROM PAGES pg JOIN cte ON pg.PARENT = cte.ID
                                )
-                               SELECT cte.* FROM cte
-                               ORDER BY cte.ID;";
+                               {sql}
+                               JOIN cte ON cte.ID = p.ID
+                               ORDER BY p.ID;";
 					else if (_db.DbKind == RDBMS.SQLServer)
-						query = $@"WITH base AS (
-                                  {sql}
-                               ),
-                               cte AS (
-                                    SELECT base.* FROM base WHERE base.ID = {_db.Param("rootId")}
+						query = $@"WITH cte AS (
+                                    SELECT ID, PARENT FROM PAGES WHERE ID = {_db.Param("rootId")}
                                     UNION ALL
-                                    SELECT base.* FROM base JOIN cte ON base.PARENT = cte.ID
+                                    SELECT pg.ID, pg.PARENT FROM PAGES pg JOIN cte ON pg.PARENT = cte.ID
                                )
-                               SELECT cte.* FROM cte
-                               ORDER BY cte.ID;";
+                               {sql}
+                               JOIN cte ON cte.ID = p.ID
+                               ORDER BY p.ID;";
 					else
 						throw new NotSupportedException($"Ієрархічна вибірка для СУБД {_db.DbKind} не реалізована");
 				}
@@ -1055,20 +1056,20 @@ public class PageStore : IPageStore
 
 									if (i == 0)
 									{
-										// Inside q'[...]' a single quote needs no doubling, so the
-										// content goes in unescaped.
-										AllClobs.Append($@"TO_CLOB(q'[{clob}]')");
+										// Inside q'[...]' a single quote needs no doubling; only a
+										// ]' sequence is split between two literals.
+										AllClobs.Append(ToOracleClob(clob));
 									}
 									else
 									{
 										AllClobs.Append($@"
- || TO_CLOB(q'[{clob}]')");
+ || {ToOracleClob(clob)}");
 									}
 								}
 							}
 							else
 							{
-								AllClobs.Append($@"TO_CLOB(q'[{pageData.Content}]')");
+								AllClobs.Append(ToOracleClob(pageData.Content));
 							}
 						}
 
@@ -1093,10 +1094,9 @@ public class PageStore : IPageStore
 				{
 					foreach (var pageData in pageDataList)
 					{
-						// The N prefix writes Content as a Unicode literal on SQL Server. The
-						// other text columns are plain literals.
+						// The N prefix writes every text column as a Unicode literal on SQL Server.
 						result.AppendLine(
-							$@"Insert into PAGEDATA (Page,Lang,Name,Title,Descriptions,Keywords,Url,Content,Disabled,DateCreate,DateMode,UserIdMode,UserIdCreate) values ({pageData.Page},{pageData.Lang},{(!string.IsNullOrEmpty(pageData.Name) ? "'" + pageData.Name.Replace("'", "''") + "'" : "null")},'{pageData.Title?.Replace("'", "''")}',{(!string.IsNullOrEmpty(pageData.Descriptions) ? "'" + pageData.Descriptions.Replace("'", "''") + "'" : "null")},{(!string.IsNullOrEmpty(pageData.Keywords) ? "'" + pageData.Keywords.Replace("'", "''") + "'" : "null")},'{pageData.Url?.Replace("'", "''")}', {(string.IsNullOrEmpty(pageData.Content) ? "null" : "N'" + pageData.Content.Replace("'", "''") + "'")},{(pageData.Disabled ? "1" : "0")},'{pageData.DateCreate:yyyy-MM-dd HH:mm:ss}','{pageData.DateMode:yyyy-MM-dd HH:mm:ss}',{pageData.UserIdMode},{pageData.UserIdCreate});");
+							$@"Insert into PAGEDATA (Page,Lang,Name,Title,Descriptions,Keywords,Url,Content,Disabled,DateCreate,DateMode,UserIdMode,UserIdCreate) values ({pageData.Page},{pageData.Lang},{(!string.IsNullOrEmpty(pageData.Name) ? "N'" + pageData.Name.Replace("'", "''") + "'" : "null")},N'{pageData.Title?.Replace("'", "''")}',{(!string.IsNullOrEmpty(pageData.Descriptions) ? "N'" + pageData.Descriptions.Replace("'", "''") + "'" : "null")},{(!string.IsNullOrEmpty(pageData.Keywords) ? "N'" + pageData.Keywords.Replace("'", "''") + "'" : "null")},N'{pageData.Url?.Replace("'", "''")}', {(string.IsNullOrEmpty(pageData.Content) ? "null" : "N'" + pageData.Content.Replace("'", "''") + "'")},{(pageData.Disabled ? "1" : "0")},'{pageData.DateCreate:yyyy-MM-dd HH:mm:ss}','{pageData.DateMode:yyyy-MM-dd HH:mm:ss}',{pageData.UserIdMode},{pageData.UserIdCreate});");
 					}
 				}
 
