@@ -273,14 +273,21 @@ namespace Components.Utility
             {
                 return new KeyLoginResult(CPReturnCodes.BAD_SIGNATURE, "Помилка авторизації");
             }
-            // The checks below run only when the embedded revocation status is nonzero or the
-            // signature timestamp is over 180 seconds old. A missing timestamp skips the age test.
-            if (ocspInfo[0].certStatus > 0 || (now - signatureTime.genTimeUtc()?.ToUniversalTime())?.TotalSeconds > 180)
+            // The checks below run only when the embedded revocation status is missing or
+            // nonzero, or the signature timestamp is over 180 seconds old. A missing timestamp
+            // skips the age test.
+            if (ocspInfo is null || ocspInfo.Count == 0 || ocspInfo[0].certStatus > 0 || (now - signatureTime.genTimeUtc()?.ToUniversalTime())?.TotalSeconds > 180)
             {
                 // The signed date must be no more than 20 seconds behind server time.
                 if ((now - data.Date.ToUniversalTime()).TotalSeconds > 20)
                 {
                     return new KeyLoginResult(CPReturnCodes.BAD_SIGNATURE, "Синхронізуйте дату і час вашого пристрою з мережею.");
+                }
+                // A revoked status (1) carried in the signature is refused even when the online
+                // query is off.
+                if (!crypto.Config.KeyLoginCheckOCSP && ocspInfo?.Count > 0 && ocspInfo[0].certStatus == 1)
+                {
+                    return new KeyLoginResult(CPReturnCodes.PRIVKEY_CERT_CHAIN_VALIDATION_FAILED, "Оберіть дійсний сертифікат");
                 }
                 // The online OCSP query runs only when enabled in config. Only status 0 is
                 // accepted.
