@@ -112,10 +112,10 @@ namespace CrsWeb.Models.Statement
         public string? Software { get; set; }
 
         /// <summary>
-        /// PeriodMonth must be 1 to 12 or the DateTime constructor throws, and the default 0 is out
-        /// of range too. The name is formatted with the current culture.
+        /// A PeriodMonth outside 1 to 12, such as the default 0, gives null. The name is formatted
+        /// with the current culture.
         /// </summary>
-        public string PeriodMonthName => new DateTime(1, PeriodMonth, 1).ToString("MMMM");
+        public string PeriodMonthName => PeriodMonth >= 1 && PeriodMonth <= 12 ? new DateTime(1, PeriodMonth, 1).ToString("MMMM") : null;
 
         //DOC_STMT_HEADS.SIGN_INFO Дані підписувача
         public string? SignInfo { get; set; }
