@@ -1,5 +1,5 @@
 // Stand-in for CSPLibNET, the qualified e-signature crypto library (not served): the data types
-// its callers read. Compiled into 005_CryptoServices because it uses CryptoServices types.
+// its callers read. Compiled into CryptoServices because it uses CryptoServices types.
 using System;
 
 namespace CSPLibNET

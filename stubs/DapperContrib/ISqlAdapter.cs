@@ -1,5 +1,5 @@
 // Stands in for the ISqlAdapter interface of the Dapper.Contrib package (not served):
-// the contract a database dialect adapter (002 OraAdapter) implements. Only the members the adapter implements.
+// the contract a database dialect adapter (ComponentsCommon OraAdapter) implements. Only the members the adapter implements.
 using System.Collections.Generic;
 using System.Data;
 using System.Reflection;

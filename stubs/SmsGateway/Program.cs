@@ -1,4 +1,4 @@
-// Stand-in for the SMS provider's HTTP API that 002 SmsService calls for the TurboSMS provider
+// Stand-in for the SMS provider's HTTP API that ComponentsCommon's SmsService calls for the TurboSMS provider
 // (HBSMSPROVIDERS.APIURL points here): POST with "Authorization: Basic <token>" and the body
 // {"recipients":["380..."],"sms":{"sender":"...","text":"..."}}. It checks the token and the
 // message, keeps the accepted messages, and answers with response_code / response_status /

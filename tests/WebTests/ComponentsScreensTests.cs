@@ -7,7 +7,7 @@ using Newtonsoft.Json.Linq;
 namespace WebTests;
 
 /// <summary>
-/// The library screens (006): reference books, help pages and hints, the time-stamp and OCSP proxies,
+/// The library screens (Components): reference books, help pages and hints, the time-stamp and OCSP proxies,
 /// the health check. The admin the wizard signed in works through AJAX requests, as the screens do.
 /// </summary>
 [Collection("web")]

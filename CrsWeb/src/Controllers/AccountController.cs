@@ -141,7 +141,7 @@ public class AccountController : Controller
 	}
 
 	/// <summary>
-	/// Checks the signed login data (006 GetKeyLoginInfo) and signs in the user key_&lt;edrpou&gt;_&lt;drfo&gt;.
+	/// Checks the signed login data (Components GetKeyLoginInfo) and signs in the user key_&lt;edrpou&gt;_&lt;drfo&gt;.
 	/// Answers JSON: code 0 with the address to go to, or -1 with a message.
 	/// </summary>
 	[HttpPost]
