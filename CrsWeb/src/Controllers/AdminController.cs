@@ -16,6 +16,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using CrsWeb.Models.RefBook;
 
 namespace CrsWeb.Controllers
 {
@@ -524,10 +525,10 @@ namespace CrsWeb.Controllers
         /// </summary>
         private async Task GetLists()
         {
-            var listCountries = await _refBookStore.GetSprAsync(3007, true);
+            var listCountries = await _refBookStore.GetSprAsync((int)RefBookType.HBMIXNAMES, true);
             // Only rows that have a CHARCODE other than "OECD201" are offered as name types.
             ViewBag.ListNamesTypes = listCountries.Where(x => x.Any(d => d.Key == "CHARCODE" && d.Value.ToString() != "OECD201")).Select(i => new SelectListItem { Value = i["CHARCODE"].ToString(), Text = i["CHARCODE"].ToString() + " - " + i["NAME"].ToString() });
-            listCountries = await _refBookStore.GetSprAsync(3005, true);
+            listCountries = await _refBookStore.GetSprAsync((int)RefBookType.HBMIXADDRESSES, true);
             // The address-type list starts with a "choose" entry whose value is "0", so that no
             // real type is preselected.
             ViewBag.ListAddressTypes = new List<SelectListItem> { new SelectListItem { Value = "0", Text = "Оберіть..." } };

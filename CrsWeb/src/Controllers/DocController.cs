@@ -37,6 +37,7 @@ using CrsWeb.Models.PrintTmpl;
 using CryptoPackedXml;
 using Serilog;
 using IResult = Ardalis.Result.IResult;
+using CrsWeb.Models.RefBook;
 
 namespace CrsWeb.Controllers
 {
@@ -1047,7 +1048,7 @@ namespace CrsWeb.Controllers
     [HttpPost]
     public async Task<IActionResult> AccountName(Name model)
     {
-      var listNamesTypes = await _refBookStore.GetSprAsync(3007, true);
+      var listNamesTypes = await _refBookStore.GetSprAsync((int)RefBookType.HBMIXNAMES, true);
       // OECD201 is left out of the name-type choices for people, using the same filter as
       // GetLists.
       ViewBag.ListNamesTypes = listNamesTypes.Where(s => s.Any(d => d.Key == "CHARCODE" && d.Value.ToString() != "OECD201")).Select(i => new SelectListItem
@@ -1143,7 +1144,7 @@ namespace CrsWeb.Controllers
     [HttpPost]
     public async Task<IActionResult> Payment(PaymentViewModel model)
     {
-      var listPaymentTypes = await _refBookStore.GetSprAsync(3008, true);
+      var listPaymentTypes = await _refBookStore.GetSprAsync((int)RefBookType.HBMIXPAYMENTTYPES, true);
       ViewBag.ListPaymentTypes = listPaymentTypes.Select(i => new SelectListItem
       {
         Value = i["CHARCODE"].ToString(),
@@ -1289,7 +1290,7 @@ namespace CrsWeb.Controllers
       ViewBag.Title = "Вибіркове заповнення даних";
       ViewBag.Message = "Вказані вами дані будуть автоматично заповнені у всіх обраних рахунках";
 
-      var listAccontNumberTypes = await _refBookStore.GetSprAsync(3002, true);
+      var listAccontNumberTypes = await _refBookStore.GetSprAsync((int)RefBookType.HBMIXACCOUNTNUMBERTYPES, true);
       ViewBag.ListAccontNumberTypes = listAccontNumberTypes.Select(i => new SelectListItem
       {
         Value = i["CHARCODE"].ToString(),
@@ -1308,7 +1309,7 @@ namespace CrsWeb.Controllers
       ViewBag.Title = "Групове заповнення даних";
       ViewBag.Message = "<span class=\"fw-bold\">Зверніть увагу!</span><br>Вказані вами дані будуть автоматично заповнені у всіх рахунках";
 
-      var listAccontNumberTypes = await _refBookStore.GetSprAsync(3002, true);
+      var listAccontNumberTypes = await _refBookStore.GetSprAsync((int)RefBookType.HBMIXACCOUNTNUMBERTYPES, true);
       ViewBag.ListAccontNumberTypes = listAccontNumberTypes.Select(i => new SelectListItem
       {
         Value = i["CHARCODE"].ToString(),
@@ -2444,14 +2445,14 @@ namespace CrsWeb.Controllers
     /// </summary>
     private async Task GetLists()
     {
-      var listNamesTypes = await _refBookStore.GetSprAsync(3007, true);
+      var listNamesTypes = await _refBookStore.GetSprAsync((int)RefBookType.HBMIXNAMES, true);
       ViewBag.ListNamesTypes = listNamesTypes.Where(s => s.Any(d => d.Key == "CHARCODE" && d.Value.ToString() != "OECD201")).Select(i => new SelectListItem
       {
         Value = i["CHARCODE"].ToString(),
         Text = i["CHARCODE"].ToString() + " - " + i["NAME"].ToString()
       });
 
-      var listAddressTypes = await _refBookStore.GetSprAsync(3005, true);
+      var listAddressTypes = await _refBookStore.GetSprAsync((int)RefBookType.HBMIXADDRESSES, true);
       ViewBag.ListAddressTypes = new List<SelectListItem>()
       {
         new SelectListItem{Value = "0", Text = "Оберіть..."}
@@ -2467,14 +2468,14 @@ namespace CrsWeb.Controllers
     /// </summary>
     private async Task GetAccountLists()
     {
-      var listAccontNumberTypes = await _refBookStore.GetSprAsync(3002, true);
+      var listAccontNumberTypes = await _refBookStore.GetSprAsync((int)RefBookType.HBMIXACCOUNTNUMBERTYPES, true);
       ViewBag.ListAccontNumberTypes = listAccontNumberTypes.Select(i => new SelectListItem
       {
         Value = i["CHARCODE"].ToString(),
         Text = i["CHARCODE"].ToString() + " - " + i["NAME"].ToString()
       });
 
-      var listCtrlPersonTypes = await _refBookStore.GetSprAsync(3003, true);
+      var listCtrlPersonTypes = await _refBookStore.GetSprAsync((int)RefBookType.HBMIXCTRLPERSONTYPES, true);
       ViewBag.ListCtrlPersonTypes = listCtrlPersonTypes.Select(i => new SelectListItem
       {
         Value = i["CHARCODE"].ToString(),

@@ -22,6 +22,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using CrsWeb.Models.RefBook;
 
 namespace CrsWeb.Controllers;
 
@@ -65,7 +66,7 @@ public class DocsController : Controller
     public async Task<IActionResult> Index()
     {
         await this.RefreshCurrent();
-        var countries = await _refBookStore.GetSprAsync(3006);
+        var countries = await _refBookStore.GetSprAsync((int)RefBookType.HBMIXDOCTYPES);
         ViewBag.ListTypes = countries.Select(i => new SelectListItem { Value = i["CHARCODE"].ToString(), Text = i["CHARCODE"].ToString() + " - " + i["NAME"].ToString() }).ToList();
         
         var years = new List<SelectListItem>();

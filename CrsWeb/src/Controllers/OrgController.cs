@@ -22,6 +22,7 @@ using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Microsoft.Extensions.Configuration;
+using CrsWeb.Models.RefBook;
 
 namespace CrsWeb.Controllers;
 
@@ -263,7 +264,7 @@ public class OrgController : Controller
     /// </summary>
     private async Task GetLists()
     {
-        var refBook = await _refBookStore.GetSprAsync(3007, true);
+        var refBook = await _refBookStore.GetSprAsync((int)RefBookType.HBMIXNAMES, true);
         var fSnames = refBook.Where(s => s.Any(d => d.Key == "CHARCODE" && d.Value.ToString() != "OECD201"))
             .Select(i => new SelectListItem
             {
@@ -272,7 +273,7 @@ public class OrgController : Controller
 
         ViewBag.ListNamesTypes = fSnames;
 
-        var refBook2 = await _refBookStore.GetSprAsync(3005, true);
+        var refBook2 = await _refBookStore.GetSprAsync((int)RefBookType.HBMIXADDRESSES, true);
         ViewBag.ListAddressTypes = new List<SelectListItem> { new() { Value = "0", Text = "Оберіть..." } };
         ViewBag.ListAddressTypes.AddRange(refBook2.Select(i => new SelectListItem
         {

@@ -12,6 +12,7 @@ using Ardalis.Result;
 using System.Xml.Serialization;
 using CrsWeb.Data;
 using Microsoft.AspNetCore.Html;
+using CrsWeb.Models.RefBook;
 
 namespace CrsWeb.Services.CRS
 {
@@ -263,7 +264,7 @@ namespace CrsWeb.Services.CRS
                                 CONCAT(p.CURRENCY_CODE , CONCAT(' (' , CONCAT(c.NAME, ')'))) AS CurrCodeFull,
                                 p.AMOUNT AS Value
                             FROM CRS_ACCOUNT_PAYMENTS p
-                            LEFT JOIN HBMIX h ON p.PAYMENT_TYPE = h.CHARCODE AND h.IDSPR = {3008}
+                            LEFT JOIN HBMIX h ON p.PAYMENT_TYPE = h.CHARCODE AND h.IDSPR = {(int)RefBookType.HBMIXPAYMENTTYPES}
                             LEFT JOIN HBCURRENCY c ON p.CURRENCY_CODE = c.CODE
                             WHERE p.ACCOUNT_REPORTS_ID = {_db.Param("accountId")}
                             ORDER BY p.ID DESC";
