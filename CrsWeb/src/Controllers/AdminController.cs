@@ -525,14 +525,14 @@ namespace CrsWeb.Controllers
         /// </summary>
         private async Task GetLists()
         {
-            var listCountries = await _refBookStore.GetSprAsync((int)RefBookType.HBMIXNAMES, true);
+            var listTypes = await _refBookStore.GetSprAsync((int)RefBookType.HBMIXNAMES, true);
             // Only rows that have a CHARCODE other than "OECD201" are offered as name types.
-            ViewBag.ListNamesTypes = listCountries.Where(x => x.Any(d => d.Key == "CHARCODE" && d.Value.ToString() != "OECD201")).Select(i => new SelectListItem { Value = i["CHARCODE"].ToString(), Text = i["CHARCODE"].ToString() + " - " + i["NAME"].ToString() });
-            listCountries = await _refBookStore.GetSprAsync((int)RefBookType.HBMIXADDRESSES, true);
+            ViewBag.ListNamesTypes = listTypes.Where(x => x.Any(d => d.Key == "CHARCODE" && d.Value.ToString() != "OECD201")).Select(i => new SelectListItem { Value = i["CHARCODE"].ToString(), Text = i["CHARCODE"].ToString() + " - " + i["NAME"].ToString() });
+            listTypes = await _refBookStore.GetSprAsync((int)RefBookType.HBMIXADDRESSES, true);
             // The address-type list starts with a "choose" entry whose value is "0", so that no
             // real type is preselected.
             ViewBag.ListAddressTypes = new List<SelectListItem> { new SelectListItem { Value = "0", Text = "Оберіть..." } };
-            ViewBag.ListAddressTypes.AddRange(listCountries.Select(i => new SelectListItem { Value = i["CHARCODE"].ToString(), Text = i["CHARCODE"].ToString() + " - " + i["NAME"].ToString() }));
+            ViewBag.ListAddressTypes.AddRange(listTypes.Select(i => new SelectListItem { Value = i["CHARCODE"].ToString(), Text = i["CHARCODE"].ToString() + " - " + i["NAME"].ToString() }));
         }
         /// <summary>
         /// Licence fields are set to dashes and "not activated" when the org is not in the context

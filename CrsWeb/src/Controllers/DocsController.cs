@@ -66,8 +66,8 @@ public class DocsController : Controller
     public async Task<IActionResult> Index()
     {
         await this.RefreshCurrent();
-        var countries = await _refBookStore.GetSprAsync((int)RefBookType.HBMIXDOCTYPES);
-        ViewBag.ListTypes = countries.Select(i => new SelectListItem { Value = i["CHARCODE"].ToString(), Text = i["CHARCODE"].ToString() + " - " + i["NAME"].ToString() }).ToList();
+        var docTypes = await _refBookStore.GetSprAsync((int)RefBookType.HBMIXDOCTYPES);
+        ViewBag.ListTypes = docTypes.Select(i => new SelectListItem { Value = i["CHARCODE"].ToString(), Text = i["CHARCODE"].ToString() + " - " + i["NAME"].ToString() }).ToList();
         
         var years = new List<SelectListItem>();
         var year = _appConfig.Value.StartYear;
