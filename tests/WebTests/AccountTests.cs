@@ -78,6 +78,17 @@ public class AccountTests(WebApp app)
         Assert.Equal("/manage/changepasswordsuccessfully", answer.Headers.Location?.ToString());
         Assert.Equal(HttpStatusCode.OK, (await SignIn(email, Password)).answer.StatusCode);
         Assert.Equal("/", (await SignIn(email, "N3w!passw")).answer.Headers.Location?.ToString());
+
+        // Hashes are salted: another user with the same password has another hash. One kept unsalted (SHA-1) signs in and is replaced.
+        async Task<string> Hash(string e) { using var scope = app.Factory.Services.CreateScope(); return (await scope.ServiceProvider.GetRequiredService<UserManager<AppUser>>().FindByEmailAsync(e)).PasswordHash; }
+        var (first, second) = (NewEmail(), NewEmail());
+        await CreateUser(first, first);
+        await CreateUser(second, second);
+        Assert.NotEqual(await Hash(first), await Hash(second));
+        var unsalted = Convert.ToBase64String(System.Security.Cryptography.SHA1.HashData(Encoding.Unicode.GetBytes(Password)));
+        WebApp.Execute(app.ConnectionString, $"UPDATE appusers SET passwordhash = '{unsalted}' WHERE email = '{first}'");
+        Assert.Equal("/", (await SignIn(first, Password)).answer.Headers.Location?.ToString());
+        Assert.NotEqual(unsalted, await Hash(first));
     }
 
     [Fact]

@@ -84,6 +84,9 @@ public class ComponentsScreensTests(WebApp app)
             using var zip = new System.IO.Compression.ZipArchive(new MemoryStream(await app.Client.GetByteArrayAsync($"/page/export/{saved["data"]}{query}")));
             Assert.Contains("Як подати звіт: текст", new StreamReader(zip.GetEntry(entry)!.Open()).ReadToEnd());
         }
+        // A SQL export for SQL Server from another database turns IDENTITY_INSERT on for the explicit ids.
+        using var ms = new System.IO.Compression.ZipArchive(new MemoryStream(await app.Client.GetByteArrayAsync($"/page/export/{saved["data"]}?sql=true&dbKind=SQLServer")));
+        Assert.Contains("SET IDENTITY_INSERT Pages ON;", new StreamReader(ms.GetEntry("PAGES.sql")!.Open()).ReadToEnd());
     }
 
     [Fact]

@@ -131,10 +131,11 @@ public class OrgAdminTests(WebApp app)
         await NewUnit(parent, "Підрозділ 1", "A" + parent);
         var second = await NewUnit(parent, "Підрозділ 2", "B" + parent);
 
-        async Task<string> Check(string num) => await (await app.Client.PostAsync("/org/validateidentnum",
-            new FormUrlEncodedContent(new Dictionary<string, string> { ["IdentNums[0].Num"] = num, ["Code"] = second.ToString() }))).Content.ReadAsStringAsync();
-        Assert.Contains("ПФУ з таким ідентифікаційним № вже існує", await Check("A" + parent));
-        Assert.Equal("true", await Check("B" + parent));
+        async Task<string> Check(string num, long code) => await (await app.Client.PostAsync("/org/validateidentnum",
+            new FormUrlEncodedContent(new Dictionary<string, string> { ["IdentNums[0].Num"] = num, ["Code"] = code.ToString() }))).Content.ReadAsStringAsync();
+        Assert.Contains("ПФУ з таким ідентифікаційним № вже існує", await Check("A" + parent, second));
+        Assert.Equal("true", await Check("B" + parent, second));
+        Assert.Contains("ПФУ з таким ідентифікаційним № вже існує", await Check("B" + parent, 0)); // a new unit's number
     }
 
     [Fact]

@@ -306,6 +306,14 @@ public class SignSendReceiptTests(WebApp app)
         Assert.Contains("Квитанція 2: документ прийнято", await FetchAndProcessAsync(id, xml));
         Assert.Equal(ReportStatus.Accepted, await StatusAsync(id));
         Assert.Contains("Квитанція 2: документ прийнято", await Text(Get($"/doc/showsecondreceiptinfo?reportId={id}")));
+        // A user of another organisation is not shown the receipt by its id.
+        using (var con = new Npgsql.NpgsqlConnection(app.ConnectionString))
+        {
+            con.Open();
+            var receiptId = new Npgsql.NpgsqlCommand($"SELECT id FROM receipts WHERE report_id = {id} AND type = 3", con).ExecuteScalar();
+            var data = $"[{{\"ReceiptId\":{receiptId},\"MailHeader\":{{\"KVTNUM\":\"3\",\"FILENAME\":\"{xml}\"}}}}]";
+            Assert.DoesNotContain("Квитанція 2: документ прийнято", await Text(Post("/mail/messagesprocessresult", new() { ["data"] = data }, (await app.UserOfNewOrgAsync()).client)));
+        }
 
         var print = await Text(Post("/doc/print", new() { ["charCode"] = "J1499202", ["reportId"] = id.ToString() }));
         Assert.Contains("Тест Банк", print);

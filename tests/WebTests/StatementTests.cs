@@ -318,5 +318,9 @@ public class StatementTests(WebApp app)
         Assert.Equal((int)ReportStatus.Waiting2, (await LoadAsync(id)).Attachments[0].Status);
         Assert.Contains("Квитанція 1: заяву прийнято", await Text(Post("/statement/showstatementfirstreceiptinfo", new() { ["statementId"] = id.ToString() })));
         Assert.Contains(statement.FileName, await Text(Post("/statement/printstatementreceipt", new() { ["charCode"] = "J1499102", ["statementId"] = id.ToString() })));
+
+        // The attachment's second receipt is its own, not the statement's.
+        await Receive(attachment.FileName, 3, (await Receipt(attachment.FileName, "Квитанція 2: додаток прийнято")).Data);
+        Assert.Contains("Квитанція 2: додаток прийнято", await Text(Post("/statement/showattachmentsecondreceiptinfo", new() { ["statementId"] = id.ToString(), ["attachmentId"] = attachment.Id.ToString() })));
     }
 }

@@ -80,6 +80,10 @@ namespace CrsWeb.Controllers
                         msg.Edrpou = message.DecisionNumPfu;
                         msg.Text1 = message.DecisionReason;
                     }
+                    else if (!await _govGateService.IsOrgReceiptAsync(message.ReceiptId, ctx.Org.Code))
+                    {
+                        msg.ErrorText = "Доступ до документу заборонено!";
+                    }
                     else
                     {
                         msg.Title = message.MailHeader.GetValue(MailHeader.HeaderKeys.SUBJECT);

@@ -285,19 +285,19 @@ namespace CrsWeb.Controllers {
 
         [HttpPost]
         [ValidateAntiForgeryToken]
-        public async Task<IActionResult> ShowAttachmentSecondReceiptInfo(long statementId){
-            var accessCheckResult = await CheckIfUserHasAccess(statementId);
+        public async Task<IActionResult> ShowAttachmentSecondReceiptInfo(long attachmentId){
+            var accessCheckResult = await CheckIfUserHasAccessToAttachment(attachmentId);
             if(!accessCheckResult.IsSuccess) {
                 return new JsonResponse(accessCheckResult);
             }
             if(!accessCheckResult.Value) {
-                _logger.LogWarning("Користувач намагається отримати доступ до документу, до якого не має доступу (id = {Id}).", statementId);
+                _logger.LogWarning("Користувач намагається отримати доступ до документу, до якого не має доступу (attachmentId = {attachmentId}).", attachmentId);
 
                 return new JsonResponse(-2, "Доступ до документу заборонено!");
             }
             
             
-            var res=await ReadStatementReceipt(statementId, ReceiptType.Receipt2);
+            var res=await ReadReceipt(attachmentId, ReceiptType.Receipt2);
 
             return PartialView("ShowReceiptInfo", res);
         }

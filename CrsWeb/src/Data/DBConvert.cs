@@ -397,7 +397,7 @@ namespace CrsWeb.Data
 
         /// <summary>
         /// Replaces the whole table named in the XML with the file's rows. The existing rows are
-        /// deleted first.
+        /// deleted first, in the same transaction.
         /// </summary>
         public async Task UploadData(string name)
         {
@@ -411,11 +411,13 @@ namespace CrsWeb.Data
             }
 
             using IDbConnection con = await _db.ConnectAsync();
+            using IDbTransaction trn = con.BeginTransaction();
 
             // затираємо при оновлені
-            await con.ExecuteAsync("delete from " + dt.TableName);
+            await con.ExecuteAsync("delete from " + dt.TableName, transaction: trn);
 
             await _db.WriteTableAsync(con, dt);
+            trn.Commit();
         }
 
         public async Task<FileStreamResult?> DownloadData(string tableName)

@@ -674,7 +674,7 @@ public class PageStore : IPageStore
 
 	public async Task<byte[]> ExportSqlZip(int rootId = 0, RDBMS dbKind = RDBMS.Auto)
 	{
-		var pages = await ExportPagesSql(rootId);
+		var pages = await ExportPagesSql(rootId, dbKind);
 		var pageData = await ExportPageDataSql(rootId, dbKind);
 
 		var result = Packing(new List<DocFileResult>
@@ -854,7 +854,7 @@ public class PageStore : IPageStore
 	/// </summary>
 	/// <param name="rootId">0 - весь веб-сайт, 0 > від певного вузла </param>
 	/// <returns>Текст</returns>
-	private async Task<byte[]?> ExportPagesSql(int rootId = 0)
+	private async Task<byte[]?> ExportPagesSql(int rootId = 0, RDBMS dbKind = RDBMS.Auto)
 	{
 		try
 		{
@@ -905,11 +905,12 @@ public class PageStore : IPageStore
 
 				var result = new StringBuilder();
 				
-				if (_db.DbKind == RDBMS.SQLServer)
+				if (dbKind == RDBMS.Auto)
+					dbKind = _db.DbKind;
+				if (dbKind == RDBMS.SQLServer)
 				{
 				    // IDENTITY_INSERT is turned on so that the explicit Id values can be inserted
-				    // on SQL Server. It is keyed on _db.DbKind, not on the dbKind used for the
-				    // PAGEDATA script.
+				    // on SQL Server. It is keyed on the target dbKind, as the PAGEDATA script is.
 				    result.AppendLine("SET IDENTITY_INSERT Pages ON;");
 				}
 				
@@ -935,7 +936,7 @@ public class PageStore : IPageStore
 						$@"Insert into PAGES (Id,Parent,Previous,Tp,Disabled,ShowInMenu) values ({pagesModel.Id},{pagesModel.Parent},{(pagesModel.Previous == null ? "null" : (object)pagesModel.Previous.Value)},{pagesModel.Tp},{(pagesModel.Disabled ? 1 : 0)},{(pagesModel.ShowInMenu ? 1 : 0)});");
 				}
 				
-				if (_db.DbKind == RDBMS.SQLServer)
+				if (dbKind == RDBMS.SQLServer)
 				{
 				    result.AppendLine("SET IDENTITY_INSERT Pages OFF;");
 				}

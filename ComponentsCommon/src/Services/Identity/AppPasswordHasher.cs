@@ -6,6 +6,8 @@ namespace ComponentsCommon.Services.Identity.Services
 {
     public class CustomPasswordHasher<TUser> : IPasswordHasher<TUser> where TUser : class
     {
+        private readonly PasswordHasher<TUser> _hasher = new PasswordHasher<TUser>();
+
         /// <summary>
         /// Хэшируем пароль перед записью в базу
         /// </summary>
@@ -14,7 +16,7 @@ namespace ComponentsCommon.Services.Identity.Services
         /// <returns></returns>
         public string HashPassword(TUser user, string password)
         {
-            return EncodePassword(password, string.Empty);
+            return _hasher.HashPassword(user, password);
         }
 
         /// <summary>
@@ -26,12 +28,17 @@ namespace ComponentsCommon.Services.Identity.Services
         /// <returns></returns>
         public PasswordVerificationResult VerifyHashedPassword(TUser user, string hashedPassword, string providedPassword)
         {
-            string encodedPassword = EncodePassword(providedPassword, string.Empty);
-            return hashedPassword.Equals(encodedPassword) ? PasswordVerificationResult.Success : PasswordVerificationResult.Failed;
+            // Хэш, сохранённый ранее без соли (SHA-1, 28 символов), принимается и заменяется солёным
+            if (hashedPassword.Length == 28)
+            {
+                string encodedPassword = EncodePassword(providedPassword, string.Empty);
+                return hashedPassword.Equals(encodedPassword) ? PasswordVerificationResult.SuccessRehashNeeded : PasswordVerificationResult.Failed;
+            }
+            return _hasher.VerifyHashedPassword(user, hashedPassword, providedPassword);
         }
 
         /// <summary>
-        /// Метод для преобразования в хэш
+        /// Хэш без соли, которым пароли сохранялись ранее
         /// </summary>
         /// <param name="pass"></param>
         /// <param name="salt"></param>

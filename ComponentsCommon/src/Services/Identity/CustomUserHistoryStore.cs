@@ -1,10 +1,12 @@
 using System;
 using System.Data;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using ComponentsCommon.Interfaces;
 using Dapper;
+using Microsoft.AspNetCore.Identity;
 using Microsoft.Extensions.Logging;
 
 namespace ComponentsCommon.Services.Identity
@@ -105,7 +107,7 @@ namespace ComponentsCommon.Services.Identity
             {
                 using (IDbConnection con = await _db.ConnectAsync())
                 {
-                    var passwordhash = EncodePassword(password, string.Empty);
+                    var passwordhash = new PasswordHasher<TUser>().HashPassword(user, password);
                     await con.ExecuteAsync(@$"insert into appuserpasswordhistory (userid, passwordhash)
                            values ({_db.Param("Id")}, {_db.Param("passwordhash")})",
                         new { Id = user.Id, passwordhash = passwordhash });
@@ -128,11 +130,14 @@ namespace ComponentsCommon.Services.Identity
                 using (IDbConnection con = await _db.ConnectAsync())
                 {
                     var passwordhash = EncodePassword(password, string.Empty);
-                    return await con.ExecuteScalarAsync<DateTime?>(
-                        @"select changedate from appuserpasswordhistory a 
-                            where a.userid = :Id and a.passwordhash = :passwordhash",
-                        new { Id = user.Id, passwordhash = passwordhash }
+                    var history = await con.QueryAsync<(string PasswordHash, DateTime? ChangeDate)>(
+                        @"select passwordhash, changedate from appuserpasswordhistory a 
+                            where a.userid = :Id",
+                        new { Id = user.Id }
                     );
+                    // записи, збережені раніше без солі, порівнюються з хешем без солі
+                    return history.FirstOrDefault(h => h.PasswordHash == passwordhash ||
+                        new PasswordHasher<TUser>().VerifyHashedPassword(user, h.PasswordHash, password) != PasswordVerificationResult.Failed).ChangeDate;
                 }
             }
             catch (Exception ex)
@@ -145,7 +150,7 @@ namespace ComponentsCommon.Services.Identity
         }
 
         /// <summary>
-        /// Кодування пароля для зберігання в історії користувача
+        /// Хеш без солі, яким записи історії користувача зберігалися раніше
         /// </summary>
         string EncodePassword(string pass, string salt)
         {

@@ -755,7 +755,7 @@ namespace CrsWeb.Models.Org
 
         /// <summary>
         /// An empty returned string means the number is unique. With an existing orgId, only other
-        /// organisations' numbers are counted.
+        /// organisations' numbers are counted; for a new one (null or 0), all are.
         /// </summary>
         public async Task<string> CheckIdentNumUnique(string? num, long? orgId)
         {
@@ -784,11 +784,11 @@ namespace CrsWeb.Models.Org
                     result = await con.QuerySingleAsync<int>(
                         "SELECT COUNT(num) FROM identnum INNER JOIN org ON org.code=identnum.org WHERE org.parentid=" + _db.Param("ParentId") + " AND num=" + _db.Param("Num"), param);
                 }
-                else if (orgId != null && orgId != 0)
+                else
                 {
                     var param = new DynamicParameters();
                     param.Add("Num", num);
-                    param.Add("Org", orgId);
+                    param.Add("Org", orgId ?? 0);
                     result = await con.QuerySingleAsync<int>(
                         "SELECT COUNT(num) FROM identnum INNER JOIN org ON identnum.org=org.code WHERE identnum.org!=" + _db.Param("Org") + " AND num=" + _db.Param("Num"), param);
                 }

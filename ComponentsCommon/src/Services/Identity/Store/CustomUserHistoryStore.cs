@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using System.Text;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
@@ -8,6 +9,7 @@ using ComponentsCommon.Services.Identity.Interfaces;
 using ComponentsCommon.Services.Identity.Models;
 
 using Dapper;
+using Microsoft.AspNetCore.Identity;
 using Microsoft.Extensions.Logging;
 
 namespace ComponentsCommon.Services.Identity.Store;
@@ -82,7 +84,7 @@ public class CustomUserHistoryStore<TUser> : IUserHistoryStore<TUser> where TUse
         try
         {
             using var con = await _db.ConnectAsync();
-            var passwordhash = EncodePassword(password, String.Empty);
+            var passwordhash = new PasswordHasher<TUser>().HashPassword(user, password);
             await con.ExecuteAsync(
                 $"insert into appuserpasswordhistory (userid, passwordhash)\n" +
                 $"                           values ({_db.Param("Id")}, {_db.Param("passwordhash")})", 
@@ -102,10 +104,13 @@ public class CustomUserHistoryStore<TUser> : IUserHistoryStore<TUser> where TUse
         {
             using var con = await _db.ConnectAsync();
             var passwordhash = EncodePassword(password, String.Empty);
-            return await con.ExecuteScalarAsync<DateTime?>(
-                "select changedate from appuserpasswordhistory a \n" +
-                "                            where a.userid = :Id and a.passwordhash = :passwordhash", 
-                new{user.Id, passwordhash});
+            var history = await con.QueryAsync<(string PasswordHash, DateTime? ChangeDate)>(
+                "select passwordhash, changedate from appuserpasswordhistory a \n" +
+                "                            where a.userid = :Id", 
+                new{user.Id});
+            // записи, сохранённые ранее без соли, сравниваются с хэшем без соли
+            return history.FirstOrDefault(h => h.PasswordHash == passwordhash ||
+                new PasswordHasher<TUser>().VerifyHashedPassword(user, h.PasswordHash, password) != PasswordVerificationResult.Failed).ChangeDate;
         }
         catch (Exception ex)
         {
@@ -115,7 +120,7 @@ public class CustomUserHistoryStore<TUser> : IUserHistoryStore<TUser> where TUse
     }
     
     /// <summary>
-    /// Кодируем пароль
+    /// Хэш без соли, которым записи истории сохранялись ранее
     /// </summary>
     /// <param name="pass"></param>
     /// <param name="salt"></param>

@@ -1144,6 +1144,18 @@ namespace CrsWeb.Services.CRS.SOAP
 			}
 		}
 
+		public async Task<bool> IsOrgReceiptAsync(long id, long orgMainCode)
+		{
+			using (IDbConnection connect = await _db.ConnectAsync())
+			{
+				return await connect.ExecuteScalarAsync<long>($@"SELECT COUNT(*) FROM RECEIPTS r
+					LEFT JOIN CRS_REPORTS c ON c.ID = r.REPORT_ID
+					LEFT JOIN J13087_ATTACHMENTS a ON a.ID = r.ATTACHMENT_ID
+					LEFT JOIN J13087_MAIN m ON m.ID = COALESCE(r.STATEMENT_ID, a.PARENT_CODE)
+					WHERE r.ID = {_db.Param("id")} AND (c.ORG_MAIN_CODE = {_db.Param("orgMainCode")} OR m.ORG_MAIN_CODE = {_db.Param("orgMainCode")})", new { id, orgMainCode }) > 0;
+			}
+		}
+
 		public async Task<long?> GetReportIdByXmlFileNameAsync(string xmlFileName)
 		{
 			using (IDbConnection connect = await _db.ConnectAsync())

@@ -117,6 +117,10 @@ namespace CrsWeb.Services.CRS.SOAP
         /// <returns>Данные квитанции</returns>
         Task<byte[]?> GetReceiptAsync(long id);
         /// <summary>
+        /// Чи належить квитанція звіту, заяві або додатку головної організації orgMainCode
+        /// </summary>
+        Task<bool> IsOrgReceiptAsync(long id, long orgMainCode);
+        /// <summary>
         /// Finds the report that owns a sent XML file name. Returns null when no report has that
         /// name.
         /// </summary>
