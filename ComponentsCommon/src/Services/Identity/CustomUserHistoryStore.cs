@@ -16,6 +16,7 @@ namespace ComponentsCommon.Services.Identity
     {
         private readonly ILogger<CustomUserHistoryStore<TUser>> _logger;
         private readonly IDb _db;
+        private readonly PasswordHasher<TUser> _hasher = new PasswordHasher<TUser>();
 
         public CustomUserHistoryStore(ILogger<CustomUserHistoryStore<TUser>> logger, IDb db)
         {
@@ -107,7 +108,7 @@ namespace ComponentsCommon.Services.Identity
             {
                 using (IDbConnection con = await _db.ConnectAsync())
                 {
-                    var passwordhash = new PasswordHasher<TUser>().HashPassword(user, password);
+                    var passwordhash = _hasher.HashPassword(user, password);
                     await con.ExecuteAsync(@$"insert into appuserpasswordhistory (userid, passwordhash)
                            values ({_db.Param("Id")}, {_db.Param("passwordhash")})",
                         new { Id = user.Id, passwordhash = passwordhash });
@@ -137,7 +138,7 @@ namespace ComponentsCommon.Services.Identity
                     );
                     // записи, збережені раніше без солі, порівнюються з хешем без солі
                     return history.FirstOrDefault(h => h.PasswordHash == passwordhash ||
-                        new PasswordHasher<TUser>().VerifyHashedPassword(user, h.PasswordHash, password) != PasswordVerificationResult.Failed).ChangeDate;
+                        _hasher.VerifyHashedPassword(user, h.PasswordHash, password) != PasswordVerificationResult.Failed).ChangeDate;
                 }
             }
             catch (Exception ex)

@@ -18,6 +18,7 @@ public class CustomUserHistoryStore<TUser> : IUserHistoryStore<TUser> where TUse
 {
     private readonly ILogger<CustomUserHistoryStore<TUser>> _logger;
     private readonly IDb _db;
+    private readonly PasswordHasher<TUser> _hasher = new PasswordHasher<TUser>();
 
     public CustomUserHistoryStore(ILogger<CustomUserHistoryStore<TUser>> logger, IDb db)
     {
@@ -84,7 +85,7 @@ public class CustomUserHistoryStore<TUser> : IUserHistoryStore<TUser> where TUse
         try
         {
             using var con = await _db.ConnectAsync();
-            var passwordhash = new PasswordHasher<TUser>().HashPassword(user, password);
+            var passwordhash = _hasher.HashPassword(user, password);
             await con.ExecuteAsync(
                 $"insert into appuserpasswordhistory (userid, passwordhash)\n" +
                 $"                           values ({_db.Param("Id")}, {_db.Param("passwordhash")})", 
@@ -110,7 +111,7 @@ public class CustomUserHistoryStore<TUser> : IUserHistoryStore<TUser> where TUse
                 new{user.Id});
             // записи, сохранённые ранее без соли, сравниваются с хэшем без соли
             return history.FirstOrDefault(h => h.PasswordHash == passwordhash ||
-                new PasswordHasher<TUser>().VerifyHashedPassword(user, h.PasswordHash, password) != PasswordVerificationResult.Failed).ChangeDate;
+                _hasher.VerifyHashedPassword(user, h.PasswordHash, password) != PasswordVerificationResult.Failed).ChangeDate;
         }
         catch (Exception ex)
         {
